@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using BrivoRo.Animo.Numerics;
+
+namespace BrivoRo.Animo.Intents
+{
+    /// <summary>
+    /// Removal notice; it reads the cell from the source's transform as it stands when cells are
+    /// gathered.
+    /// </summary>
+    public class OnDestroyedIntent : Intent
+    {
+        public override float Priority => -4f;
+
+        protected override void OnCalculateAffectedCells(List<Vec2Int> outAffectedCells) =>
+            outAffectedCells.Add(Source.Transform.Cell);
+
+        protected override void OnExecute(List<Intent> outChildIntents) { }
+
+    }
+}

@@ -1,0 +1,78 @@
+using System;
+using BrivoRo.Animo.Config;
+using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Grid.Cell;
+
+namespace BrivoRo.Animo.Objects.Flower
+{
+    /// <summary>
+    /// Info for a flower that can be held, creates flower seeds and transforms into a wilted
+    /// flower.
+    /// </summary>
+    [Register]
+    public record FlowerInfo : ObjectInfo
+    {
+        #region Private methods
+
+        private readonly TypeIds[] createsFlowers = { TypeIds.FlowerSeed };
+        private readonly TypeIds[] transformsFlowers = { TypeIds.WiltedFlower };
+
+        #endregion
+
+        #region ObjectInfo overrides
+        
+        public override TypeIds TypeId => TypeIds.Flower; 
+        public override Type Type => typeof(FlowerObject);
+        public override TypeIds[] CreatesObjects => createsFlowers;
+        public override TypeIds[] TransformsInto => transformsFlowers;
+        public override ObjectGroup ObjectGroup => ObjectGroup.Regular;
+        public override bool IsOccupier => false;
+        /// <summary>
+        /// Not usable on the grid. Flowers are used only while held.
+        /// </summary>
+        public override bool IsUsableOnGrid => false;
+        public override bool IsDestructible => true;
+        /// <summary>
+        /// A flower can take at most 6 burn.
+        /// </summary>
+        public override int MaximumBurnAmount => 6;
+        public override bool IsDestroyedInDeepWater => true;
+        public override bool IsDestroyedInShallowWater => false;
+        public override float UsePriority => 3;
+        
+        /// <summary>
+        /// Feed, Bounced and Ricocheted are refused. Any Effects value without a case throws
+        /// InvalidOperationException, so each new one needs a case here.
+        /// </summary>
+        public override bool CanReceiveEffect(Effects effect)
+        {
+            switch (effect)
+            {
+                case Effects.Slash:
+                    return true;
+                case Effects.Burn:
+                    return true;
+                case Effects.Push:
+                    return true;
+                case Effects.Splash:
+                    return true;
+                case Effects.Feed:
+                    return false;
+                case Effects.HitByProjectile:
+                    return true;
+                case Effects.Bounced:
+                    return false;
+                case Effects.Ricocheted:
+                    return false;
+                case Effects.Smack:
+                    return true;
+            }
+
+            throw new InvalidOperationException();
+        }
+
+        public override GridObject CreateObject() => new FlowerObject();
+
+        #endregion
+    }
+}

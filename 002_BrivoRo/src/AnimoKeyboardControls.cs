@@ -1,0 +1,7 @@
+/// <summary>
+/// Empty; holds no members.
+/// </summary>
+public class AnimoKeyboardControls
+{
+
+}

@@ -1,0 +1,19 @@
+using Animo.Core;
+using BrivoRo.Animo.Scripts;
+using BrivoRo.Unity.Scripts.UI;
+
+namespace BrivoRo.Animo.Unity.UI
+{
+    /// <summary>
+    /// Button that hands navigation to the level manager's world map.
+    /// </summary>
+    public class GoToMapButton : AnimoButtonElement
+    {
+        protected override void OnButtonClick()
+        {
+            LevelManager.OpenWorldMap();
+        }
+
+        public override string ToolTip => "World Map";
+    }
+}

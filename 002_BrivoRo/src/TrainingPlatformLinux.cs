@@ -1,0 +1,55 @@
+using System.Diagnostics;
+using System.IO;
+
+/// <summary>
+/// Runs the .sh scripts directly, so they must be executable and have a valid shebang.
+/// </summary>
+internal class TrainingPlatformLinux : TrainingPlatform
+{
+    public override ProcessStartInfo CheckInstalledStartInfo()
+    {
+        var startInfo = new ProcessStartInfo
+        {
+            FileName = Path.Combine(PlatformUtility.ScriptsDirectory, "check-installed.sh"),
+            WorkingDirectory = PlatformUtility.ApplicationDirectory,
+            CreateNoWindow = true,
+            UseShellExecute = false,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        };
+
+        return startInfo;
+    }
+
+    public override ProcessStartInfo InstallStartInfo()
+    {
+        var startInfo = new ProcessStartInfo
+        {
+            FileName = Path.Combine(PlatformUtility.ScriptsDirectory, "install.sh"),
+            WorkingDirectory = PlatformUtility.ApplicationDirectory,
+            CreateNoWindow = true,
+            UseShellExecute = false,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        };
+
+        return startInfo;
+    }
+
+    public override ProcessStartInfo TrainStartInfo(string initializerPath, int pid)
+    {
+        var startInfo = new ProcessStartInfo
+        {
+            FileName = Path.Combine(PlatformUtility.ScriptsDirectory, "train.sh"),
+            Arguments = $"\"{initializerPath}\" {pid}",
+            WorkingDirectory = PlatformUtility.ApplicationDirectory,
+            CreateNoWindow = true,
+            UseShellExecute = false,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        };
+
+        return startInfo;
+    }
+
+}

@@ -1,0 +1,58 @@
+using System.Diagnostics;
+using System.IO;
+
+/// <summary>
+/// Runs the scripts through /bin/bash, so the files do not need execute permission. Every script
+/// path is quoted to survive spaces.
+/// </summary>
+internal class TrainingPlatformOSX : TrainingPlatform
+{
+    public override ProcessStartInfo CheckInstalledStartInfo()
+    {
+        var startInfo = new ProcessStartInfo
+        {
+            FileName = "/bin/bash",
+            Arguments = "\"" + Path.Combine(PlatformUtility.ScriptsDirectory, "check-installed.sh") + "\"",
+            WorkingDirectory = PlatformUtility.ApplicationDirectory,
+            CreateNoWindow = true,
+            UseShellExecute = false,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        };
+
+        return startInfo;
+    }
+
+    public override ProcessStartInfo InstallStartInfo()
+    {
+        var startInfo = new ProcessStartInfo
+        {
+            FileName = "/bin/bash",
+            Arguments = "\"" + Path.Combine(PlatformUtility.ScriptsDirectory, "install.sh") + "\"",
+            WorkingDirectory = PlatformUtility.ApplicationDirectory,
+            CreateNoWindow = true,
+            UseShellExecute = false,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        };
+
+        return startInfo;
+    }
+
+    public override ProcessStartInfo TrainStartInfo(string initializerPath, int pid)
+    {
+        var startInfo = new ProcessStartInfo
+        {
+            FileName = "/bin/bash",
+            Arguments = $"\"{Path.Combine(PlatformUtility.ScriptsDirectory, "train.sh")}\" \"{initializerPath}\" {pid}",
+            WorkingDirectory = PlatformUtility.ApplicationDirectory,
+            CreateNoWindow = true,
+            UseShellExecute = false,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        };
+
+        return startInfo;
+    }
+
+}
