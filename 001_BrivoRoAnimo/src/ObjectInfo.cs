@@ -119,6 +119,6 @@ namespace BrivoRo.Animo
         /// <summary>
         /// Null means the type registers no resolvers.
         /// </summary>
-        public virtual List<(float, IntentConflictResolver)> RegisterConflictResolvers() => null;
+        public virtual List<(float priority, IntentConflictResolver resolver)> RegisterConflictResolvers() => null;
     }
 }

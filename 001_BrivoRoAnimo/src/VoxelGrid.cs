@@ -6,7 +6,6 @@ using BrivoRo.Animo.Config;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects.Agent;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Serialization;
 using BrivoRo.Animo.Tools;

@@ -1,9 +1,9 @@
 using System;
-using BrivoRo.Animo.Attributes;
 using BrivoRo.Animo.Config;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Tools;
 
 namespace BrivoRo.Animo
 {

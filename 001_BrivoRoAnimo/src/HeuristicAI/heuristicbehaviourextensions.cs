@@ -126,7 +126,7 @@ namespace BrivoRo.Animo.HeuristicAI
 			// Get target:
 			if (!hasTool)
 			{
-				var target = grid.FindClosestAt<HoldableObject>(origin, it => it != null && it.IsBeingHeld == false, tool, frontDirection: character.Transform.Forward);
+				var target = grid.FindClosestAt<HoldableObject>(origin, it => it != null && it.IsBeingHeld == false, tool, biasDir: character.Transform.Forward);
 
 				if (target == null)
 					return CharacterObject.Actions.Wait;
@@ -138,12 +138,12 @@ namespace BrivoRo.Animo.HeuristicAI
 			}
 			else
 			{
-				var target = grid.FindClosestAt<GridObject>(origin, targetDiscriminant, frontDirection: character.Transform.Forward);
+				var target = grid.FindClosestAt<GridObject>(origin, targetDiscriminant, biasDir: character.Transform.Forward);
 
 				// When no matching target remains, another non-stunned character on a different
 				// cell becomes the target instead.
 				if (targetAnimoOnMissingTarget && target == null)
-					target = grid.FindClosestAt<CharacterObject>(origin, it => !it.IsStunned && it != character && it.Cell != character.Cell, frontDirection: character.Transform.Forward);
+					target = grid.FindClosestAt<CharacterObject>(origin, it => !it.IsStunned && it != character && it.Cell != character.Cell, biasDir: character.Transform.Forward);
 
 				if (target == null)
 					return CharacterObject.Actions.Wait;
@@ -187,7 +187,7 @@ namespace BrivoRo.Animo.HeuristicAI
 			using (PooledList<Vec2Int>.Acquire(out var path))
 			{
 				// Targets more than 12 steps of walking away count as unreachable.
-				var pathFound = AStar.GetPathTo(grid, origin, targetCell, path, maxWalkingDistance: 12);
+				var pathFound = AStar.GetPathTo(grid, origin, targetCell, path, maxDistance: 12);
 
 				if (!hasTool && (!pathFound || path.Count < 1))
 					return CharacterObject.Actions.Wait;
@@ -313,7 +313,7 @@ namespace BrivoRo.Animo.HeuristicAI
 			using (PooledList<Vec2Int>.Acquire(out var path))
 			{
 				// The result is ignored; an empty path yields Wait.
-				AStar.GetPathTo(grid, characterCell, targetCell, path, maxWalkingDistance: 8);
+				AStar.GetPathTo(grid, characterCell, targetCell, path, maxDistance: 8);
 
 				return GetActionForPath(character, path);
 			}

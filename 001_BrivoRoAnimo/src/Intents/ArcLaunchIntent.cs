@@ -130,7 +130,7 @@ namespace BrivoRo.Animo.Intents
 
 		private PathPoint OnFlyOver(Vec3Int flyOverPos)
 		{
-			return new PathPoint(flyOverPos, PathPointTypes.None);
+			return new PathPoint(flyOverPos, PathPointTypes.Path);
 		}
 
 		private PathPoint OnTopCollision(Vec3Int landPos, List<Intent> outChildIntents)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Objects.Dog;

@@ -70,14 +70,15 @@ namespace BrivoRo.Animo.Intents
             /// <param name="projectileIntent">Associated projectile intent.</param>
             /// <param name="outGridObjects">Destination list of the gridobjects, if null nothing is added, but the count is still returned.</param>
             /// <returns>How many objects were bounced or ricocheted for this pathpoint.</returns>
-            public int GetObjects(ProjectileIntent projectileIntent, List<GridObject> outGridObjects)
+            public int GetObjects(ProjectileIntent projectileIntent, List<GridObject> outGridObjects = null)
             {
-                // None and Descent points never carry hits; any other enum value throws.
+                // None, Descent and Path points never carry hits; any other enum value throws.
                 List<(int PathPointIndex, GridObject GridObject)> gridObjectsFromPathList;
                 switch (PathPointType)
                 {
                     case PathPointTypes.None:
                     case PathPointTypes.Descent:
+                    case PathPointTypes.Path:
                         return 0;
                     case PathPointTypes.Ricochet:
                         gridObjectsFromPathList = projectileIntent.RicochetedGridObjects;
@@ -119,7 +120,11 @@ namespace BrivoRo.Animo.Intents
             /// <summary>
             /// Informs that the projectile landed on its final destination. NOT Currently used.
             /// </summary>
-            Descent
+            Descent,
+            /// <summary>
+            /// Informs that the projectile flew over this position.
+            /// </summary>
+            Path
         }
     }
 }

@@ -78,7 +78,7 @@ namespace BrivoRo.Animo.Intents
         /// the same time.
         /// </summary>
         private static readonly DictionaryComparer<WalkIntent, int> CostComparer =
-            new DictionaryComparer<WalkIntent, int>(new Dictionary<WalkIntent, int>());
+            new DictionaryComparer<WalkIntent, int>(new Dictionary<WalkIntent, int>(), int.MaxValue);
 
         /// <summary>
         /// Resolves a group of intents that compete. Anything that is not a walk is cancelled.

@@ -206,10 +206,10 @@ namespace BrivoRo.Animo.Numerics {
         public static implicit operator Vector2(Vec2Int v) => new Vector2(v.X, v.Z);
 
         /// <summary>
-        ///   <para>Converts this Vec2Int to a Vec3Int with explicit conversion.</para>
+        ///   <para>Converts this Vec2Int to a Vec3Int with implicit conversion, keeping Y at 0.</para>
         /// </summary>
         [MethodImpl(AggOpt)]
-        public static explicit operator Vec3Int(Vec2Int v) => new Vec3Int(v.X, v.Z, 0);
+        public static implicit operator Vec3Int(Vec2Int v) => new Vec3Int(v.X, 0, v.Z);
 
         /// <summary>
         ///   <para>Converts a Vector2 to a Vector2Int by doing a Floor to each value.</para>
@@ -286,8 +286,7 @@ namespace BrivoRo.Animo.Numerics {
         public string ToString(string format, IFormatProvider formatProvider) => "(" + X.ToString(format, formatProvider) + ", " + Z.ToString(format, formatProvider) + ")";
 
         /// <summary>
-        /// Z goes in the third slot with Y = 0. The explicit cast to Vec3Int instead puts Z in the
-        /// second slot.
+        /// Z goes in the third slot with Y = 0, the same as the implicit conversion to Vec3Int.
         /// </summary>
         public Vec3Int X0Z { [MethodImpl(AggOpt)] get => new Vec3Int(this.X, 0, this.Z); }
         /// <summary>

@@ -6,11 +6,8 @@ using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Crystal;
-using BrivoRo.Animo.Objects.Standard;
 using BrivoRo.Animo.Tools;
-using BrivoRo.Animo.Attachments;
 
-using ProxyObject = BrivoRo.Animo.Attachments.AttachedObject;
 
 namespace BrivoRo.Animo.Rewards
 {
@@ -99,7 +96,7 @@ namespace BrivoRo.Animo.Rewards
                 case RewardTargetTypes.Anything:
                     // Anything and Nothing are exact opposites: some object at this column and
                     // height, or none.
-                    return grid.GetObjectAt(position.XZ, childY: position.Y) != null;
+                    return grid.GetObjectAt(position.XZ, yPosition: position.Y) != null;
                 case RewardTargetTypes.ObjectType:
                     return grid.GetObjectAt(position.XZ, target.ObjectTypeTarget, position.Y) != null;
                 case RewardTargetTypes.GroundTargets:
@@ -115,7 +112,7 @@ namespace BrivoRo.Animo.Rewards
                 case RewardTargetTypes.Heights:
                     return position.Y == target.HeightTarget;
                 case RewardTargetTypes.Nothing:
-                    return grid.GetObjectAt(position.XZ, childY: position.Y) == null;
+                    return grid.GetObjectAt(position.XZ, yPosition: position.Y) == null;
                 case RewardTargetTypes.Fail:
                     throw new Exception("Check for fails manually");
                 default:
@@ -174,7 +171,7 @@ namespace BrivoRo.Animo.Rewards
                 case RewardTargetTypes.ObjectType:
                     // The held object is always excluded, so a character never counts what it
                     // carries as its closest target.
-                    closestObject = character.Grid.FindClosestAt<GridObject>(cell, targetType: rewardTarget.ObjectTypeTarget, ignoreObject: gridObjectToIgnore, ignoreObject2: character.HeldObject, biasDir: biasDir);
+                    closestObject = character.Grid.FindClosestAt<GridObject>(cell, typeId: rewardTarget.ObjectTypeTarget, ignored: gridObjectToIgnore, ignored2: character.HeldObject, biasDir: biasDir);
                     break;
                 case RewardTargetTypes.Characters:
                     using (

@@ -79,7 +79,7 @@ namespace BrivoRo.Animo.Tools
             return count;
         }
 
-        public static Vec2Int? GetAccessibleCell(VoxelGrid grid, Vec2Int start, CellCondition cellCondition, float maxDistance, TraversalCheck traversalCheck = null)
+        public static Vec2Int? GetAccessibleCell(VoxelGrid grid, Vec2Int start, CellCondition cellCondition, float maxDistance = 8f, TraversalCheck traversalCheck = null)
         {
             using (PooledList<Vec2Int>.Acquire(out var tPool))
             {

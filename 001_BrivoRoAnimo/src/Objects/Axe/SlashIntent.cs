@@ -1,10 +1,7 @@
 #nullable enable
-using BrivoRo.Animo.Characters;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Logging;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects.Building;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Tools;
 

@@ -5,7 +5,6 @@ using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects;
-using BrivoRo.Animo.Simulation;
 using BrivoRo.Animo.Tools;
 
 namespace BrivoRo.Animo.Objects.Ball

@@ -1,6 +1,5 @@
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects.Boat;
 using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Rewards.Categories;
 using BrivoRo.Animo.Config;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Numerics;
 using Newtonsoft.Json;
 using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Newtonsoft;
 using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Serialization;
 using BrivoRo.Animo.Config;
@@ -97,7 +96,7 @@ namespace BrivoRo.Animo.Objects.Character
         /// </summary>
         public GridObject ObjectUsedThisTurn => (MainIntent as UseIntent)?.Source;
 
-        public override (float r, float g) StateObservation => (HeldObject != null ? 1 : 0, IsHelpless ? 1 : 0);
+        public override (float, float) StateObservation => (HeldObject != null ? 1 : 0, IsHelpless ? 1 : 0);
         public States State => IsStunned ? States.Stunned : IsInDeepWater ? States.InDeepWater : States.Ok;
 
         /// <summary>

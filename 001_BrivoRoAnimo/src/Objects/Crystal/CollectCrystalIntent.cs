@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Intents.Factoids;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects;
 

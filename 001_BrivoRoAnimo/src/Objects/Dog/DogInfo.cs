@@ -39,7 +39,7 @@ namespace BrivoRo.Animo.Objects.Dog {
             return effect switch {
                 Effects.Slash or Effects.Feed or Effects.Burn or Effects.Push or Effects.HitByProjectile or Effects.Smack => true,
                 Effects.Splash or Effects.Ricocheted or Effects.Bounced => false,
-                _ => ThrowHelpers.ThrowInvalidOperationException<bool>()
+                _ => ThrowHelper.ThrowInvalidOperationException<bool>()
             };
         }
 

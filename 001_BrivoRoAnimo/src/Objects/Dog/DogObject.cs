@@ -126,7 +126,7 @@ namespace BrivoRo.Animo.Objects.Dog
         /// <summary>
         /// Only the first observation value carries information: 1 while sleeping, otherwise 0.
         /// </summary>
-        public override (float bit0, float bit1) StateObservation => (IsSleeping ? 1 : 0, 0);
+        public override (float, float) StateObservation => (IsSleeping ? 1 : 0, 0);
 
         public bool CanBePet
         {

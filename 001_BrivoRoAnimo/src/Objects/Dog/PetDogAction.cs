@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Numerics;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Intents.Factoids;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Rewards;

@@ -32,7 +32,7 @@ namespace BrivoRo.Animo.Objects.FakeAgent {
             return effect switch {
                 Effects.Splash or Effects.Feed or Effects.Ricocheted or Effects.Bounced => false,
                 Effects.Slash or Effects.Burn or Effects.Push or Effects.HitByProjectile or Effects.Smack => true,
-                _ => ThrowHelpers.ThrowInvalidOperationException<bool>()
+                _ => ThrowHelper.ThrowInvalidOperationException<bool>()
             };
         }
 

@@ -29,7 +29,7 @@ namespace BrivoRo.Animo.Objects.Fire {
             return effect switch {
                 Effects.Splash or Effects.Push or Effects.HitByProjectile => true,
                 Effects.Slash or Effects.Burn or Effects.Ricocheted or Effects.Bounced or Effects.Feed or Effects.Smack => false,
-                _ => ThrowHelpers.ThrowInvalidOperationException<bool>()
+                _ => ThrowHelper.ThrowInvalidOperationException<bool>()
             };
         }
 

@@ -1,7 +1,6 @@
 using System;
 using BrivoRo.Animo.Config;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Grid.Cell;
 
 namespace BrivoRo.Animo.Objects.Flower
 {

@@ -90,7 +90,7 @@ namespace BrivoRo.Animo.Objects.Flower
             }
 
             // Prefab to tap a flower with another to make a flower seed
-            return otherCharacter?.LeaseIntent<TapIntent>(user) ?? 
+            return (UseIntent)otherCharacter?.LeaseIntent<TapIntent>(user) ?? 
                 LeaseIntent<MakeFlowerSeedIntent>(user);    // Tap self
         }
 

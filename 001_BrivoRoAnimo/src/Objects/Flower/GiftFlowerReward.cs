@@ -27,7 +27,7 @@ namespace BrivoRo.Animo.Objects.Flower
         {
             // Must have given a flower to another character
             if (!(intentCausedByCharacter is GiftIntent giftIntent) ||
-                giftIntent.Result is not (GiftIntent.Results.Gave or GiftIntent.Results.Destroy) ||
+                giftIntent.Result is not (GiftIntent.Results.Give or GiftIntent.Results.Exchange) ||
                 intentCausedByCharacter.Source.TypeId != TypeIds.Flower ||
                 !giftIntent.DidSucceed)
                 return false;

@@ -97,7 +97,7 @@ namespace BrivoRo.Animo.Objects.Flower
                 // The user must be able to take the receiver's object from an adjacent cell, or
                 // the swap could not finish. Both checks run before anything is released, so a
                 // failure leaves both actors holding what they had.
-                if (!existingHeldObjectCanRelease || !User.CanGrab(existingHeldObject, onlyAllowFromAnAdjacentCell: true))
+                if (!existingHeldObjectCanRelease || !User.CanGrab(existingHeldObject, ignoreAlreadyHeld: true))
                 {
                     Result = Results.Fail;
                     return;

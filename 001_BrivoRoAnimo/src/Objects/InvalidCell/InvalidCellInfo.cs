@@ -1,7 +1,6 @@
 using System;
 using BrivoRo.Animo.Config;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Grid.Cell;
 using BrivoRo.Animo.Numerics;
 
 namespace BrivoRo.Animo.Objects.InvalidCell

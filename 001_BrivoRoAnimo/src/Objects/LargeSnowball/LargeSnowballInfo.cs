@@ -2,7 +2,6 @@ using System;
 using BrivoRo.Animo.Config;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Serializable;
 
 namespace BrivoRo.Animo.Objects.LargeSnowball
 {

@@ -4,7 +4,6 @@ namespace BrivoRo.Animo.Objects.NpcObstacle
 	using BrivoRo.Animo.Config;
 	using BrivoRo.Animo.Constants;
 	using BrivoRo.Animo.Intents;
-	using BrivoRo.Animo.Serializable;
 
 	// Info
 	[Register]

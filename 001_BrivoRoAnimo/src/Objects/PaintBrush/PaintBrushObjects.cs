@@ -8,7 +8,6 @@ using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Paint;
 using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Rewards.Categories;
-using BrivoRo.Animo.Serializable;
 using BrivoRo.Animo.Tools;
 
 namespace BrivoRo.Animo.Objects.PaintBrush

@@ -1,7 +1,6 @@
 using System;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Config;
-using BrivoRo.Animo.Obstacles;
 
 namespace BrivoRo.Animo.Objects.SmallSnowball
 {

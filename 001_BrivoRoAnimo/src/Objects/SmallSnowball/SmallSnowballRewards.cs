@@ -2,7 +2,6 @@ using System;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Obstacles;
 using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Rewards.Categories;
 using BrivoRo.Animo.Config;

@@ -191,7 +191,7 @@ namespace BrivoRo.Animo.Objects.SnowPal
 					// This path uses plain CanWalkThrough, not the leashed check, because every
 					// cell outside the leash would fail that check and no path back would be
 					// found.
-					AStar.GetPathTo(Grid, Cell, HomeCell.Value, path, traversalCheck: CanWalkThrough);
+					AStar.GetPathTo(Grid, Cell, HomeCell.Value, path, check: CanWalkThrough);
 					if (path.Count <= 0)
 					{
 						// We can't get home, so update our home step to make this
@@ -441,7 +441,7 @@ namespace BrivoRo.Animo.Objects.SnowPal
 				{
 					using (PooledList<Vec2Int>.Acquire(out var path))
 					{
-						AStar.GetPathTo(Grid, Cell, sleepCell.Value, path, traversalCheck: snowPalTraversalCheck);
+						AStar.GetPathTo(Grid, Cell, sleepCell.Value, path, check: snowPalTraversalCheck);
 						if (path.Count > 0)
 							return GetActionsForPath(path);
 					}
@@ -456,7 +456,7 @@ namespace BrivoRo.Animo.Objects.SnowPal
 
 			using (PooledList<Vec2Int>.Acquire(out var path2))
 			{
-				AStar.GetPathTo(Grid, Cell, HomeCell.Value, path2, traversalCheck: snowPalTraversalCheck);
+				AStar.GetPathTo(Grid, Cell, HomeCell.Value, path2, check: snowPalTraversalCheck);
 				if (path2.Count > 0)
 					return GetActionsForPath(path2);
 			}
@@ -537,7 +537,7 @@ namespace BrivoRo.Animo.Objects.SnowPal
 
 				using (PooledList<Vec2Int>.Acquire(out var path))
 				{
-					AStar.GetPathTo(Grid, Cell, attackTargetCell.Value, path, traversalCheck: snowPalTraversalCheck);
+					AStar.GetPathTo(Grid, Cell, attackTargetCell.Value, path, check: snowPalTraversalCheck);
 					if (path.Count > 0)
 						return GetActionsForPath(path);
 				}
@@ -588,7 +588,7 @@ namespace BrivoRo.Animo.Objects.SnowPal
 
 				using (PooledList<Vec2Int>.Acquire(out var path))
 				{
-					AStar.GetPathTo(Grid, Cell, fleeCell.Value, path, traversalCheck: snowPalTraversalCheck);
+					AStar.GetPathTo(Grid, Cell, fleeCell.Value, path, check: snowPalTraversalCheck);
 					if (path.Count > 0)
 						return GetActionsForPath(path);
 				}
@@ -613,7 +613,7 @@ namespace BrivoRo.Animo.Objects.SnowPal
 			{
 				// The forced move ignores the leash so it can bring the creature back from outside
 				// it; without a path it gives up and wanders.
-				AStar.GetPathTo(Grid, Cell, ForceMoveCell, adjustedPath, traversalCheck: CanWalkThrough);
+				AStar.GetPathTo(Grid, Cell, ForceMoveCell, adjustedPath, check: CanWalkThrough);
 				if (adjustedPath.Count < 1)
 				{
 					State = States.Wander;
@@ -656,7 +656,7 @@ namespace BrivoRo.Animo.Objects.SnowPal
 					continue;
 
 				if (ignoreMovedCharacters
-				    && character is { ActionTaken: CharacterObject.Actions.MoveForward or CharacterObject.Actions.TurnRight or CharacterObject.Actions.TurnLeft or CharacterObject.Actions.TurnAround })
+				    && character is { ActionTaken: CharacterObject.Actions.Forward or CharacterObject.Actions.TurnRight or CharacterObject.Actions.TurnLeft or CharacterObject.Actions.TurnAround })
 					continue;
 
 				return character;

@@ -1,4 +1,5 @@
 using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Rewards.Categories;

@@ -106,7 +106,7 @@ namespace BrivoRo.Animo.Objects.TreeWithFruits
                     var fruit = new TreeFruitObject();
                     // Fruit takes on the tree's variant.
                     fruit.VariantId = Source.VariantId;
-                    var success = fruit.TryAddToGrid(Grid, freeCells[i], outIntents: outChildIntents);
+                    var success = fruit.TryAddToGrid(Grid, freeCells[i], true, outChildIntents);
                     // Only fruit that was actually placed is recorded.
                     if (success) SpawnedTreeFruits.Add(fruit);
                 }

@@ -2,15 +2,12 @@
 
 using System;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Evaluation.RewardEvaluator;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Crystal;
 using BrivoRo.Animo.Objects.Shovel;
 using static BrivoRo.Animo.Constants.TypeIds;
 using BrivoRo.Animo.Tools;
-using BrivoRo.Animo.Attachments;
-using ProxyObject = BrivoRo.Animo.Attachments.AttachedObject;
 
 using BrivoRo.Animo.Config;
 

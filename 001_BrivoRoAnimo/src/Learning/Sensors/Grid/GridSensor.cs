@@ -50,6 +50,30 @@ namespace BrivoRo.Animo.Learning.Sensors.Grid
             _gridCenter = new Vec3Int(GridShape.XLength / 2, 0, GridShape.ZLength / 2);
         }
 
+        /// <summary>
+        /// Fills xzdObservations[x, z, channel] for every cell of the window. Cell (x, z) is the
+        /// offset (x, z) minus the center in the character's frame (X to its right, Z forward),
+        /// and each child sensor writes its channels after those of the children before it.
+        /// </summary>
+        public void GetGridObservations(CharacterObject character, float[,,] xzdObservations)
+        {
+            for (var x = 0; x < GridShape.XLength; x++)
+            {
+                for (var z = 0; z < GridShape.ZLength; z++)
+                {
+                    var relativePosition = new Vec3Int(x, 0, z) - _gridCenter;
+                    Vec2Int absolutePosition = character.Transform.GetAbsolutePosition(relativePosition).XZ;
+
+                    var currentChannelIndex = 0;
+                    foreach (var cellSensor in _cellSensors)
+                    {
+                        CopyCellObservations(character, cellSensor, absolutePosition, xzdObservations, x, z, currentChannelIndex);
+                        currentChannelIndex += cellSensor.Length;
+                    }
+                }
+            }
+        }
+
         private static void CopyCellObservations(CharacterObject character, CellSensor cellSensor, Vec2Int absolutePosition, float[,,] xzdObservations, int x, int z, int currentChannelIndex)
         {
             // Stack space for one cell's values; each child writes its slice starting at

@@ -1,0 +1,81 @@
+namespace BrivoRo.Animo.Constants
+{
+    /// <summary>
+    /// Object type ids. The int value is a one-hot index (below ObservationEncoder.NumPerceivable),
+    /// an animator parameter and the number written to JSON, so existing values must not change.
+    /// None is 0 and Character is 1. Members after the first block are other names that callers use
+    /// for the same types.
+    /// </summary>
+    public enum TypeIds
+    {
+        None = 0,
+        Character = 1,
+        Dog = 2,
+        SnowPal = 3,
+        Salamander = 4,
+        FakeAgent = 5,
+        Ball = 6,
+        Bat = 7,
+        Axe = 8,
+        BlockMaker = 9,
+        Shovel = 10,
+        Flamethrower = 11,
+        WaterGun = 12,
+        Torch = 13,
+        Flute = 14,
+        Fire = 15,
+        BluePaint = 16,
+        RedPaint = 17,
+        BluePaintBrush = 18,
+        RedPaintBrush = 19,
+        Crystal = 20,
+        DestructibleProp = 21,
+        Flower = 22,
+        FlowerSeed = 23,
+        FlowerSprout = 24,
+        WiltedFlower = 25,
+        Tree = 26,
+        TreeFruit = 27,
+        TreeSprout = 28,
+        TreeWithFruits = 29,
+        SmallSnowball = 30,
+        LargeSnowball = 31,
+        SnowballHeap = 32,
+        Obstacle = 33,
+        NPCObstacle = 34,
+        InvalidCell = 35,
+        QuestMarker = 36,
+        Floor = 37,
+        Brick = 38,
+        Chivalry = 39,
+        Enemy = 40,
+        Transformer = 41,
+
+        // Compass targets of the creatures in DefaultAnimoSensorConfigs.
+        foodtypeId = 42,
+        houseTypeId = 43,
+        snailTypeId = 44,
+        crabTypeId = 45,
+        chameleonTypeId = 46,
+        khamBroodCrabTypeId = 47,
+        khamBroodTypeId = 48,
+        flyingSnakeTypeId = 49,
+        flyingLanternTypeId = 50,
+        komodoTypeId = 51,
+        hummingbirdTypeId = 52,
+        fishTypeId = 53,
+
+        // Other names for the types above.
+        Avatar = Character,
+        FakeAgentObject = FakeAgent,
+        Bluepaint = BluePaint,
+        BLUE_PAINT = BluePaint,
+        Redpaint = RedPaint,
+        RED_PAINT = RedPaint,
+        Seed = FlowerSeed,
+        TreeSeedling = TreeSprout,
+        Golden_Crystal = Crystal,
+        HintCrystal = Crystal,
+        TargetLocation = QuestMarker,
+    }
+}
