@@ -1,0 +1,106 @@
+// Stand-in for Unity's Input System package: devices exist but report no presses; actions never fire by themselves.
+using System;
+using UnityEngine.InputSystem.Controls;
+
+namespace UnityEngine.InputSystem
+{
+    public enum InputActionPhase
+    {
+        Disabled,
+        Waiting,
+        Started,
+        Performed,
+        Canceled,
+    }
+
+    public class InputAction
+    {
+        public struct CallbackContext
+        {
+            public InputActionPhase phase { get; set; }
+
+            public InputControl control { get; set; }
+
+            public TValue ReadValue<TValue>() where TValue : struct => default;
+        }
+
+        public event Action<CallbackContext> performed;
+
+        public event Action<CallbackContext> canceled;
+
+        public TValue ReadValue<TValue>() where TValue : struct => default;
+    }
+
+    public struct InputBinding
+    {
+        public string groups { get; set; }
+
+        public static InputBinding MaskByGroup(string group) => new InputBinding { groups = group };
+    }
+
+    public struct InputControlScheme
+    {
+        public string bindingGroup { get; set; }
+    }
+
+    public class InputControl
+    {
+    }
+
+    public class InputDevice : InputControl
+    {
+    }
+
+    public class Pointer : InputDevice
+    {
+        public static Pointer current => Mouse.current;
+
+        public Vector2Control position { get; } = new Vector2Control();
+
+        public ButtonControl press { get; } = new ButtonControl();
+    }
+
+    public class Mouse : Pointer
+    {
+        public new static Mouse current { get; } = new Mouse();
+    }
+
+    public class Keyboard : InputDevice
+    {
+        public static Keyboard current { get; } = new Keyboard();
+
+        public KeyControl shiftKey { get; } = new KeyControl();
+        public KeyControl aKey { get; } = new KeyControl();
+        public KeyControl cKey { get; } = new KeyControl();
+        public KeyControl eKey { get; } = new KeyControl();
+        public KeyControl qKey { get; } = new KeyControl();
+        public KeyControl xKey { get; } = new KeyControl();
+        public KeyControl digit1Key { get; } = new KeyControl();
+        public KeyControl digit2Key { get; } = new KeyControl();
+        public KeyControl digit3Key { get; } = new KeyControl();
+        public KeyControl digit4Key { get; } = new KeyControl();
+        public KeyControl digit5Key { get; } = new KeyControl();
+        public KeyControl digit6Key { get; } = new KeyControl();
+    }
+}
+
+namespace UnityEngine.InputSystem.Controls
+{
+    public class ButtonControl : InputControl
+    {
+        public bool isPressed => false;
+
+        public bool wasPressedThisFrame => false;
+
+        public bool wasReleasedThisFrame => false;
+    }
+
+    public class KeyControl : ButtonControl
+    {
+    }
+
+    public class Vector2Control : InputControl
+    {
+        public Vector2 ReadValue() => Vector2.zero;
+    }
+}

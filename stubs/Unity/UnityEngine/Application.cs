@@ -1,0 +1,41 @@
+// Stand-in for UnityEngine's Application: the start sets persistentDataPath; Quit ends the player loop.
+using System.Runtime.InteropServices;
+
+namespace UnityEngine
+{
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        LinuxPlayer = 13,
+        LinuxEditor = 16,
+    }
+
+    public static class Application
+    {
+        /// <summary>Folder for save data; set by the start before anything reads it.</summary>
+        public static string persistentDataPath { get; set; }
+
+        public static bool isPlaying { get; internal set; } = true;
+
+        public static bool isEditor => false;
+
+        public static int targetFrameRate { get; set; } = -1;
+
+        /// <summary>Set by Quit; the start stops calling RunFrame once it is true.</summary>
+        public static bool QuitRequested { get; private set; }
+
+        public static RuntimePlatform platform =>
+            RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer
+            : RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer
+            : RuntimePlatform.LinuxPlayer;
+
+        public static void Quit() => QuitRequested = true;
+
+        public static void OpenURL(string url)
+        {
+        }
+    }
+}

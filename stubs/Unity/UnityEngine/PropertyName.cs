@@ -1,0 +1,23 @@
+// Stand-in for UnityEngine's PropertyName: an identifier made from a string.
+namespace UnityEngine
+{
+    public struct PropertyName : System.IEquatable<PropertyName>
+    {
+        readonly string name;
+
+        public PropertyName(string name)
+        {
+            this.name = name ?? string.Empty;
+        }
+
+        public static implicit operator PropertyName(string name) => new PropertyName(name);
+
+        public bool Equals(PropertyName other) => (name ?? string.Empty) == (other.name ?? string.Empty);
+
+        public override bool Equals(object other) => other is PropertyName p && Equals(p);
+
+        public override int GetHashCode() => (name ?? string.Empty).GetHashCode();
+
+        public override string ToString() => name ?? string.Empty;
+    }
+}
