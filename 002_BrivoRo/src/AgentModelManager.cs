@@ -1,4 +1,3 @@
-using Misc;
 using System;
 using System.Collections.Generic;
 using Training;

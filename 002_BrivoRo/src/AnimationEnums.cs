@@ -31,7 +31,7 @@ public class AnimationEnums : ScriptableObject
 
     [Header("Animo")]
     [Numbered]
-    public CharacterAnimations CharacterAnimations;
+    public CharacterActions CharacterAnimations;
 
     [Numbered]
     public BrivoRo.Animo.Unity.UI.PhotoBoothStates PhotoBoothStates;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BrivoRo.Animo.Constants;
 using UnityEngine;
-using Facing = BrivoRo.Animo.Facing;
 
 /// <summary>
 /// Debug asset pairing a grid layout with per-character instructions, replayed in a loop.

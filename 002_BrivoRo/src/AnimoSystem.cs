@@ -167,7 +167,7 @@ public class AnimoSystem : MonoBehaviour
 
     static void OnCheckpointModification(CheckpointData data, ModificationType modificationType)
     {
-        if (modificationType == ModificationType.Add)
+        if (modificationType == ModificationType.Insert)
             Analytics.CheckpointAdded(data);
     }
 
@@ -202,7 +202,7 @@ public class AnimoSystem : MonoBehaviour
                 CommonSaveData.SetCharacterName(characterId, character.AutonimoName);
 
             // Auto Unlock the basic bricks - as these are part of the tutorial - need to be available from the start
-            CommonSaveData.SetItemUnlocked(new(TypeIds.Brick, 0), true);
+            CommonSaveData.SetItemUnlocked(new(TypeIds.Brick, 0), true, false);
             CommonSaveData.LastUnlockedItem = null;
         }
 

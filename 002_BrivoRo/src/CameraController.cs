@@ -1,7 +1,6 @@
 using Cinemachine;
 using System;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Unity.Utility;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,4 +1,3 @@
-using BrivoRo.Unity.Utility;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -2,13 +2,10 @@ using System.Collections.Generic;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Data;
-using BrivoRo.Animo.Extensions;
 using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Fire;
 using BrivoRo.Animo.Objects.Torch;
-using BrivoRo.Animo.Sensors;
-using BrivoRo.Animo.Blueprints;
 using UnityEngine;
 
 public class CaveQuestIslandController : QuestIslandController

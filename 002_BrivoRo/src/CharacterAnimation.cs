@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BrivoRo.Animo.Painting;
 using UnityEngine;
 using UnityEngine.Serialization;
 using BrivoRo.Animo;
@@ -8,7 +7,6 @@ using BrivoRo.Animo.Config;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.HeuristicAI;
 using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Intents.Utilities;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Flower;

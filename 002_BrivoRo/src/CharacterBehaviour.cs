@@ -4,15 +4,16 @@ using Febucci.UI;
 using TMPro;
 using Training;
 using BrivoRo.Animo;
+using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.QuestMarker;
 using BrivoRo.Animo.Rewards;
-using BrivoRo.Unity;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using SystemRandom = System.Random;
+using Constants = BrivoRo.Animo.Constants;
 
 /// <summary>
 /// Scene component for one creature; it queues a defeat, holds quest state and overrides the next

@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using MicroMlaUnity;
-using Proprietary;
 using Newtonsoft.Json;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Quests;
 using BrivoRo.Animo.Tools;
-using BrivoRo.Audio;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

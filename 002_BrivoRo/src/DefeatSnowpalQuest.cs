@@ -6,6 +6,7 @@ using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.LargeSnowball;
 using BrivoRo.Animo.Objects.SnowPal;
 using BrivoRo.Animo.Tools;
+using Constants = BrivoRo.Animo.Constants;
 
 /// <summary>
 /// Quest asset for hitting snow figures; SnowpalsToDefeat is multiplied by three hits each when

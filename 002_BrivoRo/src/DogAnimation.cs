@@ -1,5 +1,4 @@
 using System;
-using BrivoRo.Unity.Common;
 using UnityEngine;
 
 /// <summary>

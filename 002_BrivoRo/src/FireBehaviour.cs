@@ -1,6 +1,7 @@
 using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.Fire;
 using UnityEngine;
+using Constants = BrivoRo.Animo.Constants;
 
 /// <summary>
 /// Visual for fire, driving intensity and the type of the object that is burning.

@@ -6,7 +6,6 @@ using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Learning;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects.Attributes;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Crystal;
 using BrivoRo.Animo.Rewards;

@@ -3,7 +3,6 @@ using System.Linq;
 using JetBrains.Annotations;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Intents.Primitives;
 using BrivoRo.Animo.Objects.Axe;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Flower;

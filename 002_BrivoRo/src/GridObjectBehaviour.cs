@@ -6,6 +6,7 @@ using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Fire;
 using UnityEngine;
 using UnityEngine.Serialization;
+using Constants = BrivoRo.Animo.Constants;
 
 /// <summary>
 /// Base view for one simulated grid object. It syncs transform and animator from the simulation

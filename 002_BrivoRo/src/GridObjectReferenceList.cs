@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects.Scenery;
 using UnityEngine;
 
 [Serializable]

@@ -2,9 +2,9 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Marks a property as holding a grid position.
+/// Marks a field or property as holding a grid position.
 /// </summary>
-[AttributeUsage(AttributeTargets.Property)]
+[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
 public class GridPositionAttribute : PropertyAttribute
 {
     public GridPositionAttribute() : base()

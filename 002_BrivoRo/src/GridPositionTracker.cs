@@ -1,5 +1,4 @@
 using BrivoRo.Animo;
-using BrivoRo.Unity;
 using UnityEngine;
 
 public class GridPositionTracker : MonoBehaviour

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using GridView;
+using static GridView;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Tools;
@@ -84,7 +84,7 @@ public class GridRaycaster
             HoveredBubble = bubble;
             // Hover enter is skipped while the editor's Select tool is active, but the bubble is
             // still recorded as hovered.
-            if (LevelEditor.Instance?.CurrentToolType != ToolType.Select) { bubble.OnHoverEnter(); }
+            if (LevelEditor.Instance?.CurrentToolType != LevelEditorTools.Select) { bubble.OnHoverEnter(); }
         }
         else
         {

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Core.Lib.Interfaces;
-using Core.Lib.Tools;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Tools;
-using BrivoRo.Unity.Extensions;
 using UnityEngine;
 using Vec2Int = BrivoRo.Animo.Numerics.Vec2Int;
 using Vec3Int = BrivoRo.Animo.Numerics.Vec3Int;
@@ -184,7 +181,7 @@ public class GridView : MonoBehaviour
         return transform.TransformPoint(localPosition);
     }
 
-    public Vector3 CellToWorldGroundPosition(Vec2Int cellPosition, GroundCoordinateTypes coordinateType)
+    public Vector3 CellToWorldGroundPosition(Vec2Int cellPosition, GroundCoordinateTypes coordinateType = GroundCoordinateTypes.Raw)
     {
         var elevatedPosition = Grid.GetSurfacePosition(cellPosition);
         var elevatedLocalPosition = GridToLocalPosition(elevatedPosition, coordinateType);

@@ -6,7 +6,6 @@ using BrivoRo.Animo.Config;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Tools;
-using BrivoRo.Animo.Unity.Analytics;
 using UnityEngine;
 using TMPro;
 using BrivoRo.Animo.Objects;

@@ -104,7 +104,7 @@ public class ItemAsset : ScriptableObject {
 
 [System.Serializable]
 public class ItemVariant {
-    [@ReadOnly]public ItemVariantId Id;
+    [ReadOnly]public ItemVariantId Id;
     public string Name;
     public Sprite Icon;
     public GridObjectBehaviour Prefab;

@@ -1,4 +1,3 @@
-using Animo;
 using BrivoRo.Animo;
 
 public static class ItemVariantIdExtensions

@@ -1,10 +1,8 @@
 using FMODUnity;
 using BrivoRo.Animo;
-using BrivoRo.Animo.Debugging;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
-using BrivoRo.Animo.Objects.Item;
 using BrivoRo.Animo.Tools;
 using UnityEngine;
 

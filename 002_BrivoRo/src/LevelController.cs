@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Debugging;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;

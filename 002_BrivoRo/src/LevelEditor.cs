@@ -2,19 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Animo.Code.Scripts.Engine.Core;
-using Animo.UnityExtensions;
 using FMODUnity;
 using BrivoRo.Animo;
-using BrivoRo.Animo.Architecture;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Heuristics;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Unity;
-using BrivoRo.Animo.Unity.RL;
 using BrivoRo.Animo.Unity.UI;
-using BrivoRo.Animo.Unity.UI.Controls;
-using BrivoRo.Animo.Unity.UI.Controls.Actions;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
@@ -534,7 +527,7 @@ public class LevelEditor : MonoBehaviour
         var id = GetUnlockId(trackedBehaviour);
         if (id == null) return;
         
-        CommonSaveData.SetItemUnlocked(id.Value, true);
+        CommonSaveData.SetItemUnlocked(id.Value, true, true);
         // Instance may be absent, in which case the item is still unlocked without moving the
         // camera.
         Instance?.CameraController.Focus(trackedBehaviour, PrefabLibrary.Instance.UnlockZoom);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using BrivoRo.Animo;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Tools;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using BrivoRo.Animo.Debugging;
 using BrivoRo.Animo.Objects.Character;
 using UnityEngine;
 

@@ -7,7 +7,6 @@ using BrivoRo.Animo.Objects.Axe;
 using BrivoRo.Animo.Objects.BlockMaker;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Fire;
-using BrivoRo.Animo.Objects.FireExtinguisher;
 using BrivoRo.Animo.Objects.Torch;
 using BrivoRo.Animo.Tools;
 using UnityEngine.Scripting;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Text;
 using FMODUnity;
-using MicroMLA;
 using Newtonsoft.Json.Linq;
 using TMPro;
 using BrivoRo.Animo;

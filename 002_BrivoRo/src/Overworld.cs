@@ -6,7 +6,6 @@ using BrivoRo.Animo.Data.Database;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Dog;
 using BrivoRo.Animo.Objects.SnowPal;
-using BrivoRo.Animo.Simulation;
 using BrivoRo.Animo.Tools;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -1,7 +1,6 @@
 using JetBrains.Annotations;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Intents.Primitives;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Flower;
 using BrivoRo.Animo.Objects.FlowerSeed;

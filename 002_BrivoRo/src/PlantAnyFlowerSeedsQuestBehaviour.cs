@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using BrivoRo.Animo;
-using BrivoRo.Animo.GridObjects;
+using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Objects.FlowerSeed;
 using BrivoRo.Animo.Tools;

@@ -289,10 +289,10 @@ public class PrefabLibrary : ScriptableObject
         {
             case null:
                 return null;
-            case RewardTargetTypes.Object:
+            case RewardTargetTypes.ObjectType:
                 // An unknown item type gives a null asset and GetInfo then throws.
                 return GetItemAsset(target.Value.ObjectTypeTarget).GetInfo();
-            case RewardTargetTypes.Animo:
+            case RewardTargetTypes.Characters:
                 switch (target.Value.CharacterTarget)
                 {
                     // Negative character target means the autonimo, zero means any animo, positive

@@ -181,7 +181,7 @@ public abstract class QuestBehaviour : MonoBehaviour
         Analytics.QuestCompeted(QuestId);
         // NOTE: Quests are guaranteed to unlock cosmetics
         // set this before OnComplete callback in case the quest depends on it
-        CommonSaveData.SetQuestCompleted(QuestId, Characters);
+        CommonSaveData.SetQuestCompleted(QuestId, Characters, true);
         CommonSaveData.SetCosmeticUnlocked(Options.UnlockedCosmetic.CosmeticId, true);
         Characters.Clear();
         State = QuestStates.Active;
@@ -397,9 +397,4 @@ public abstract class QuestBehaviour : MonoBehaviour
 
         return true;
     }
-}
-
-public abstract class QuestBehaviour<T> : QuestBehaviour where T : QuestAsset
-{
-    public T QuestAsset => (T)base.QuestAsset;
 }

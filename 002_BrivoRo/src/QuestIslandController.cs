@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BrivoRo.Animo;
+using BrivoRo.Animo.Objects.Character;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Animo.UI;
 using TimelineEditor;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Tools;

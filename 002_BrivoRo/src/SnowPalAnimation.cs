@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.SnowPal;
-using BrivoRo.Unity.Common;
 using UnityEngine;
 using Directions = BrivoRo.Animo.Directions;
 
@@ -161,21 +160,21 @@ public class SnowPalAnimation : ActorAnimation
                 break;
 
             case BrivoRo.Animo.Objects.SmallSnowball.ThrowSmallSnowballIntent:
-                Animator.TrySetInteger(Anim_Action, (int)Actions.ThrowProjectile);
+                Animator.TrySetInteger(Anim_Action, (int)SnowPalAnimations.ThrowProjectile);
                 break;
 
             case CreateHeldObjectIntent:
-                Animator.TrySetInteger(Anim_Action, (int)Actions.CreateObject);
+                Animator.TrySetInteger(Anim_Action, (int)SnowPalAnimations.CreateObject);
                 break;
 
             // A walk with no candidate cell plays Dizzy; this case must come before the general
             // walk case.
             case BrivoRo.Animo.Intents.WalkIntent { MoveResult: BrivoRo.Animo.MoveResults.NoCandidate }:
-                Animator.TrySetInteger(Anim_Action, (int)Actions.Dizzy);
+                Animator.TrySetInteger(Anim_Action, (int)SnowPalAnimations.Dizzy);
                 break;
 
             case BrivoRo.Animo.Intents.WalkIntent walkIntent:
-                Animator.TrySetInteger(Anim_Action, (int)Actions.Move);
+                Animator.TrySetInteger(Anim_Action, (int)SnowPalAnimations.Move);
                 var moveY = walkIntent.MoveDelta.Y;
                 // The offset is negated in SetGridOffset, so the model starts one block back at
                 // its old height.
@@ -184,13 +183,13 @@ public class SnowPalAnimation : ActorAnimation
                 break;
 
             case BrivoRo.Animo.Intents.TurnIntent turnIntent:
-                Animator.TrySetInteger(Anim_Action, (int)Actions.Turn);
+                Animator.TrySetInteger(Anim_Action, (int)SnowPalAnimations.Turn);
                 Animator.TrySetInteger(Anim_RotateDirection, (int)turnIntent.Direction);
                 SetGridOffset(Vec3Int.Zero, turnIntent.Direction);
                 break;
 
             default:
-                Animator.TrySetInteger(Anim_Action, (int)Actions.Wait);
+                Animator.TrySetInteger(Anim_Action, (int)SnowPalAnimations.Wait);
                 Animator.TrySetInteger(Anim_SpecialWaits, (int)GetSpecialWait());
                 break;
         }

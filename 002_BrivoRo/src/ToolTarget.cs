@@ -1,8 +1,6 @@
 using UnityEngine;
 
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Pathfinding;
-using BrivoRo.Animo.Objects.Dynamic.Visibility;
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo;
 

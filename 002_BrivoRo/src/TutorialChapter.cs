@@ -139,7 +139,7 @@ public abstract class TutorialChapter
 
     protected void LoadLevel(TextAsset prebuiltLevel)
     {
-        var data = prebuiltLevel.text.FromJson<LevelData>();
+        var data = AnimoSerializer.FromJson<LevelData>(prebuiltLevel.text);
         var grid = data.SavedGrid;
         var found = false;
         // ToList copies the collection so characters can be removed while looping over it.

@@ -168,7 +168,7 @@ public class TutorialQuestController : QuestIslandController
 
             // Runs even when the dense chapter was skipped, so its quest is unlocked on every pass
             // after it.
-            CommonSaveData.SetManualUnlockClear(DenseChapter.Quest.QuestId);
+            CommonSaveData.SetManualUnlockClear(DenseChapter.Quest.QuestId, true);
 
             State.IsAnimoStatusEnabled = true;
             State.IsRewardPanelEnabled = true;

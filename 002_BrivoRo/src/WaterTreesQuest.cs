@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BrivoRo.Animo;
-using BrivoRo.Animo.GridObjects;
-using BrivoRo.Animo.Objects.Lake;
+using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Tree;
 using BrivoRo.Animo.Objects.TreeSprout;
 using BrivoRo.Animo.Objects.WaterGun;

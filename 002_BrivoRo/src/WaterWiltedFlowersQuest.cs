@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.GridObjects;
 using BrivoRo.Animo.Objects.WaterGun;
 using BrivoRo.Animo.Objects.WiltedFlower;
 using BrivoRo.Animo.Tools;

@@ -162,7 +162,7 @@ namespace BrivoRo.Animo.Tools
         /// Trims the tail or pads with defaultValue. For reference types, every padded slot holds
         /// the same instance.
         /// </summary>
-        public static void SetSize<T>(this List<T> list, int size, T defaultValue)
+        public static void SetSize<T>(this List<T> list, int size, T defaultValue = default)
         {
             if (size < list.Count)
             {

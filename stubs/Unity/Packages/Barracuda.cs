@@ -1,5 +1,10 @@
-// Stand-in for the Barracuda package's model loading: the converter keeps the ONNX file's bytes for a later worker; nothing is evaluated here yet.
+// Stand-in for the Barracuda package: the converter keeps the ONNX file's bytes and the worker hands them to Microsoft.ML.OnnxRuntime.
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using Microsoft.ML.OnnxRuntime;
+using Microsoft.ML.OnnxRuntime.Tensors;
 
 namespace Unity.Barracuda
 {
@@ -7,6 +12,38 @@ namespace Unity.Barracuda
     {
         /// <summary>The ONNX file as read from disk.</summary>
         internal byte[] OnnxBytes;
+    }
+
+    /// <summary>
+    /// A float tensor: its shape and its values, row-major.
+    /// </summary>
+    public class Tensor
+    {
+        public readonly int[] shape;
+        public readonly float[] data;
+
+        public Tensor(int[] shape) : this(shape, new float[shape.Aggregate(1, (a, b) => a * b)])
+        {
+        }
+
+        public Tensor(int[] shape, float[] data)
+        {
+            this.shape = shape;
+            this.data = data;
+        }
+    }
+
+    public interface IWorker : IDisposable
+    {
+        /// <summary>
+        /// Runs the model on the named inputs.
+        /// </summary>
+        void Execute(IDictionary<string, Tensor> inputs);
+
+        /// <summary>
+        /// The named output of the last Execute.
+        /// </summary>
+        Tensor PeekOutput(string name);
     }
 
     public static class WorkerFactory
@@ -17,6 +54,46 @@ namespace Unity.Barracuda
             CPU,
             GPU,
         }
+
+        /// <summary>
+        /// Every device runs on the CPU here.
+        /// </summary>
+        public static IWorker CreateWorker(Model model, Device device, bool verbose = false)
+        {
+            return new OnnxRuntimeWorker(model, verbose);
+        }
+    }
+
+    /// <summary>
+    /// Runs the model with an ONNX Runtime inference session.
+    /// </summary>
+    internal class OnnxRuntimeWorker : IWorker
+    {
+        private readonly InferenceSession _session;
+        private readonly Dictionary<string, Tensor> _outputs = new Dictionary<string, Tensor>();
+
+        public OnnxRuntimeWorker(Model model, bool verbose)
+        {
+            _session = new InferenceSession(model.OnnxBytes);
+            if (verbose)
+                UnityEngine.Debug.Log($"Worker inputs: {string.Join(", ", _session.InputMetadata.Keys)}; outputs: {string.Join(", ", _session.OutputMetadata.Keys)}");
+        }
+
+        public void Execute(IDictionary<string, Tensor> inputs)
+        {
+            var values = inputs.Select(it => NamedOnnxValue.CreateFromTensor(it.Key, new DenseTensor<float>(it.Value.data, it.Value.shape))).ToList();
+            _outputs.Clear();
+            using var results = _session.Run(values);
+            foreach (var result in results)
+            {
+                var tensor = result.AsTensor<float>();
+                _outputs[result.Name] = new Tensor(tensor.Dimensions.ToArray(), tensor.ToArray());
+            }
+        }
+
+        public Tensor PeekOutput(string name) => _outputs[name];
+
+        public void Dispose() => _session.Dispose();
     }
 }
 

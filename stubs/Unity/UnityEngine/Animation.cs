@@ -6,6 +6,15 @@ namespace UnityEngine
 {
     public class RuntimeAnimatorController : Object
     {
+        /// <summary>The parameters the controller declares; none unless set.</summary>
+        public AnimatorControllerParameter[] parameters { get; set; } = Array.Empty<AnimatorControllerParameter>();
+    }
+
+    public class AnimatorControllerParameter
+    {
+        public string name { get; set; }
+
+        public int nameHash => Animator.StringToHash(name);
     }
 
     public struct AnimatorStateInfo
@@ -18,10 +27,14 @@ namespace UnityEngine
     /// <summary>Keeps parameter values and the last played state; no state machine runs.</summary>
     public class Animator : Behaviour
     {
-        Dictionary<int, object> parameters = new Dictionary<int, object>();
+        Dictionary<int, object> values = new Dictionary<int, object>();
         AnimatorStateInfo currentState;
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
+        /// <summary>The parameters of the controller; empty without one.</summary>
+        public AnimatorControllerParameter[] parameters =>
+            runtimeAnimatorController != null ? runtimeAnimatorController.parameters : Array.Empty<AnimatorControllerParameter>();
 
         public Vector3 deltaPosition => Vector3.zero;
 
@@ -39,11 +52,23 @@ namespace UnityEngine
             }
         }
 
-        internal override void AfterClone() => parameters = new Dictionary<int, object>(parameters);
+        internal override void AfterClone() => values = new Dictionary<int, object>(values);
 
-        public void SetBool(int id, bool value) => parameters[id] = value;
+        public void SetBool(int id, bool value) => values[id] = value;
 
-        public void SetFloat(int id, float value) => parameters[id] = value;
+        public void SetFloat(int id, float value) => values[id] = value;
+
+        /// <summary>Moves the kept value toward <paramref name="value"/> by deltaTime / dampTime of the gap.</summary>
+        public void SetFloat(int id, float value, float dampTime, float deltaTime) =>
+            values[id] = dampTime > 0f && values.TryGetValue(id, out var current) && current is float from
+                ? Mathf.Lerp(from, value, deltaTime / dampTime)
+                : value;
+
+        public void SetInteger(int id, int value) => values[id] = value;
+
+        public void SetTrigger(int id) => values[id] = true;
+
+        public void ResetTrigger(int id) => values[id] = false;
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => currentState;
 
@@ -52,7 +77,7 @@ namespace UnityEngine
 
         public void Rebind()
         {
-            parameters.Clear();
+            values.Clear();
             currentState = default;
         }
     }

@@ -36,5 +36,11 @@ namespace UnityEngine
 
         /// <summary>No projection here either: the point <c>position.z</c> ahead of the camera.</summary>
         public Vector3 ScreenToWorldPoint(Vector3 position) => transform.position + transform.forward * position.z;
+
+        /// <summary>The first active camera; there are no tags here to pick the MainCamera one.</summary>
+        public static Camera main => FindObjectOfType<Camera>();
+
+        /// <summary>No projection: the point in the camera's local space, so a point straight ahead maps back as ScreenToWorldPoint made it.</summary>
+        public Vector3 WorldToScreenPoint(Vector3 position) => transform.InverseTransformPoint(position);
     }
 }

@@ -10,7 +10,6 @@ using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Paint;
 using BrivoRo.Animo.Objects.QuestMarker;
 using BrivoRo.Animo.Tools;
-using BrivoRo.Animo.Utilities;
 using UnityEngine;
 
 namespace Quest.Quests

@@ -11,7 +11,6 @@ using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.PaintBrush;
 using BrivoRo.Animo.Objects.QuestMarker;
 using BrivoRo.Animo.Objects.WaterGun;
-using BrivoRo.Animo.Utilities;
 
 namespace Quest.Quests
 {

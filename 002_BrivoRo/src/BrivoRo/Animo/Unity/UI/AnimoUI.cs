@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Objects.Character;
+using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Rewards.Categories;
 using BrivoRo.Animo.Tools;
 using UnityEngine;

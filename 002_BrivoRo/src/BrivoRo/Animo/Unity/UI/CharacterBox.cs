@@ -1,5 +1,4 @@
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Unity.Utility;
 using UnityEngine;
 using UnityEngine.Serialization;
 

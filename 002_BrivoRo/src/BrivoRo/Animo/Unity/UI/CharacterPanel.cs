@@ -1,7 +1,6 @@
 using System;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Data;
-using BrivoRo.Animo.Unity.Utility;
 using Animator = UnityEngine.Animator;
 
 namespace BrivoRo.Animo.Unity.UI

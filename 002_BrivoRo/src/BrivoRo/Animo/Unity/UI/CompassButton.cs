@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Learning.Sensors;
-using BrivoRo.Animo.Unity.Utility;
 using UnityEngine;
 
 namespace BrivoRo.Animo.Unity.UI

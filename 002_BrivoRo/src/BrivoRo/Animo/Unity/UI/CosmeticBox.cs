@@ -1,5 +1,4 @@
 using System;
-using BrivoRo.Animo.Unity.Utility;
 using UnityEngine;
 
 namespace BrivoRo.Animo.Unity.UI

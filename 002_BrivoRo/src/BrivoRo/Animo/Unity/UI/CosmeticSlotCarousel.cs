@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Unity.Utility;
 using UnityEngine;
 
 namespace BrivoRo.Animo.Unity.UI

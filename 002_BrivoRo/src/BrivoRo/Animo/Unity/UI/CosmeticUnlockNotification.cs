@@ -1,5 +1,3 @@
-using Animo.Core;
-using BrivoRo.Unity.Scripts.Characters;
 using UnityEngine;
 using UnityEngine.UI;
 

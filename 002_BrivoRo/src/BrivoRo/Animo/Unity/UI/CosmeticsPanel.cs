@@ -1,7 +1,5 @@
-using Animo.Core;
 using Febucci.UI.Core;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Unity.Scripts.Characters;
 using UnityEngine;
 
 namespace BrivoRo.Animo.Unity.UI

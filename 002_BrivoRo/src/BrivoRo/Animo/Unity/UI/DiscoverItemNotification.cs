@@ -1,6 +1,4 @@
-using Animo.Core;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Unity.Scripts.Items;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,3 @@
-using Animo.Core;
-using BrivoRo.Animo.Scripts;
 
 namespace BrivoRo.Animo.Unity.UI
 {

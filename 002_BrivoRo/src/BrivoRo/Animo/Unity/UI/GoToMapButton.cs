@@ -1,6 +1,3 @@
-using Animo.Core;
-using BrivoRo.Animo.Scripts;
-using BrivoRo.Unity.Scripts.UI;
 
 namespace BrivoRo.Animo.Unity.UI
 {

@@ -1,4 +1,3 @@
-using Animo.Core;
 using UnityEngine;
 
 namespace BrivoRo.Animo.Unity.UI

@@ -1,4 +1,3 @@
-using Animo.Core;
 using BrivoRo.Animo.Constants;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Animo.Core;
 using UnityEngine;
 
 namespace BrivoRo.Animo.Unity.UI

@@ -1,5 +1,4 @@
 using System;
-using Animo.Core;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

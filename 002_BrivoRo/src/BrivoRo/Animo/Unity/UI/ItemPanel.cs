@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Animo.Core;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Tools;
 using UnityEngine;

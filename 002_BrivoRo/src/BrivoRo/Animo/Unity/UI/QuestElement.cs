@@ -1,5 +1,4 @@
 using TMPro;
-using BrivoRo.Animo.Server;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

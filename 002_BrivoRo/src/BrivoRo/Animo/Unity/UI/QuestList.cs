@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BrivoRo.Animo.Server;
 using BrivoRo.Animo.Tools;
 
 namespace BrivoRo.Animo.Unity.UI

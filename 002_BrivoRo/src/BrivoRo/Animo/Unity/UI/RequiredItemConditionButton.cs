@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Server;
-using BrivoRo.Animo.Unity.UI.Tab_Settings;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using BrivoRo.Animo.Rewards;
-using BrivoRo.Animo.Server;
 using UnityEngine;
 using UnityEngine.UI;
 

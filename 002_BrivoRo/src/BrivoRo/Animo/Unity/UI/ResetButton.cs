@@ -1,4 +1,3 @@
-using BrivoRo.Animo.Server;
 using UnityEngine;
 
 namespace BrivoRo.Animo.Unity.UI {

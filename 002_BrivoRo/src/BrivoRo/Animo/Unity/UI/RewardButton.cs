@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using BrivoRo.Animo.Rewards;
-using BrivoRo.Animo.Server;
-using BrivoRo.Animo.Unity.UI.Tab_Rewards;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,6 @@ using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Learning.Sensors;
 using BrivoRo.Animo.Objects.Character;
-using BrivoRo.Animo.Utilities;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

@@ -1,0 +1,7 @@
+/// <summary>
+/// The tabs of the info panel.
+/// </summary>
+public enum InfoPanelTabs
+{
+    Quest
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Outcome of the last quest attempt; QuestResultAnimations repeats these values.
+/// </summary>
+public enum QuestResults
+{
+    InProgress,
+    Complete,
+    Failed,
+    Reset
+}

@@ -1,0 +1,20 @@
+#!/usr/bin/env bash
+# Stand-in for the outside trainer's train script: no learning; ModelWriter writes checkpoints with seeded random linear models.
+# Usage: train.sh <initializer.json> <game pid>. Until it is killed or the game's process is gone it writes, every
+# $BRIVORO_TRAINER_CHECKPOINT_SECONDS (default 10) seconds, one checkpoint per agent into the initializer's folder.
+# ModelWriter is built on first use into $BRIVORO_TRAINER_HOME, by default ${XDG_DATA_HOME:-$HOME/.local/share}/BrivoRoTrainer.
+set -euo pipefail
+HERE="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
+TRAINER_HOME="${BRIVORO_TRAINER_HOME:-${XDG_DATA_HOME:-$HOME/.local/share}/BrivoRoTrainer}"
+WRITER_DIR="$TRAINER_HOME/ModelWriter"
+
+mkdir -p "$WRITER_DIR"
+# Sessions on several clouds may start at once: one builds, the others wait for it.
+(
+    flock 9
+    if [ ! -f "$WRITER_DIR/ModelWriter.dll" ] || [ "$HERE/ModelWriter/Program.cs" -nt "$WRITER_DIR/ModelWriter.dll" ]; then
+        dotnet build "$HERE/ModelWriter/ModelWriter.csproj" -c Release -o "$WRITER_DIR" --nologo -v q >&2
+    fi
+) 9>"$WRITER_DIR/.build-lock"
+
+exec dotnet "$WRITER_DIR/ModelWriter.dll" "$1" "$2" "${BRIVORO_TRAINER_CHECKPOINT_SECONDS:-10}"
