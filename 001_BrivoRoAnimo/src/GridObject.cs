@@ -721,7 +721,7 @@ namespace BrivoRo.Animo
         /// <param name="selector">Selector to tell us whether we found it or not, could be null</param>
         /// <param name="includeCancelled">Whether we wish to include cancelled intents in our search</param>
         /// <returns>Whether the intent was found</returns>
-        public T FindIssuedIntent<T>(bool includeCancelled, Func<T, bool> selector = null) where T : Intent
+        public T FindIssuedIntent<T>(bool includeCancelled = false, Func<T, bool> selector = null) where T : Intent
         {
             // Returns the first match in firing order, or null if there is none.
             foreach (var intent in IntentsFiredThisTurn)
@@ -755,7 +755,7 @@ namespace BrivoRo.Animo
         /// <param name="selector">Selector to tell us whether we found it or not, could be null</param>
         /// <param name="includeCancelled">Whether we wish to include cancelled intents in our search</param>
         /// <returns>Whether the intent was found</returns>
-        public T FindCausedIntent<T>(VoxelGrid grid, bool includeCancelled, Func<T, bool> selector = null) where T : Intent
+        public T FindCausedIntent<T>(VoxelGrid grid, bool includeCancelled = false, Func<T, bool> selector = null) where T : Intent
         {
             // Scans every intent in the simulation runner, so the cost grows with the total number
             // of intents.

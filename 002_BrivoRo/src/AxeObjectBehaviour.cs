@@ -69,7 +69,7 @@ public class AxeObjectBehaviour : HoldableObjectBehaviour
     {
         base.Update();
         // The miss animation holds while an unsuccessful slash intent exists.
-        var missIntent = ((AxeObject)GridObject).FindIssuedIntent<SlashIntent>(filter: it => !it.DidSucceed);
+        var missIntent = ((AxeObject)GridObject).FindIssuedIntent<SlashIntent>(selector: it => !it.DidSucceed);
         Animator.TrySetBool(Anim_DidUseMiss, missIntent != null);
     }
 }

@@ -27,7 +27,7 @@ public class CaveQuestIslandController : QuestIslandController
         _progressQuestBehaviour = GetQuestBehaviour(ProgressQuest.QuestId) as LightTorchesQuestBehaviour;
 
         if(CharacterToUnlock.IsUnlocked)
-            Level.Controller.TryRemoveObjectFromGridAndLevel(ProgressQuest.SelectedAutonimo.InstanceId);
+            Level.Controller.TryRemoveObjectFromGridAndLevel(ProgressQuest.SelectedAutonimo.InstanceId, true, false);
     }
 
     void Update()
@@ -46,7 +46,7 @@ public class CaveQuestIslandController : QuestIslandController
                     {
                         var fire = Grid.GetObjectAt<FireObject>(torch.Cell);
                         if (fire == null)
-                            Level.Controller.TryAddItemToGridAndLevel(new (TypeIds.Torch), torch.Transform);
+                            Level.Controller.TryAddItemToGridAndLevel(new ItemVariantId(TypeIds.Torch, 0), torch.Transform, false);
                     }
                 }
                 Animator.TrySetFloat(Anim_questProgress, 1f);

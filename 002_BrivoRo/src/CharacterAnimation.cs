@@ -152,7 +152,7 @@ public class CharacterAnimation : ActorAnimation
 
         // A received hit from a listed source type takes priority over whatever intent the
         // character issued this turn.
-        var lastReceivedHit = character.FindIssuedIntent<OnTargetedIntent>(latest: false);
+        var lastReceivedHit = character.FindIssuedIntent<OnTargetedIntent>(false);
         var intent = character.MainIntent;
         // Only source type ids listed in ReceivableTypeIds get a hurt animation; other hits fall
         // through to the normal intent handling.
@@ -208,8 +208,8 @@ public class CharacterAnimation : ActorAnimation
                 case GrabIntent grab:
                     switch (grab.Result)
                     {
-                        case GrabIntent.Results.Success:
-                        case GrabIntent.Results.SuccessNothingToGrab:
+                        case GrabIntent.Results.Grab or GrabIntent.Results.Swap:
+                        case GrabIntent.Results.Drop:
                             Animator.TrySetInteger(CharacterAction, (int)CharacterActions.Grab);
                             break;
                         default:

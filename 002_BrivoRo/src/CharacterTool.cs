@@ -20,7 +20,7 @@ public class CharacterTool : LevelEditorTool
             return false;
         }
 
-        if (gesture != GridPointerInteraction.Gestures.Selected)
+        if (gesture != GridPointerInteraction.Gestures.Click)
         {
             return false;
         }
@@ -38,7 +38,7 @@ public class CharacterTool : LevelEditorTool
             LevelManager.RemoveAgentFromIsland(CharacterIdToPlace.Value);
         }
 
-        CharacterBehaviour newCharacter = Level.Controller.TryAddCharacterToGridAndLevel(CharacterIdToPlace.Value, cell.ToSurfaceTransform(Grid));
+        CharacterBehaviour newCharacter = Level.Controller.TryAddCharacterToGridAndLevel(CharacterIdToPlace.Value, cell.ToSurfaceTransform(Grid), true);
         if (newCharacter == null)
         {
             return false;

@@ -129,7 +129,7 @@ public class CollectCrystalsAvoidFlowersQuestBehaviour : QuestBehaviour<CollectC
 				continue;
 
 			collectCrystalIntents.Clear();
-			actor.FindCausedIntents(actor.Grid, collectCrystalIntents);
+			actor.FindCausedIntents(actor.Grid, false, collectCrystalIntents);
 
 			//Find crystals matching our list
 			foreach (var collectCrystalIntent in collectCrystalIntents)

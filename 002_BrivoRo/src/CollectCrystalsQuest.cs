@@ -99,7 +99,7 @@ public class CrystalQuestBehaviour : QuestBehaviour<CollectCrystalsQuest>
 				continue;
 
 			collectCrystalIntents.Clear();
-			actor.FindCausedIntents(actor.Grid, collectCrystalIntents);
+			actor.FindCausedIntents(actor.Grid, false, collectCrystalIntents);
 
 			//Find crystals matching our list
 			foreach (var collectCrystalIntent in collectCrystalIntents)

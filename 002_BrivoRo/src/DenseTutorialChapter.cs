@@ -240,7 +240,7 @@ public class DenseTutorialChapter : TutorialChapter
 
         while (true)
         {
-            var isSettingCorrect = IsCollectRewardSetCorrectly(data);
+            var isSettingCorrect = IsCollectRewardSetCorrectly(data, 0, 1f, 100f);
             Tutorial.State.AreTrainingSettingsEnabled = isSettingCorrect;
             AnimoUI.Instance.TrainingSettingsBar.PlayPauseButton.SetHighlight(isSettingCorrect);
             if (isSettingCorrect)

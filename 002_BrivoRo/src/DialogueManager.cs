@@ -282,7 +282,7 @@ public class DialogueManager : MonoBehaviour
                 }
 
                 GridTransform gridTransform = cell.ToSurfaceTransform(grid);
-                level.Controller.TryAddItemToGridAndLevel(item, gridTransform);
+                level.Controller.TryAddItemToGridAndLevel(item, gridTransform, false);
                 return;
         }
     }
@@ -426,7 +426,7 @@ public class DialogueManager : MonoBehaviour
 
         // Falls back to the library's intro character when the list is empty.
         int chosenImpostor = impostors.Pick() ?? PrefabLibrary.Instance.IntroCharacter.Id;
-        level.Controller.TryAddCharacterToGridAndLevel(chosenImpostor, new GridTransform(spawnPosition));
+        level.Controller.TryAddCharacterToGridAndLevel(chosenImpostor, new GridTransform(spawnPosition), false);
     }
 
     /// <summary>

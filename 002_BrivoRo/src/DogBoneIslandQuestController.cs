@@ -20,7 +20,7 @@ public class DogBoneIslandQuestController : QuestIslandController
         // again.
         if (CommonSaveData.IsCharacterUnlocked(TrashCharacter.Id))
         {
-            controller.Level.Controller.TryRemoveObjectFromGridAndLevel(TrashCan.InstanceId, immediate: true);
+            controller.Level.Controller.TryRemoveObjectFromGridAndLevel(TrashCan.InstanceId, true, false);
         }
     }
 
@@ -58,8 +58,8 @@ public class DogBoneIslandQuestController : QuestIslandController
             return;
         }
 
-        dog.ForceMove(target.Cell);
-        DogObjectBehaviour dogLevelObjectBehaviour = level.Controller.GetObjectBehaviour(dog, verbose: false) as DogObjectBehaviour;
+        dog.ForceMove(target.Cell, false);
+        DogObjectBehaviour dogLevelObjectBehaviour = level.Controller.GetObjectBehaviour(dog) as DogObjectBehaviour;
         if (dogLevelObjectBehaviour != null)
         {
             dogLevelObjectBehaviour.ForceNextBark = true;
@@ -78,9 +78,9 @@ public class DogBoneIslandQuestController : QuestIslandController
             // A squared distance of 1 means the dog is orthogonally adjacent to the can.
             if (dog.Cell.DistanceSqrTo(trashCan.Cell) == 1)
             {
-                level.Controller.RemoveObjectFromGridAndLevel(trashCan);
+                level.Controller.RemoveObjectFromGridAndLevel(trashCan, true, false);
 
-                CharacterBehaviour addCharacterToGridAndLevel = level.Controller.TryAddCharacterToGridAndLevel(TrashCharacter.Id, trashCan.Transform);
+                CharacterBehaviour addCharacterToGridAndLevel = level.Controller.TryAddCharacterToGridAndLevel(TrashCharacter.Id, trashCan.Transform, false);
                 if (addCharacterToGridAndLevel == null)
                 {
                     return;

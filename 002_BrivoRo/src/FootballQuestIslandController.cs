@@ -82,7 +82,7 @@ public class FootballQuestIslandController : QuestIslandController
                 {
                     if (_actualBall != null && !_actualBall.WasDestroyedOrTransformed)
                     {
-                        Level.Controller.RemoveObjectFromGridAndLevel(_actualBall, true);
+                        Level.Controller.RemoveObjectFromGridAndLevel(_actualBall, true, false);
                     }
                     _actualBall = _footBallQuestBehaviour.ActualBall;
                 }
@@ -130,7 +130,7 @@ public class FootballQuestIslandController : QuestIslandController
     {
         if (_actualBall != null && !_actualBall.WasDestroyedOrTransformed)
         {
-            Level.Controller.RemoveObjectFromGridAndLevel(_actualBall, true);
+            Level.Controller.RemoveObjectFromGridAndLevel(_actualBall, true, false);
         }
 
         var originalBall = SelectedBall.GetObject(IslandController.IslandAsset.OriginalGrid);

@@ -32,7 +32,7 @@ public class FreeAutonimoInTheForestQuestBehaviour : QuestBehaviour<FreeAutonimo
         // when the character is missing.
         return ActualAutonimo == null
             ? 0
-            : Grid.GetAccessibleCell(ActualAutonimo.Cell, _escapeCellCondition, QuestAsset.RequiredEscapeDistance, CharacterObject.CanWalkThrough).HasValue
+            : BreadthSearch.GetAccessibleCell(Grid, ActualAutonimo.Cell, _escapeCellCondition, QuestAsset.RequiredEscapeDistance, CharacterObject.CanWalkThrough).HasValue
                 ? 1
                 : 0;
     }

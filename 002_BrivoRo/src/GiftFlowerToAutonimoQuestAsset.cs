@@ -198,7 +198,7 @@ public class GiftFlowerToAutonimoQuestBehaviour : QuestBehaviour<GiftFlowerToAut
             
             var grid = characterObj.Grid;
             var giftIntent = characterObj.FindCausedIntent<GiftIntent>(grid);
-            if (giftIntent is {DidSucceed: true, Result: GiftIntent.Results.ReceiverHadTarget or GiftIntent.Results.ReceiverTookGift} &&
+            if (giftIntent is {DidSucceed: true, Result: GiftIntent.Results.Exchange or GiftIntent.Results.Give} &&
                 giftIntent.Source is { TypeId: TypeIds.Flower} && 
                 ReferenceEquals(giftIntent.Receiver, ActualAutonimo))
             {

@@ -191,7 +191,7 @@ public abstract class GridObjectBehaviour : MonoBehaviour
         // A succeeded intent counts as finished use, so only pending or failed intents start the
         // use animation.
         var usedIntent = GridObject.UsedIntent;
-        if (usedIntent is not null && usedIntent.IntentState == BrivoRo.Animo.Intents.Intent.States.Succeeded)
+        if (usedIntent is not null && usedIntent.IntentState == BrivoRo.Animo.Intents.Intent.States.Executed)
         {
             usedIntent = null;
         }
@@ -387,7 +387,7 @@ public abstract class GridObjectBehaviour : MonoBehaviour
         }
 
         var usedIntent = GridObject.UsedIntent;
-        if (usedIntent is not null && usedIntent.IntentState == BrivoRo.Animo.Intents.Intent.States.Succeeded)
+        if (usedIntent is not null && usedIntent.IntentState == BrivoRo.Animo.Intents.Intent.States.Executed)
         {
             usedIntent = null;
         }

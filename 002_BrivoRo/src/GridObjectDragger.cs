@@ -68,7 +68,7 @@ public class GridObjectDragger : MonoBehaviour
         try
         {
             behaviour.OnPickedUp(DragAnchor);
-            level.Controller.RemoveObjectFromGridAndLevel(behaviour);
+            level.Controller.RemoveObjectFromGridAndLevel(behaviour, false, true);
         }
         catch (Exception e)
         {
@@ -138,7 +138,7 @@ public class GridObjectDragger : MonoBehaviour
         try
         {
             var endTransform = new GridTransform(_dragPosition.ToSurface(LevelEditor.Level.Grid), _dragDirection);
-            success = level.Controller.TryAddObjectToGridAndLevel(DraggedObjectBehaviour, endTransform).Item1;
+            success = level.Controller.TryAddObjectToGridAndLevel(DraggedObjectBehaviour, endTransform, true).Item1;
 
             // On failure the object is put back at the transform it still holds from before
             // pickup.
@@ -146,7 +146,7 @@ public class GridObjectDragger : MonoBehaviour
             {
                 if (!level.Controller.TryAddObjectToGridAndLevel(
                         DraggedObjectBehaviour,
-                        DraggedObjectBehaviour.GridObject.Transform
+                        DraggedObjectBehaviour.GridObject.Transform, true
                     ).Item1)
                 {
                     Debug.LogError("Could not revert drag. This is bad. :(");

@@ -30,7 +30,7 @@ public class HarvestHillQuestController : QuestIslandController
         // and neither quest gets it placed.
         if (CharacterToUnlock.IsUnlocked)
         {
-            Level.Controller.RemoveObjectFromGridAndLevel(_actualAutonimo, true);
+            Level.Controller.RemoveObjectFromGridAndLevel(_actualAutonimo, true, false);
             return;
         }
         
@@ -93,7 +93,7 @@ public class HarvestHillQuestController : QuestIslandController
             _chopAutonimoQuestBehaviour.State != QuestStates.InProgress)
         {
             if (_chopAutonimoQuestBehaviour.ActualAutonimo is { WasDestroyedOrTransformed: false })
-                Level.Controller.RemoveObjectFromGridAndLevel(_actualAutonimo, true);
+                Level.Controller.RemoveObjectFromGridAndLevel(_actualAutonimo, true, false);
         }
     }
 

@@ -24,7 +24,7 @@ public class ImogenPortrait : AnimoUIElement
     /// </summary>
     public HintDialogueStates GetHintState()
     {
-        if (AnimoUI.CurrentPanel == UIPanel.None)
+        if (AnimoUI.CurrentPanel == Panels.None)
             return HintDialogueStates.Off;
         if (DialogueManager.Instance.CurrentDialogue)
             return HintDialogueStates.Off;

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using BrivoRo.Animo;
 using BrivoRo.Animo.Numerics;
 using UnityEngine;
 using UnityEngine.Playables;

@@ -132,9 +132,9 @@ public class IslandController : MonoBehaviour {
 
         // Shuffled so characters land in different spots each visit; each pool is then consumed
         // from index 0.
-        validSpots.List.Shuffle();
-        validOccupiedSpots.List.Shuffle();
-        underwaterSpots.List.Shuffle();
+        validSpots.Shuffle();
+        validOccupiedSpots.Shuffle();
+        underwaterSpots.Shuffle();
 
         foreach (var character in PrefabLibrary.Instance.Characters) {
 
@@ -173,7 +173,7 @@ public class IslandController : MonoBehaviour {
                     return true;
                 }
 
-                Level.Controller.TryAddCharacterToGridAndLevel(character.Id, spot.ToSurfaceTransform(level.Grid));
+                Level.Controller.TryAddCharacterToGridAndLevel(character.Id, spot.ToSurfaceTransform(level.Grid), false);
             }
 
         return false;
@@ -197,7 +197,7 @@ public class IslandController : MonoBehaviour {
     /// </summary>
     public void OnExiting() {
         foreach(var quest in QuestBehaviours)
-        quest.FailQuest(saveFailed: true);
+        quest.FailQuest(true);
         
         gameObject.SetActive(false);
     }
@@ -217,7 +217,7 @@ public class IslandController : MonoBehaviour {
                 }
             } else if (!CommonSaveData.HasVisitedIsland(IslandAsset.SaveId)) {
                 if (IslandAsset.IntroDialogue) {
-                    DialogueManager.Instance.TriggerDialogue(IslandAsset.IntroDialogue, unlocking: true);
+                    DialogueManager.Instance.TriggerDialogue(IslandAsset.IntroDialogue);
                 }
             }
         }
@@ -343,7 +343,7 @@ public class IslandController : MonoBehaviour {
             var dialogues = PrefabLibrary.Instance.DiscoveryDialogues;
             var dialogue = dialogues.PickRandom();
 
-            DialogueManager.Instance.TriggerDialogue(dialogue, unlocking: true);
+            DialogueManager.Instance.TriggerDialogue(dialogue);
 
             DiscoveryTimer = 0;
         }
@@ -358,9 +358,9 @@ public class IslandController : MonoBehaviour {
 
         using var _ = PooledList<GridObjectBehaviour>.Acquire(out var preferred);
         IslandAsset.PreferredKeyItems.GetBehaviours(Level, preferred);
-        preferred.List.Shuffle();
+        preferred.Shuffle();
         
-        foreach (var item in preferred.List) {
+        foreach (var item in preferred) {
             if(item == null) continue;
             if(!item.GridObject.IsOnGrid) continue;
 

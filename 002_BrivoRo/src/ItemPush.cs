@@ -29,7 +29,7 @@ public class ItemPush : MonoBehaviour
     {
         PushIntent pushIntent = Item.FindIssuedIntent<PushIntent>();
         // Does nothing until a push has a decided result.
-        if (this.Level == null || pushIntent == null || pushIntent.Result == PushIntent.Results.Undecided)
+        if (this.Level == null || pushIntent == null || pushIntent.IntentState != Intent.States.Executed)
         {
             return;
         }

@@ -106,7 +106,7 @@ public class ItemTool : LevelEditorTool
 
         var itemVariantId = ItemToPlace.Value;
         // The add result is discarded, so the click counts as handled even when nothing was added.
-        _ = Level.Controller.TryAddItemToGridAndLevel(itemVariantId, cell.ToSurfaceTransform(Grid)) != null;
+        _ = Level.Controller.TryAddItemToGridAndLevel(itemVariantId, cell.ToSurfaceTransform(Grid), true) != null;
 
         return true;
     }

@@ -31,7 +31,7 @@ public class LargeSnowballObjectBehaviour : GridObjectBehaviour
     public override void AfterStep()
     {
         var pushIntenet = Snowball.FindIssuedIntent<PushIntent>();
-        bool wasAbleToBePushed = pushIntenet?.Result == PushIntent.Results.Succeeded;
+        bool wasAbleToBePushed = pushIntenet?.Result == PushIntent.Results.Push;
         // Any step without a successful push, including no push at all, triggers the fail
         // animation.
         if (!wasAbleToBePushed)

@@ -84,7 +84,7 @@ public class LavaQuestBehaviour : QuestBehaviour<LavaQuest>
             {
                 using ( PooledList<CollectCrystalIntent>.Acquire(out var collectCrystalIntents) )
                 {
-                    characterObj.FindCausedIntents(grid, results:collectCrystalIntents);
+                    characterObj.FindCausedIntents(grid, false, collectCrystalIntents);
                     foreach (var intent in collectCrystalIntents)
                     {
                         // Removing the crystal once it is collected means each crystal counts only

@@ -64,7 +64,7 @@ public class LavaQuestIslandController : QuestIslandController {
             HasStartedEnd = true;
             Animator.TrySetTrigger(Anim_OnQuestComplete);
             
-            DialogueManager.Instance.TriggerDialogue(SuccessDialogue1, unlocking: true);
+            DialogueManager.Instance.TriggerDialogue(SuccessDialogue1);
             while (DialogueManager.Instance.CurrentDialogue != null) {
                 await new UnityYieldAwaitable(this);
             }
@@ -85,7 +85,7 @@ public class LavaQuestIslandController : QuestIslandController {
             }
             
             Animator.TrySetInteger(Anim_LavaState, 1);
-            DialogueManager.Instance.TriggerDialogue(SuccessDialogue2, unlocking: true);
+            DialogueManager.Instance.TriggerDialogue(SuccessDialogue2);
             while (DialogueManager.Instance.CurrentDialogue != null || AnimoUI.Instance.IsPanelOpen || lm.IsUnlockingAnimo) {
                 await new UnityYieldAwaitable(this);
             }

@@ -13,7 +13,7 @@ using UnityEngine;
 public class Level : MonoBehaviour
 {
     public VoxelGrid Grid { get; private set; } =
-        VoxelGrid.CreateFlat((5, 5), defaultFloorHeight: 2, defaultFloorType: 0);
+        VoxelGrid.CreateFlat((5, 5), floorLine: 2);
 
     [Header("Level Components")] public GridView View;
     public LevelController Controller;

@@ -298,7 +298,7 @@ public class LevelEditor : MonoBehaviour
     public bool OnInteraction(GridPointerInteraction.Gestures gesture, ref GridRaycaster.Result lastHit, GridPointerInteraction.MouseButtons mouseButton)
     {
         // Select gestures that land on UI are not handled here.
-        if (lastHit.DidHitUI && gesture == GridPointerInteraction.Gestures.OnSelect) return false;
+        if (lastHit.DidHitUI && gesture == GridPointerInteraction.Gestures.Click) return false;
 
         HighlightedLevel = lastHit.HitLevel;
         // In the multi-cloud view, selecting a cloud opens it and consumes the gesture before any
@@ -306,7 +306,7 @@ public class LevelEditor : MonoBehaviour
         if (LevelManager.Mode == LevelManagerModes.MultiCloud && lastHit.HitLevel)
         {
             var cloudIndex = LevelManager.TrainingCloud.GetCloudIndex(lastHit.HitLevel);
-            if (cloudIndex.HasValue && gesture == GridPointerInteraction.Gestures.OnSelect)
+            if (cloudIndex.HasValue && gesture == GridPointerInteraction.Gestures.Click)
             {
                 LevelManager.OpenCloud(cloudIndex);
                 Analytics.CloudOpened(cloudIndex.Value);
@@ -502,7 +502,7 @@ public class LevelEditor : MonoBehaviour
             GridSelection.SelectNull();
             CameraController.Focus(null);
         }
-        Level.Controller.RemoveObjectFromGridAndLevel(target);
+        Level.Controller.RemoveObjectFromGridAndLevel(target, true, true);
         
         return true;
     }

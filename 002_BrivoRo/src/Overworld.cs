@@ -97,7 +97,7 @@ public class Overworld : LevelObserver {
                 throw new Exception("No Island Loaded");
             }
 
-            Level.Open();
+            Level.Open(true);
             IslandController.OnEnter(Level, CurrentIslandAsset);
 
             IsOpen = true;
@@ -123,7 +123,7 @@ public class Overworld : LevelObserver {
 
         SaveLevel();
 
-        Level.Close();
+        Level.Close(true);
     }
 
     private void SaveLevel() {
@@ -148,7 +148,7 @@ public class Overworld : LevelObserver {
             foreach (var test in CurrentIslandAsset.AnimationTest.AnimoTests) {
                 var commands = test.Commands;
                 // A test whose commands run out makes its character idle for the rest of the run.
-                var verb = commands.Count <= stepNum ? CharacterObject.Actions.Idle : commands[stepNum];
+                var verb = commands.Count <= stepNum ? CharacterObject.Actions.Wait : commands[stepNum];
 
                 var characterBehaviour = level.Controller.GetCharacterBehaviour(test.Id);
                 if (characterBehaviour == null) {

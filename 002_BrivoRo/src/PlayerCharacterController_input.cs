@@ -26,7 +26,7 @@ public partial class PlayerCharacterController
         if (Character == null) return;
         if (context.phase != InputActionPhase.Performed) return;
 
-        _action = CharacterObject.Actions.Swap;
+        _action = CharacterObject.Actions.Grab;
     }
 
     public void OnMove(InputAction.CallbackContext context)
@@ -45,10 +45,10 @@ public partial class PlayerCharacterController
         switch (transformedIntention.X)
         {
             case -1:
-                _action = CharacterObject.Actions.Left;
+                _action = CharacterObject.Actions.TurnLeft;
                 break;
             case 1:
-                _action = CharacterObject.Actions.Right;
+                _action = CharacterObject.Actions.TurnRight;
                 break;
         }
 
@@ -57,7 +57,7 @@ public partial class PlayerCharacterController
         switch (transformedIntention.Z)
         {
             case -1:
-                _action = CharacterObject.Actions.Backward;
+                _action = CharacterObject.Actions.TurnAround;
                 break;
             case 1:
                 _action = CharacterObject.Actions.Forward;
@@ -70,6 +70,6 @@ public partial class PlayerCharacterController
         if (Character == null) return;
         if (context.phase != InputActionPhase.Performed) return;
 
-        _action = CharacterObject.Actions.UseHeldItem;
+        _action = CharacterObject.Actions.Use;
     }
 }

@@ -101,7 +101,7 @@ public abstract class ProjectileBehaviour : HoldableObjectBehaviour
     {
         base.AfterStep();
         // A roll intent wins when both kinds were issued.
-        _intent = HoldableObject.FindIssuedIntent<BallRollIntent>()
+        _intent = (ProjectileIntent)HoldableObject.FindIssuedIntent<BallRollIntent>()
             ?? HoldableObject.FindIssuedIntent<ArcLaunchIntent>();
 
         Animator.TrySetBool(Anim_WasLaunched, _intent != null);

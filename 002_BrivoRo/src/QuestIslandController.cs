@@ -102,7 +102,7 @@ public class QuestIslandController : MonoBehaviour
         }
         
         // Removed before the new character is added so it can take the same transform.
-        levelController.RemoveObjectFromGridAndLevel(autonimoBehaviour);
+        levelController.RemoveObjectFromGridAndLevel(autonimoBehaviour, true, false);
 
         var newBehaviour = levelController.TryAddCharacterToGridAndLevel(characterToUnlock.Id, transform, false);
         if (newBehaviour == null)
@@ -138,6 +138,6 @@ public class QuestIslandController : MonoBehaviour
         var levelController = IslandController.Level.Controller;
         
         var autonimoBehaviour = levelController.GetCharacterBehaviour(autonimo);
-        levelController.RemoveObjectFromGridAndLevel(autonimoBehaviour);
+        levelController.RemoveObjectFromGridAndLevel(autonimoBehaviour, true, false);
     }
 }

@@ -6,4 +6,5 @@ using BrivoRo.Animo.Unity.UI;
 public class ResetToSessionButton : AnimoButtonElement
 {
     public override string ToolTip => "Revert to this session";
+    protected override void OnButtonClick() { }
 }

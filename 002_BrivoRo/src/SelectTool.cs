@@ -81,7 +81,7 @@ public class SelectTool : LevelEditorTool
             return false;
         
         Dragger.OnDragStarted(behaviour.GridObject);
-        LevelEditor.CameraController.Focus();
+        LevelEditor.CameraController.Focus(null);
         LevelEditor.GridSelection.Select(behaviour.GridObject.InstanceId);
         // Target has a value here because behaviour was read from it.
         Dragger.OnDragUpdated(Target.Value.Cell);
@@ -98,7 +98,7 @@ public class SelectTool : LevelEditorTool
         if (behaviour == null)
         {
             LevelEditor.GridSelection.SelectNull();
-            LevelEditor.CameraController.Focus();
+            LevelEditor.CameraController.Focus(null);
             return selectedBehavior != null;
         }
 

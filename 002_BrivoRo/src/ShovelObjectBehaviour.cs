@@ -39,7 +39,7 @@ public class ShovelObjectBehaviour : HoldableObjectBehaviour
         UseIntent useIntent = GridObject.UsedIntent;
 
         // The sound plays for any issued use that did not fail, even a miss.
-        if (useIntent != null && useIntent.IntentState != Intent.States.Failed)
+        if (useIntent != null && useIntent.IntentState != Intent.States.Cancelled)
         {
             AudioManager.PlaySound(SFX_HitBlock, this);
         }
@@ -63,7 +63,7 @@ public class ShovelObjectBehaviour : HoldableObjectBehaviour
         base.Update();
 
         // Unlike the paint brush, a miss here counts in any state but Failed.
-        var didUseMiss = GridObject.UsedIntent is { DidSucceed: false, IntentState: not Intent.States.Failed };
+        var didUseMiss = GridObject.UsedIntent is { DidSucceed: false, IntentState: not Intent.States.Cancelled };
         Animator.TrySetBool(Anim_DidUseMiss, didUseMiss);
     }
 }

@@ -169,7 +169,7 @@ public class SnowPalAnimation : ActorAnimation
 
             // A walk with no candidate cell plays Dizzy; this case must come before the general
             // walk case.
-            case BrivoRo.Animo.Intents.WalkIntent { MoveResult: BrivoRo.Animo.MoveResults.NoCandidate }:
+            case BrivoRo.Animo.Intents.WalkIntent { MoveResult: BrivoRo.Animo.Intents.MoveResults.NoCandidate }:
                 Animator.TrySetInteger(Anim_Action, (int)SnowPalAnimations.Dizzy);
                 break;
 

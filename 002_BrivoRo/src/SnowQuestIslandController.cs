@@ -23,7 +23,7 @@ public class SnowQuestIslandController : QuestIslandController
         {
             // After the unlock, the first selected snowpal is removed from play and its variant in
             // the original grid is switched, so reloads show the post-unlock look.
-            Level.Controller.TryRemoveObjectFromGridAndLevel(DefeatSnowpalQuest.SelectedSnowpals.List[0].InstanceId);
+            Level.Controller.TryRemoveObjectFromGridAndLevel(DefeatSnowpalQuest.SelectedSnowpals.List[0].InstanceId, true, false);
             DefeatSnowpalQuest.SelectedSnowpals.List[0].GetObject(IslandController.IslandAsset.OriginalGrid).VariantId = PostUnlockVariantId;
         }
     }

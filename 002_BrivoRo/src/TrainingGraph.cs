@@ -219,8 +219,8 @@ public class TrainingGraph : AnimoUIElement
         MaxY = _initialMinY;
         foreach (var checkpoint in _checkpoints)
         {
-            MinY = Mathf.Min(MinY, checkpoint.GetMeanReward(CheckpointData.MeanTypes.Min));
-            MaxY = Mathf.Max(MaxY, checkpoint.GetMeanReward(CheckpointData.MeanTypes.Max));
+            MinY = Mathf.Min(MinY, checkpoint.GetMeanReward(CheckpointData.MeanTypes.Negative));
+            MaxY = Mathf.Max(MaxY, checkpoint.GetMeanReward(CheckpointData.MeanTypes.Positive));
         }
 
         // Where 0 sits on the axis; e.g. a range of -2 to 6 gives 0.25.

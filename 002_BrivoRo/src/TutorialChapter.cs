@@ -157,7 +157,7 @@ public abstract class TutorialChapter
         {
             var centre = grid.Size / 2;
             var character = new CharacterObject(IntroCharacter.Id, IntroCharacter.HuskId);
-            character.TryAddToGridImmediate(grid, centre);
+            character.TryAddToGridImmediate(grid, centre, true);
             if (character is null)
             {
                 throw new Exception("Could not spawn a character required for tutorial");
@@ -445,7 +445,7 @@ public abstract class TutorialChapter
 
         return reward.Reward == StateRewards.Become &&
                reward.Scale >= minScale && reward.Scale <= maxScale &&
-               reward.Target?.StateTarget == CharacterObject.States.Afraid;
+               reward.Target?.StateTarget == CharacterObject.States.InDeepWater;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -14,7 +14,7 @@ namespace BrivoRo.Animo.Tools
         /// <summary>
         /// A uniformly chosen element, or null when the list is empty.
         /// </summary>
-        public static T? Pick<T>(this List<T> list) where T : struct
+        public static T? Pick<T>(this IReadOnlyList<T> list) where T : struct
         {
             if (list.Count == 0) return null;
             return list[Instance.Next(list.Count)];

@@ -26,5 +26,9 @@ namespace I2.Loc
     [System.Serializable]
     public struct LocalizedString
     {
+        public string mTerm;
+
+        /// <summary>The translation of the term; with no translations, the term itself.</summary>
+        public static explicit operator string(LocalizedString s) => LocalizationManager.GetTranslation(s.mTerm) ?? s.mTerm;
     }
 }

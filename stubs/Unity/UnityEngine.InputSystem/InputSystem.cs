@@ -1,5 +1,6 @@
 // Stand-in for Unity's Input System package: devices exist but report no presses; actions never fire by themselves.
 using System;
+using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
@@ -15,6 +16,19 @@ namespace UnityEngine.InputSystem
 
     public class InputAction
     {
+        public InputAction(string name)
+        {
+            this.name = name;
+        }
+
+        public string name { get; }
+
+        public bool enabled { get; private set; }
+
+        public void Enable() => enabled = true;
+
+        public void Disable() => enabled = false;
+
         public struct CallbackContext
         {
             public InputActionPhase phase { get; set; }
@@ -24,11 +38,59 @@ namespace UnityEngine.InputSystem
             public TValue ReadValue<TValue>() where TValue : struct => default;
         }
 
+        public event Action<CallbackContext> started;
+
         public event Action<CallbackContext> performed;
 
         public event Action<CallbackContext> canceled;
 
         public TValue ReadValue<TValue>() where TValue : struct => default;
+    }
+
+    public class InputActionMap
+    {
+        readonly List<InputAction> actions = new List<InputAction>();
+
+        public InputActionMap(string name)
+        {
+            this.name = name;
+        }
+
+        public string name { get; }
+
+        public InputAction AddAction(string name)
+        {
+            var action = new InputAction(name);
+            actions.Add(action);
+            return action;
+        }
+
+        public void Enable() => actions.ForEach(action => action.Enable());
+
+        public void Disable() => actions.ForEach(action => action.Disable());
+    }
+
+    public class InputActionAsset : ScriptableObject
+    {
+        readonly List<InputActionMap> actionMaps = new List<InputActionMap>();
+        readonly List<InputControlScheme> schemes = new List<InputControlScheme>();
+
+        public IReadOnlyList<InputControlScheme> controlSchemes => schemes;
+
+        public InputBinding? bindingMask { get; set; }
+
+        public InputActionMap AddActionMap(string name)
+        {
+            var map = new InputActionMap(name);
+            actionMaps.Add(map);
+            return map;
+        }
+
+        public void AddControlScheme(string name) => schemes.Add(new InputControlScheme { name = name, bindingGroup = name });
+
+        public void Enable() => actionMaps.ForEach(map => map.Enable());
+
+        public void Disable() => actionMaps.ForEach(map => map.Disable());
     }
 
     public struct InputBinding
@@ -40,6 +102,8 @@ namespace UnityEngine.InputSystem
 
     public struct InputControlScheme
     {
+        public string name { get; set; }
+
         public string bindingGroup { get; set; }
     }
 

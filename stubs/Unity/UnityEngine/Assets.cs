@@ -5,6 +5,7 @@ namespace UnityEngine
 {
     public class ScriptableObject : Object
     {
+        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
     }
 
     public class TextAsset : Object

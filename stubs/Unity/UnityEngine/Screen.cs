@@ -28,6 +28,8 @@ namespace UnityEngine
 
         public static int height { get; set; } = 1080;
 
+        public static float dpi { get; set; } = 96;
+
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
     }
 

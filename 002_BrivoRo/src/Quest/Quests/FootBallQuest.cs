@@ -96,7 +96,7 @@ namespace Quest.Quests
 				if (questMarkerObject.IsOnGrid)
 				{
 					var questMarkerBehaviour = Level.Controller.GetItemBehaviour(questMarkerObject);
-					Level.Controller.RemoveObjectFromGridAndLevel(questMarkerBehaviour, false);
+					Level.Controller.RemoveObjectFromGridAndLevel(questMarkerBehaviour, false, false);
 				}
             }
         }
@@ -185,7 +185,7 @@ namespace Quest.Quests
 			// Check to see if losing team has too few goals
 			if (LosingTeamGoals < QuestAsset.LosingTeamGoalsRequired)
 			{
-				FailQuest();
+				FailQuest(false);
 				return;
 			}
 
@@ -215,7 +215,7 @@ namespace Quest.Quests
 
 						if (objBehaviour != null)
 						{
-							Level.Controller.RemoveObjectFromGridAndLevel(objBehaviour, true);
+							Level.Controller.RemoveObjectFromGridAndLevel(objBehaviour, true, false);
 						}
 					}
 					
@@ -229,7 +229,7 @@ namespace Quest.Quests
 						// height it was placed.
 						Level.Controller.TrySetFloorHeight(transform.Cell, transform.Position.Y);
 					}
-					Level.Controller.TryAddItemToGridAndLevel(qMarker, transform);
+					Level.Controller.TryAddItemToGridAndLevel(qMarker, transform, false);
 				}
 			}
 		}
@@ -239,7 +239,7 @@ namespace Quest.Quests
 			// Remove ball from grid
 			if (ActualBall != null && !ActualBall.WasDestroyedOrTransformed)
 			{
-				Level.Controller.RemoveObjectFromGridAndLevel(ActualBall, true);
+				Level.Controller.RemoveObjectFromGridAndLevel(ActualBall, true, false);
 			}
 
 			// Setup a new ball on the grid

@@ -225,7 +225,7 @@ namespace Quest.Quests
 				if (questMarkerObject.IsOnGrid)
 				{
 					var questMarkerBehaviour = Level.Controller.GetItemBehaviour(questMarkerObject);
-					Level.Controller.RemoveObjectFromGridAndLevel(questMarkerBehaviour, false);
+					Level.Controller.RemoveObjectFromGridAndLevel(questMarkerBehaviour, false, false);
 				}
 			}
         }
@@ -246,7 +246,7 @@ namespace Quest.Quests
 			// Check to see if losing team didn't paint enough
 			if (LosingTeamPercentage < QuestAsset.LosingTeamPercentageRequired)
 			{
-				FailQuest();
+				FailQuest(false);
 				return;
 			}
 
@@ -280,7 +280,7 @@ namespace Quest.Quests
 
                         if (objBehaviour != null)
                         {
-                            Level.Controller.RemoveObjectFromGridAndLevel(objBehaviour, true);
+                            Level.Controller.RemoveObjectFromGridAndLevel(objBehaviour, true, false);
                         }
                     }
 
@@ -294,7 +294,7 @@ namespace Quest.Quests
                         // height it was placed.
                         Level.Controller.TrySetFloorHeight(transform.Cell, transform.Position.Y);
                     }
-                    Level.Controller.TryAddItemToGridAndLevel(qMarker, transform);
+                    Level.Controller.TryAddItemToGridAndLevel(qMarker, transform, false);
                 }
             }
         }

@@ -110,7 +110,7 @@ namespace Quest.Quests
                     // the red character.
                     if (character.GridObject == ActualBlueTeamCharacter) {
 
-                        if(arcIntent.Result == ArcLaunchIntent.Results.NonTerminal) {
+                        if(arcIntent.Result == ArcLaunchIntent.Results.Landed) {
 
                             // Source is the ball itself, so this reads the paint under where the
                             // ball ended up.
@@ -139,7 +139,7 @@ namespace Quest.Quests
 
                         // Mirror of the blue rule: rest on blue paint, or caught by the blue
                         // character.
-                        if(arcIntent.Result == ArcLaunchIntent.Results.NonTerminal) {
+                        if(arcIntent.Result == ArcLaunchIntent.Results.Landed) {
 
                             var terminal = Grid.GetObjectAt<BrivoRo.Animo.Objects.Paint.PaintObject>(arcIntent.Source.Cell);
 
@@ -173,7 +173,7 @@ namespace Quest.Quests
             var currentBall = ActualBall;
 
             // The old ball is removed only if it still exists in its original form.
-            if (currentBall && !currentBall.WasDestroyedOrTransformed) {
+            if (currentBall != null && !currentBall.WasDestroyedOrTransformed) {
                 Level.Controller.RemoveObjectFromGridAndLevel(ActualBall, false, false);
             }
 

@@ -59,7 +59,7 @@ namespace BrivoRo.Animo.Unity.UI
 
             var agent = AgentId != null ? _db.Agents.Get(AgentId) : null;
             var isTraining = AgentId != null ? _tsm.IsAgentTraining(AgentId) : false;
-            int? levelIndex = AgentId.HasValue ? LevelManager.GetAgentLocation(AgentId.Value).levelIndex : null;
+            int? levelIndex = AgentId.HasValue ? LevelManager.GetAgentLocation(AgentId.Value).Item2 : null;
             var atTrainingLevel = LevelManager.Mode == LevelManagerModes.TrainingCloud && levelIndex == LevelManager.TrainingCloud.CurrentIndex;
             // Rewards are hidden unless the agent exists and stands at the current training cloud
             // level; otherwise they are configurable when idle and shown as training rewards while

@@ -20,8 +20,8 @@ namespace BrivoRo.Animo.Unity.UI
         /// </summary>
         public override string ToolTip => Action switch
         {
-            CharacterObject.Actions.Speak => "Talk",
-            CharacterObject.Actions.MoveForward => "Move Forward",
+            CharacterObject.Actions.Wait => "Talk",
+            CharacterObject.Actions.Forward => "Move Forward",
             CharacterObject.Actions.TurnRight => "Turn Right",
             CharacterObject.Actions.TurnLeft => "Turn Left",
             CharacterObject.Actions.TurnAround => "Turn Around",

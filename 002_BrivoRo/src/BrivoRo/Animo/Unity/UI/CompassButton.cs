@@ -108,7 +108,7 @@ namespace BrivoRo.Animo.Unity.UI
             return AnimoUI.UnlockedCharacterVariants.Count + 1 + AnimoUI.UnlockedItemIds.Count;
         }
 
-        public (string text, Sprite image) GetSelectorInfo(int optionIndex)
+        public (string Name, Sprite Image) GetSelectorInfo(int optionIndex)
         {
             var (unlockedType, index) = GetUnlockedItemFromOptionIndex(optionIndex);
 
@@ -177,15 +177,15 @@ namespace BrivoRo.Animo.Unity.UI
 
             if (config == null) return;
 
-            config[nameof(PointCompassSensor.CompassTypeId)] = (SensorConfig.SensorProperty)(int)unlockedType;
+            config[Learning.Sensors.Vector.CompassSensor.CompassTypeIdProperty] = (SensorConfig.SensorProperty)(int)unlockedType;
 
             // The any option sets the ignore flag and leaves the stored variant id unchanged.
             if (index is null)
-                config[nameof(PointCompassSensor.IgnoreCompassVariantId)] = (SensorConfig.SensorProperty)true;
+                config[Learning.Sensors.Vector.CompassSensor.CompassIgnoreVariantIdProperty] = (SensorConfig.SensorProperty)true;
             else
             {
-                config[nameof(PointCompassSensor.CompassVariantId)] = (SensorConfig.SensorProperty)(int)index;
-                config[nameof(PointCompassSensor.IgnoreCompassVariantId)] = (SensorConfig.SensorProperty)false;
+                config[Learning.Sensors.Vector.CompassSensor.CompassVariantIdProperty] = (SensorConfig.SensorProperty)(int)index;
+                config[Learning.Sensors.Vector.CompassSensor.CompassIgnoreVariantIdProperty] = (SensorConfig.SensorProperty)false;
             }
 
             // The sensor config change only persists once the agent record is written back.

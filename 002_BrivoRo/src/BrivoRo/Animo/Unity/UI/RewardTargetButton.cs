@@ -66,7 +66,7 @@ namespace BrivoRo.Animo.Unity.UI {
 
                         break;
 
-                    case RewardTargetTypes.GroundMaterial:
+                    case RewardTargetTypes.GroundTargets:
                         foreach (var material in EnumUtils<GroundMaterials>.Values) {
                             // InvalidCell is never offered, whatever the filter allows.
                             if (rewardInteraction.TargetGroundMaterialFilter(material) && material != GroundMaterials.InvalidCell)
@@ -75,7 +75,7 @@ namespace BrivoRo.Animo.Unity.UI {
 
                         break;
 
-                    case RewardTargetTypes.Character:
+                    case RewardTargetTypes.Characters:
                         var hasAnyCharacter = false;
                         var hasAutonimo = false;
                         var level = AnimoUI.LevelEditor.Level;
@@ -119,7 +119,7 @@ namespace BrivoRo.Animo.Unity.UI {
                         _targets.Add(RewardTarget.Block());
                         break;
 
-                    case RewardTargetTypes.State:
+                    case RewardTargetTypes.States:
                         foreach (var characterState in EnumUtils<CharacterObject.States>.Values) {
                             // A state is offered only if the UI options list an info whose Id
                             // equals its value; duplicate infos add duplicate entries.
@@ -133,7 +133,7 @@ namespace BrivoRo.Animo.Unity.UI {
 
                         break;
                     
-                    case RewardTargetTypes.Height:
+                    case RewardTargetTypes.Heights:
                         // A missing height category leaves no height options without failing.
                         var infos = PrefabLibrary.Instance.RewardUIOptions.GetTargetInfoCategory(rewardTargetType)?.Infos;
                         if (infos == null)
