@@ -2,7 +2,7 @@ namespace BrivoRo.Animo
 {
     /// <summary>
     /// The four facings in clockwise order. Forward is 0, the value a recycled TurnIntent resets
-    /// to. North is another name for Forward.
+    /// to.
     /// </summary>
     public enum Directions
     {
@@ -10,7 +10,5 @@ namespace BrivoRo.Animo
         Right = 1,
         Back = 2,
         Left = 3,
-
-        North = Forward,
     }
 }

@@ -231,7 +231,7 @@ public class CharacterAnimation : ActorAnimation
                     // The visual is offset back by one block forward plus the vertical delta, so
                     // the animation can move it from the old cell to the new one while the logical
                     // position has already advanced.
-                    SetGridOffset(new Vec3Int(0, vy, 1), Directions.North);
+                    SetGridOffset(new Vec3Int(0, vy, 1), Directions.Forward);
                     Animator.TrySetInteger(MoveY, vy);
                     break;
                 case TurnIntent turn:

@@ -41,7 +41,7 @@ public class FireBehaviour : GridObjectBehaviour
 
         // Picks the object in this cell that can receive burning; when there is none, the
         // behaviour lookup gives no behaviour and the id stays 0.
-        var burningObject = Grid.GetObjectAt(GridObject.Cell, (it) => it.Info.CanReceiveEffect(Constants.Effects.Burning));
+        var burningObject = Grid.GetObjectAt(GridObject.Cell, (it) => it.Info.CanReceiveEffect(Constants.Effects.Burn));
         var burningObjectBehaviour = this.Level.Controller.GetObjectBehaviour(burningObject);
         Animator.TrySetInteger(Anim_IdOfBurningObject, burningObjectBehaviour ? (int)burningObjectBehaviour.ObjectInfo.TypeId : 0);
     }

@@ -435,7 +435,7 @@ public class FjordTutorialChapter : TutorialChapter
                 // frames do not stack entries.
                 if (endCondition.RequiredObjects.Count <= 0)
                 {
-                    endCondition.RequiredObjects.Add(TypeIds.Golden_Crystal);
+                    endCondition.RequiredObjects.Add(TypeIds.Crystal);
                 }
 
                 // Exits only after the player has started a training session on cloud 0, not as

@@ -184,7 +184,7 @@ public class LevelController : MonoBehaviour
     }
     public CharacterBehaviour TryAddCharacterToGridAndLevel(int characterId, GridTransform targetPos, bool isUserSource)
 	{
-		if (!Grid.CanPlace(TypeIds.Avatar, targetPos.Cell)) return null;
+		if (!Grid.CanPlace(TypeIds.Character, targetPos.Cell)) return null;
 		var character = global::PrefabLibrary.Instance.SpawnCharacterBehaviour(characterId);
 		if (isUserSource)
 		{

@@ -553,7 +553,7 @@ public class LevelEditor : MonoBehaviour
         {
             if (charBehaviour is { IsAutonimo: true })
             {
-                var item = PrefabLibrary.Instance.GetItemAsset(TypeIds.FakeAgentObject);
+                var item = PrefabLibrary.Instance.GetItemAsset(TypeIds.FakeAgent);
                 if (item == null) return null;
                 // There is no break, so if several variants match, the highest index wins. If none
                 // match, the id stays the creature's own variant.
@@ -561,7 +561,7 @@ public class LevelEditor : MonoBehaviour
                 {
                     var autoPrefab = item.Variants[i].Prefab as FakeAgentObjectBehaviour;
                     if (autoPrefab != null && autoPrefab.AutonimoBehaviour == charBehaviour.Character.HeuristicBehaviour)
-                        id = new ItemVariantId(TypeIds.FakeAgentObject, i);
+                        id = new ItemVariantId(TypeIds.FakeAgent, i);
                 }
             } 
             else if (charBehaviour.IsInHuskMode)

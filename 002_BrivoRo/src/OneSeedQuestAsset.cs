@@ -27,7 +27,7 @@ public class OneSeedQuestBehaviour : QuestBehaviour<OneSeedQuest>
     /// Seedlings count toward the goal as well as grown trees, and every object on the grid is
     /// counted, not only those planted during this quest.
     /// </summary>
-    public int NumTreesOnIsland => Grid.Objects.CountNonAlloc(it => it is { TypeId: (TypeIds.TreeSeedling or TypeIds.Tree) });
+    public int NumTreesOnIsland => Grid.Objects.CountNonAlloc(it => it is { TypeId: (TypeIds.TreeSprout or TypeIds.Tree) });
     #endregion
 
     #region QuestBehaviour Methods

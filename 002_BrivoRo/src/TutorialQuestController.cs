@@ -111,7 +111,7 @@ public class TutorialQuestController : QuestIslandController
         // Tutorial limits: one reward at a time, only the hint crystal in the item bar, and only
         // crystal reward categories listed.
         State.MaxRewardCount = 1;
-        CommonSaveData.SetItemBarItems(new List<ItemVariantId?> { new(TypeIds.HintCrystal, 0) });
+        CommonSaveData.SetItemBarItems(new List<ItemVariantId?> { new(TypeIds.Crystal, 0) });
         State.CategoryFilter = static it => it is CrystalRewards;
 
         CharacterBehaviour intro = controller.Level.Controller.GetCharacterBehaviour(IntroCharacter.Id);

@@ -15,10 +15,5 @@ namespace BrivoRo.Animo.Constants
         Bounced,
         Ricocheted,
         Smack,
-
-        /// <summary>
-        /// Another name for Burn.
-        /// </summary>
-        Burning = Burn,
     }
 }

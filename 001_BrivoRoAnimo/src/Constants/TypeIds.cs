@@ -3,8 +3,7 @@ namespace BrivoRo.Animo.Constants
     /// <summary>
     /// Object type ids. The int value is a one-hot index (below ObservationEncoder.NumPerceivable),
     /// an animator parameter and the number written to JSON, so existing values must not change.
-    /// None is 0 and Character is 1. Members after the first block are other names that callers use
-    /// for the same types.
+    /// None is 0 and Character is 1.
     /// </summary>
     public enum TypeIds
     {
@@ -64,18 +63,5 @@ namespace BrivoRo.Animo.Constants
         komodoTypeId = 51,
         hummingbirdTypeId = 52,
         fishTypeId = 53,
-
-        // Other names for the types above.
-        Avatar = Character,
-        FakeAgentObject = FakeAgent,
-        Bluepaint = BluePaint,
-        BLUE_PAINT = BluePaint,
-        Redpaint = RedPaint,
-        RED_PAINT = RedPaint,
-        Seed = FlowerSeed,
-        TreeSeedling = TreeSprout,
-        Golden_Crystal = Crystal,
-        HintCrystal = Crystal,
-        TargetLocation = QuestMarker,
     }
 }

@@ -207,7 +207,7 @@ namespace Quest.Quests
 				if (!qMarker.IsOnGrid)
 				{
 					// Make sure nothing is on this spot on the grid
-					var obj = Grid.GetObjectAt(qMarker.Cell, it => it.Info.TypeId != TypeIds.TargetLocation);
+					var obj = Grid.GetObjectAt(qMarker.Cell, it => it.Info.TypeId != TypeIds.QuestMarker);
 
 					if (obj != null)
 					{
@@ -288,12 +288,12 @@ namespace Quest.Quests
 				if (typeIds != null) {
 					switch (typeIds.GetValueOrDefault())
 					{
-						case TypeIds.Redpaint:
+						case TypeIds.RedPaint:
 							RedScored |= AtLeast1BluePoint;
 							AtLeast1RedPoint = true;
 							break;
 
-						case TypeIds.Bluepaint:
+						case TypeIds.BluePaint:
 							BlueScored |= AtLeast1RedPoint;
 							AtLeast1BluePoint = true;
 							break;

@@ -68,7 +68,7 @@ namespace Quest.Quests
 				int num = 0;
 				foreach (Vec2Int paintAreaPosition in PaintAreaPositions)
 				{
-					if (Grid.GetObjectAt(paintAreaPosition, TypeIds.Bluepaint) != null)
+					if (Grid.GetObjectAt(paintAreaPosition, TypeIds.BluePaint) != null)
 					{
 						num++;
 					}
@@ -90,7 +90,7 @@ namespace Quest.Quests
 				int num = 0;
 				foreach (Vec2Int paintAreaPosition in PaintAreaPositions)
 				{
-					if (Grid.GetObjectAt(paintAreaPosition, TypeIds.Redpaint) != null)
+					if (Grid.GetObjectAt(paintAreaPosition, TypeIds.RedPaint) != null)
 					{
 						num++;
 					}
@@ -134,7 +134,7 @@ namespace Quest.Quests
 					Vec2Int cell = new Vec2Int(x, z);
 					// Cells that cannot take blue paint are left out so they never count toward
 					// TotalArea.
-					if (Grid.CanPlace(TypeIds.Bluepaint, cell))
+					if (Grid.CanPlace(TypeIds.BluePaint, cell))
 					{
 						PaintAreaPositions.Add(cell);
 					}
@@ -272,7 +272,7 @@ namespace Quest.Quests
                 if (!qMarker.IsOnGrid)
                 {
                     // Make sure nothing is on this spot on the grid
-                    var obj = Grid.GetObjectAt(qMarker.Cell, it => it.Info.TypeId != TypeIds.TargetLocation);
+                    var obj = Grid.GetObjectAt(qMarker.Cell, it => it.Info.TypeId != TypeIds.QuestMarker);
 
                     if (obj != null)
                     {

@@ -116,7 +116,7 @@ namespace Quest.Quests
                             // ball ended up.
                             var terminal = Grid.GetObjectAt<BrivoRo.Animo.Objects.Paint.PaintObject>(arcIntent.Source.Cell);
 
-                            if(terminal == null || terminal.TypeId != BrivoRo.Animo.Constants.TypeIds.RED_PAINT) {
+                            if(terminal == null || terminal.TypeId != BrivoRo.Animo.Constants.TypeIds.RedPaint) {
                                 continue;
                             }
 
@@ -143,7 +143,7 @@ namespace Quest.Quests
 
                             var terminal = Grid.GetObjectAt<BrivoRo.Animo.Objects.Paint.PaintObject>(arcIntent.Source.Cell);
 
-                            if(terminal != null && terminal.TypeId == BrivoRo.Animo.Constants.TypeIds.BLUE_PAINT) {
+                            if(terminal != null && terminal.TypeId == BrivoRo.Animo.Constants.TypeIds.BluePaint) {
 
                                 completer = character;
                                 NumFlyOvers++;

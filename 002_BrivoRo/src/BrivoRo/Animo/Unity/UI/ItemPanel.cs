@@ -55,7 +55,7 @@ namespace BrivoRo.Animo.Unity.UI
             // or the first in our slot
             ItemVariantId = LevelEditor.ItemTool.ItemToPlace
                 ?? ItemGridBoxes[0].ItemVariantId
-                ?? new ItemVariantId(TypeIds.Seed, 0);
+                ?? new ItemVariantId(TypeIds.FlowerSeed, 0);
         }
 
         protected override void Awake()
