@@ -23,21 +23,6 @@ namespace BrivoRo.Animo.Tools
         public bool Exists(Predicate<T> match) => _list.Exists(match);
 
         /// <summary>
-        /// The caller owns the returned lease and must dispose it. A null filter copies everything.
-        /// </summary>
-        public PooledList<T> GetPooledCopy(Predicate<T> filter = null)
-        {
-            PooledList<T> pool = PooledList<T>.Acquire(out List<T> copy);
-            foreach (T item in _list)
-            {
-                if (filter == null || filter(item))
-                    copy.Add(item);
-            }
-
-            return pool;
-        }
-
-        /// <summary>
         /// The list's own struct enumerator, so foreach allocates nothing.
         /// </summary>
         public List<T>.Enumerator GetEnumerator() => _list.GetEnumerator();

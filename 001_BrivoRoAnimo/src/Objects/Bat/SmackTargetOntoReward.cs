@@ -1,6 +1,7 @@
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Rewards;
+using BrivoRo.Animo.Tools;
 
 namespace BrivoRo.Animo.Objects.Bat
 {

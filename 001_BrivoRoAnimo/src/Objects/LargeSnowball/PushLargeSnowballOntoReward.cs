@@ -3,6 +3,7 @@ using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Rewards;
+using BrivoRo.Animo.Tools;
 using TypeIds = BrivoRo.Animo.Constants.TypeIds;
 
 namespace BrivoRo.Animo.Objects.LargeSnowball

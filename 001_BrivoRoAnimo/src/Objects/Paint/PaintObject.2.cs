@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Tools;
 
 namespace BrivoRo.Animo.Objects.Paint
 {
