@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using BrivoRo.Animo.Config;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Objects.Ball;
+using BrivoRo.Animo.Objects.DestructibleProp;
 using BrivoRo.Animo.Objects.Crystal;
 using BrivoRo.Animo.Rewards;
 using Xunit;
@@ -79,5 +80,38 @@ public class RewardTests
         Assert.Equal(0, StepReward(evaluator, c, Actions.Wait));
         Assert.Equal(1, StepReward(evaluator, c, Actions.Forward));
         Assert.Equal(1, StepReward(evaluator, c, Actions.Wait));
+    }
+
+    [Fact]
+    public void SlashingAPropPaysTheDestroyReward()
+    {
+        var grid = Flat();
+        var c = AddCharacter(grid, 3, 3);
+        Hold<BrivoRo.Animo.Objects.Axe.AxeObject>(c);
+        Place<DestructiblePropObject>(grid, 3, 4);
+        var evaluator = Observe(grid, c.CharacterId, new RewardFunction
+        {
+            RewardAmount = RewardAmounts.BigPos,
+            Reward = RewardRegistry.Instance.Get("ActionRewards").Get("CharacterDestroyedSomething"),
+            Target = RewardTarget.Anything(),
+        });
+
+        Assert.Equal(5, StepReward(evaluator, c, Actions.Use));
+    }
+
+    [Fact]
+    public void RewardTargetingTheFirstCharacterPays()
+    {
+        var grid = Flat();
+        var c = AddCharacter(grid, 3, 1, id: 2);
+        AddCharacter(grid, 3, 5, id: 1);
+        var evaluator = Observe(grid, c.CharacterId, new RewardFunction
+        {
+            RewardAmount = RewardAmounts.Pos,
+            Reward = RewardRegistry.Instance.Get("MovementRewards").Get("MoveTowards"),
+            Target = RewardTarget.Character(1),
+        });
+
+        Assert.Equal(1, StepReward(evaluator, c, Actions.Forward));
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Numerics;
@@ -5,6 +6,8 @@ using BrivoRo.Animo.Objects.Axe;
 using BrivoRo.Animo.Objects.Fire;
 using BrivoRo.Animo.Objects.Flamethrower;
 using BrivoRo.Animo.Objects.Ball;
+using BrivoRo.Animo.Objects.Bat;
+using BrivoRo.Animo.Objects.Dog;
 using BrivoRo.Animo.Objects.Flower;
 using BrivoRo.Animo.Objects.FlowerSeed;
 using BrivoRo.Animo.Objects.FlowerSprout;
@@ -131,11 +134,12 @@ public class SimulationTests
     {
         var grid = Flat();
         var c = AddCharacter(grid, 3, 3);
-        Hold<ShovelObject>(c);
+        var shovel = Hold<ShovelObject>(c);
         var front = new Vec2Int(3, 4);
 
         Act(c, Actions.Use);
         Assert.Equal(0, grid.GetFloorHeight(front));
+        Assert.Equal(front.WithY(1), shovel.DestroyedBlockPosition);
         Act(c, Actions.Use);
         Assert.Null(grid.GetFloorHeight(front));
         Act(c, Actions.Use);
@@ -171,6 +175,7 @@ public class SimulationTests
         Act(c, Actions.Use);
         Assert.Null(c.HeldObject);
         Assert.True(seed.WasDestroyedOrTransformed);
+        Assert.True(seed.WasPlanted);
         var sprout = grid.GetObjectAt<FlowerSproutObject>(front);
         Assert.NotNull(sprout);
 
@@ -246,5 +251,49 @@ public class SimulationTests
         Assert.Null(grid.PlaceOnImmediate<BallObject>(c.Cell));
         Assert.False(grid.CanPlace(TypeIds.Ball, new Vec2Int(7, 3)));
         Assert.True(grid.CanPlace(TypeIds.LargeSnowball, Place<LargeSnowballObject>(grid, 1, 1).Cell));
+    }
+
+    [Fact]
+    public void SlashingADogLeavesTheStepWhole()
+    {
+        var grid = Flat();
+        var c = AddCharacter(grid, 3, 3);
+        Hold<AxeObject>(c);
+        var dog = Place<DogObject>(grid, 3, 4);
+        dog.firstActionOverride = DogObject.Actions.Wait;
+
+        Act(c, Actions.Use);
+
+        Assert.True(dog.WasDestroyedOrTransformed);
+    }
+
+    [Fact]
+    public void ThirdSmackBreaksSnowPalIntoSnowballs()
+    {
+        var grid = Flat();
+        var c = AddCharacter(grid, 3, 3);
+        Hold<BatObject>(c);
+        var snowPal = Place<SnowPalObject>(grid, 3, 4);
+        snowPal.HitCount = SnowPalObject.MaxHits - 1;
+
+        Act(c, Actions.Use);
+
+        Assert.True(snowPal.WasDestroyedOrTransformed);
+        Assert.Equal(2, grid.ObjectsOnGrid.OfType<LargeSnowballObject>().Count());
+    }
+
+    [Fact]
+    public void TiredSnowPalLeavesAnOccupiedCellToNap()
+    {
+        var grid = Flat();
+        var ball = Place<BallObject>(grid, 3, 3);
+        var snowPal = Place<SnowPalObject>(grid, 3, 3);
+        snowPal.State = SnowPalObject.States.TiredSleep;
+
+        for (var i = 0; i < 4 && !snowPal.IsSleeping; i++)
+            grid.SimulationRunner.Simulate();
+
+        Assert.True(snowPal.IsSleeping);
+        Assert.NotEqual(ball.Cell, snowPal.Cell);
     }
 }

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Objects.FlowerSeed;
+using BrivoRo.Animo.Objects.TreeFruit;
 using BrivoRo.Animo.Tools;
 
 namespace BrivoRo.Animo.Intents
@@ -88,6 +90,8 @@ namespace BrivoRo.Animo.Intents
 
             this.PlantPosition = newPlant.Position;
             NewPlant = newPlant;
+            if (Source is FlowerSeedObject seed) seed.WasPlanted = true;
+            if (Source is TreeFruitObject fruit) fruit.WasPlanted = true;
         }
     }
 }

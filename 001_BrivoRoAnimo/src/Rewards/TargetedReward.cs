@@ -255,14 +255,14 @@ namespace BrivoRo.Animo.Rewards
         public static CharacterObject FilterCharacterByTarget(GridObject gridObject, RewardTarget target, 
             CharacterObject characterObjectToIgnore = null)
         {
-            // A CharacterTarget of 0 matches any character. A value above 1 matches that exact
+            // A CharacterTarget of 0 matches any character. A positive value matches that exact
             // CharacterId, and a negative value matches any character with a negative id.
             switch (target.CharacterTarget)
             {
                 case 0:
 	                var character = gridObject as CharacterObject;
 		            return character == null || character == characterObjectToIgnore ? null : character;
-                case int specificId when specificId > 1:
+                case int specificId when specificId > 0:
 	                var character2 = gridObject as CharacterObject;
 	                return character2 == null || 
 	                       character2 == characterObjectToIgnore ||
@@ -278,7 +278,6 @@ namespace BrivoRo.Animo.Rewards
 	                    return null;
                     }
             }
-            // Reached for any CharacterTarget value that no case above handles, including 1.
             throw new Exception("Could not filter apply character filter to gridObject");
         }
     }

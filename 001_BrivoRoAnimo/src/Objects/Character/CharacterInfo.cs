@@ -70,8 +70,8 @@ namespace BrivoRo.Animo.Objects.Character
         public override GridObject CreateObject() => new CharacterObject();
 
         /// <summary>
-        /// Resolvers are paired with a weight, here 5 for walking and -3 for the execute-all
-        /// fallback.
+        /// Resolvers are paired with a weight, here 5 for walking, -3 for the execute-all
+        /// fallback and -4 for the terminal notices, which report what happened and all run.
         /// </summary>
         public override List<(float, IntentConflictResolver)> RegisterConflictResolvers()
         {
@@ -81,6 +81,7 @@ namespace BrivoRo.Animo.Objects.Character
             {
                 (5.0f, WalkIntent.ResolveWalk),
                 (-3.0f, Intents.ConflictResolvers.ExecuteAllConflictResolver.Resolve),
+                (IntentPriorities.TerminalPriority, Intents.ConflictResolvers.ExecuteAllConflictResolver.Resolve),
             };
         }
     }

@@ -240,6 +240,8 @@ namespace BrivoRo.Animo.Objects.Dog
         public override void OnAfterStep()
         {
             base.OnAfterStep();
+            // Destroyed during the step, it has no grid to watch.
+            if (WasDestroyedOrTransformed) return;
 
             // Every ball projectile launched this step is scanned. A ball that both starts and
             // lands outside the leash radius from home is ignored. So is one the dog cannot reach

@@ -81,6 +81,7 @@ namespace BrivoRo.Animo.Objects.Shovel
                 DestroyedAtCell = frontCell;
                 PreviousGroundMaterial = previousBlockType;
                 PreviousHeight = frontCellHeight;
+                Source.DestroyedBlockPosition = frontCell.WithY(frontCellHeight.Value);
             }
         }
     }

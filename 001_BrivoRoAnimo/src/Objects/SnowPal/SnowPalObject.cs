@@ -89,7 +89,7 @@ namespace BrivoRo.Animo.Objects.SnowPal
 			snowPalSleepCellCondition = (grid, cell) =>
 			{
 				if (!MathHelpers.IsLessThanOrApproxEqualTo(HomeCell.Value.DistanceTo(cell), MaxSleepDistance)) return false;
-				if (Grid.GetObjectAt(Cell) != null) return false;
+				if (grid.GetObjectAt(cell, o => o != this) != null) return false;
 				return true;
 			};
 			snowPalAttackCellCondition = (grid, cell) =>
@@ -280,7 +280,8 @@ namespace BrivoRo.Animo.Objects.SnowPal
 					largeSnowball.TryAddToGrid(grid, snowballCell, true, outIntents);
 				}
 
-				return base.OnEffect(effect, source, outIntents);
+				// Broken up, it has no grid left to be pushed or slashed on.
+				return true;
 			}
 		}
 
