@@ -137,18 +137,18 @@ public class DogAnimation
         Animator.TrySetBool(
             Anim_IsInDeepWater,
             groundMaterial == BrivoRo.Animo.Constants.GroundMaterials.DeepWater);
-        Animator.TrySetBool(Anim_IsSleeping, Dog != null && Dog.IsSleeping && Dog.State == BrivoRo.Animo.Objects.Dog.DogObject.States.Poop);
+        Animator.TrySetBool(Anim_IsSleeping, Dog != null && Dog.IsSleeping && Dog.State == BrivoRo.Animo.Objects.Dog.DogObject.States.TiredSleep);
 
-        // Frustration is signed: negative play patience while Bringing, positive boredom while
-        // Alert, zero in any other state.
+        // Frustration is signed: negative play patience while playing, positive boredom while
+        // interested, zero in any other state.
         Animator.TrySetFloat(
             Anim_Frustration,
             Dog.State switch
             {
-                BrivoRo.Animo.Objects.Dog.DogObject.States.Bringing =>
+                BrivoRo.Animo.Objects.Dog.DogObject.States.Play =>
                     -Dog.PlayPatience,
 
-                BrivoRo.Animo.Objects.Dog.DogObject.States.Alert =>
+                BrivoRo.Animo.Objects.Dog.DogObject.States.Interested =>
                     Dog.Boredom,
 
                 _ => 0f,
@@ -185,14 +185,14 @@ public class DogAnimation
         var petIntent = Dog.FindIssuedIntent<BrivoRo.Animo.Objects.Dog.PetDogIntent>();
         Animator.TrySetBool(Anim_IsBeingPet, petIntent?.DidSucceed ?? false);
 
-        // The bark fires only on the turn the dog enters Bringing, Alert or Wait, or once when
+        // The bark fires only on the turn the dog enters Play, Interested or BeingPet, or once when
         // forced; the force flag is cleared right after.
         if ((Dog != null &&
              Dog.DidTransitionState &&
              Dog.State is
-                 BrivoRo.Animo.Objects.Dog.DogObject.States.Bringing or
-                 BrivoRo.Animo.Objects.Dog.DogObject.States.Alert or
-                 BrivoRo.Animo.Objects.Dog.DogObject.States.Wait) ||
+                 BrivoRo.Animo.Objects.Dog.DogObject.States.Play or
+                 BrivoRo.Animo.Objects.Dog.DogObject.States.Interested or
+                 BrivoRo.Animo.Objects.Dog.DogObject.States.BeingPet) ||
             DogBehaviour.ForceNextBark)
         {
             Animator.TrySetTrigger(Anim_BarkTrigger);
@@ -204,14 +204,14 @@ public class DogAnimation
         var secondIntent = firstIntent?.nextMoveIntent;
 
         var firstAction = firstIntent?.EffectiveAction ?? Dog.FirstAction;
-        var secondAction = secondIntent?.EffectiveAction ?? BrivoRo.Animo.Objects.Dog.DogObject.Actions.None;
+        var secondAction = secondIntent?.EffectiveAction ?? BrivoRo.Animo.Objects.Dog.DogObject.Actions.Wait;
 
         // A failed first move plays MoveFail, but a failed second move plays Wait.
-        var firstActionAnimOutput = firstIntent != null && firstIntent.MoveResult == BrivoRo.Animo.Intents.DogMoveIntent.DogMoveResults.Failed
+        var firstActionAnimOutput = firstIntent != null && firstIntent.MoveResult == BrivoRo.Animo.Intents.DogMoveIntent.DogMoveResults.Fail
             ? DogAnimation.DogAnimations.MoveFail
             : (DogAnimation.DogAnimations)firstAction;
         // These casts assume the DogAnimations values line up with the simulation's action values.
-        var secondActionAnimOutput = secondIntent != null && secondIntent.MoveResult == BrivoRo.Animo.Intents.DogMoveIntent.DogMoveResults.Failed
+        var secondActionAnimOutput = secondIntent != null && secondIntent.MoveResult == BrivoRo.Animo.Intents.DogMoveIntent.DogMoveResults.Fail
             ? DogAnimation.DogAnimations.Wait
             : (DogAnimation.DogAnimations)secondAction;
 
@@ -261,16 +261,16 @@ public class DogAnimation
 
         switch (i.MoveResult)
         {
-            case BrivoRo.Animo.Intents.DogMoveIntent.DogMoveResults.Failed:
-            case BrivoRo.Animo.Intents.DogMoveIntent.DogMoveResults.None:
+            case BrivoRo.Animo.Intents.DogMoveIntent.DogMoveResults.Fail:
+            case BrivoRo.Animo.Intents.DogMoveIntent.DogMoveResults.Waited:
                 return (Vector3.zero, Quaternion.identity);
-            case BrivoRo.Animo.Intents.DogMoveIntent.DogMoveResults.FlinchHit:
+            case BrivoRo.Animo.Intents.DogMoveIntent.DogMoveResults.Walk:
                 return (ToUnityOffset(BrivoRo.Animo.Numerics.Vec3Int.Back), Quaternion.identity);
-            case BrivoRo.Animo.Intents.DogMoveIntent.DogMoveResults.DroppedOff:
-            case BrivoRo.Animo.Intents.DogMoveIntent.DogMoveResults.PickedUp:
+            case BrivoRo.Animo.Intents.DogMoveIntent.DogMoveResults.JumpDown:
+            case BrivoRo.Animo.Intents.DogMoveIntent.DogMoveResults.JumpUp:
                 // The vertical delta is negated so the model starts at the height it came from.
                 return (ToUnityOffset(new BrivoRo.Animo.Numerics.Vec3Int(0, -i.MoveDelta.Y, -1)), Quaternion.identity);
-            case BrivoRo.Animo.Intents.DogMoveIntent.DogMoveResults.Pet:
+            case BrivoRo.Animo.Intents.DogMoveIntent.DogMoveResults.Turn:
                 var dir = i.EffectiveAction switch
                 {
                     BrivoRo.Animo.Objects.Dog.DogObject.Actions.TurnRight => BrivoRo.Animo.Directions.Right,

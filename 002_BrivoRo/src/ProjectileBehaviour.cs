@@ -238,30 +238,31 @@ public abstract class ProjectileBehaviour : HoldableObjectBehaviour
                 return Pivot.transform.position;
 
             case var _ when index == 0:
-            case ProjectileIntent.PathPointTypes.OnSurface:
-            case ProjectileIntent.PathPointTypes.Penalty:
+            case ProjectileIntent.PathPointTypes.None:
+            case ProjectileIntent.PathPointTypes.Descent:
+            case ProjectileIntent.PathPointTypes.Bounce:
                 var q = p.Position;
                 return level.View
                            .GridToWorldPosition(q, GroundCoordinateTypes.Floor)
                        + Vector3.up * _ballRadius;
 
-            case ProjectileIntent.PathPointTypes.AboveSurface:
+            case ProjectileIntent.PathPointTypes.Path:
                 var r = p.Position;
                 return level.View
                            .GridToWorldPosition(r, GroundCoordinateTypes.Raw)
                        + Vector3.up * _ballRadius;
 
-            case ProjectileIntent.PathPointTypes.HalfTiled:
+            case ProjectileIntent.PathPointTypes.Ricochet:
                 var s = p.Position;
                 var pp = level.View
                               .GridToWorldPosition(s, GroundCoordinateTypes.Raw)
                          + Vector3.up * _ballRadius;
 
-                // Recursive on the previous index; a half-tiled point at index 0 never gets here
+                // Recursive on the previous index; a ricochet point at index 0 never gets here
                 // because the index 0 cases come first.
                 var other = ConvertPathPosToWorldPos(level, path, index - 1);
 
-                // Half-tiled points sit midway between their own raw position and the previous
+                // Ricochet points sit midway between their own raw position and the previous
                 // point.
                 return Vector3.Lerp(pp, other, 0.5f);
 
@@ -287,7 +288,7 @@ public abstract class ProjectileBehaviour : HoldableObjectBehaviour
     }
 
     /// <summary>
-    /// Splits the path into segments ending at each surface, penalty or half-tiled point and at the
+    /// Splits the path into segments ending at each landing, bounce or ricochet point and at the
     /// last point; each segment keeps the highest world point seen along it.
     /// </summary>
     private int CalculateLineSegments(
@@ -342,13 +343,13 @@ public abstract class ProjectileBehaviour : HoldableObjectBehaviour
             var isOnSurface = grid.IsSurfacePosition(point);
             var nextPathPointOrNull = path.Count == i + 1 ? null : (ProjectileIntent.PathPoint?)path[i + 1];
 
-            var isHalfTiled = currList.PathPointType == ProjectileIntent.PathPointTypes.HalfTiled;
-            var isOnGround = currList.PathPointType == ProjectileIntent.PathPointTypes.OnSurface;
-            var isPenalty = currList.PathPointType == ProjectileIntent.PathPointTypes.Penalty;
+            var isHalfTiled = currList.PathPointType == ProjectileIntent.PathPointTypes.Ricochet;
+            var isOnGround = currList.PathPointType == ProjectileIntent.PathPointTypes.None;
+            var isPenalty = currList.PathPointType == ProjectileIntent.PathPointTypes.Bounce;
 
             var heightChanged = prevPoint.Y != point.Y;
-            // Holds for a flat step onto a surface or half tile that is not on the ground or a
-            // penalty.
+            // Holds for a flat step onto a surface or ricochet that is not a landing or a
+            // bounce.
             var breakLineSegment = !isOnGround && !isPenalty && (isOnSurface || isHalfTiled) && !heightChanged;
 
             if (isHalfTiled || isPenalty || isOnGround || nextPathPointOrNull == null)
