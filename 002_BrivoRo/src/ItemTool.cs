@@ -41,12 +41,12 @@ public class ItemTool : LevelEditorTool
     {
         base.Initialize(levelEditor);
 
-        // A bar shorter than ItemCount is reset, not padded: slot 0 gets floor variant 0 and the
+        // A bar shorter than ItemCount is reset, not padded: slot 0 gets brick variant 0 and the
         // other nine slots are empty.
         if (ItemList.Count < ItemCount)
         {
             ItemList.Clear();
-            ItemList.Add(new(TypeIds.Floor, 0));
+            ItemList.Add(new(TypeIds.Brick, 0));
             for (int i = 0; i < ItemCount - 1; i++)
             {
                 ItemList.Add(null);

@@ -11,21 +11,66 @@ using static BrivoRo.Animo.Objects.Character.CharacterObject;
 public class LevelTests
 {
     [Fact]
-    public void IslandOpensFromTheData()
+    public void MainIslandOpensFromTheDataAndSteps()
+    {
+        var scene = Scene.Load().Open(PrefabLibrary.Instance.MainIsland);
+        var level = scene.Level;
+        Assert.Same(PrefabLibrary.Instance.MainIsland, scene.Overworld.CurrentIslandAsset);
+        Assert.Same(PrefabLibrary.Instance.GetCharacterAsset(1), PrefabLibrary.Instance.IntroCharacter);
+        Assert.Equal(LevelTypes.MainIsland, level.LevelType);
+        Assert.Equal(level.Grid.Objects.Count(), level.Controller.ObjectBehaviours.Count);
+        foreach (var behaviour in level.Controller.ObjectBehaviours)
+            Assert.Equal(level.View.GridToWorldPosition(behaviour.GridObject.Position, GroundCoordinateTypes.Object), behaviour.transform.position);
+
+        var steps = level.StepCount;
+        scene.Frames(3, 1f);
+        Assert.Equal(steps + 3, level.StepCount);
+        scene.Overworld.Pause();
+        scene.Frames(3, 1f);
+        Assert.Equal(steps + 3, level.StepCount);
+        scene.Overworld.Play();
+        scene.Frames(2, 1f);
+        Assert.Equal(steps + 5, level.StepCount);
+    }
+
+    [Fact]
+    public void AnimoTravelsToACloudAndWakesBack()
     {
         var scene = Scene.Load();
-        var level = scene.Level;
-        Assert.NotNull(level);
-        Assert.Equal(level.Grid.Objects.Count(), level.Controller.ObjectBehaviours.Count);
-        scene.Frames(3, 1f);
-        Assert.True(level.StepCount >= 2);
+        var manager = scene.LevelManager;
+        manager.OpenWorldMap();
+        manager.Anim_OnMapEnter();
+        scene.Frames(1);
+        Assert.Equal(LevelManagerModes.WorldMap, manager.Mode);
+        Assert.False(scene.Overworld.IsOpen);
+
+        manager.OpenCloud(0);
+        manager.Anim_OnCloudEnter();
+        scene.Frames(1);
+        var cloud = scene.Level;
+        Assert.Same(scene.TrainingCloud.CloudLevels[0].Level, cloud);
+        Assert.Equal(PrefabLibrary.Instance.CloudLevelSize.ToAnimo().XZ, cloud.Grid.Size);
+
+        scene.Editor.CharacterTool.CharacterIdToPlace = 1;
+        scene.Editor.SetTool(LevelEditorTools.Character);
+        Assert.True(scene.Click(cloud, new Vec2Int(4, 4)));
+        Assert.Equal(0, manager.GetAgentLocation(1).Item2);
+
+        manager.OpenOverworld(PrefabLibrary.Instance.TutorialIsland);
+        manager.Anim_OnOverworldEnter();
+        scene.Frames(1);
+        Assert.Equal(LevelManagerModes.Overworld, manager.Mode);
+        Assert.True(scene.Overworld.IsOpen);
+        manager.WakeUpCharacter(1);
+        scene.Frames(1);
+        Assert.Null(manager.GetAgentLocation(1).Item2);
     }
 
     /// <summary>The behaviours animate every result on the player loop; the engine's part is the drop-delay animation event.</summary>
     [Fact]
     public void DogFetchesAThrownBallAndABallRollsDownAStep()
     {
-        var scene = Scene.Load();
+        var scene = Scene.Load().Open(PrefabLibrary.Instance.MainIsland);
         var grid = VoxelGrid.CreateFlat(new Vec2Int(9, 9));
         for (var x = 0; x < 3; x++)
             for (var z = 6; z < 9; z++)
