@@ -71,6 +71,9 @@ namespace BrivoRo.Animo.Rewards
         public bool EvaluateAfterStep(CharacterObject character)
             => Reward?.EvaluateAfterStep(character, Target) ?? false;
 
+        /// <summary>A new reward function with the same values, for an edit that leaves this one as it is.</summary>
+        public RewardFunction Copy() => (RewardFunction)MemberwiseClone();
+
         public override string ToString() => $"{RewardAmount} - {Category} - {Reward} - {Target}";
     }
 }

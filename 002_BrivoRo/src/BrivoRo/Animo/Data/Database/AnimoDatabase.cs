@@ -428,11 +428,13 @@ namespace BrivoRo.Animo.Data.Database
         {
             var modelPath = Paths.GetAgentModelFilePath(agentId);
             var checkpointpath = Paths.GetAgentCheckpointFilePath(agentId);
-            // Resets the sensor configs in memory only; nothing here notifies the table, so no
-            // write to disk follows.
-            Agents.Get(agentId).SensorConfigs = DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(agentId);
+            // The agent is saved as a new one is: default sensors and no selected checkpoint.
+            var agent = Agents.Get(agentId);
+            agent.SensorConfigs = DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(agentId);
+            agent.SelectedCheckpointTimestamp = 0;
             File.Delete(modelPath);
             File.Delete(checkpointpath);
+            Agents.Update(agent);
         }
     }
 }

@@ -88,10 +88,9 @@ namespace BrivoRo.Animo.Unity.UI
                     {
                         var firstCheckpoint = checkpoints[0];
                         var lastCheckpoint = checkpoints[checkpoints.Count - 1];
-                        // Timestamp is divided by 1000 before use as milliseconds, so it is read
-                        // as microseconds: 5,000,000 becomes 5,000 ms, or 5 seconds.
-                        var firstTimestamp = DateTimeOffset.FromUnixTimeMilliseconds(firstCheckpoint.Timestamp / 1000);
-                        var lastTimestamp = DateTimeOffset.FromUnixTimeMilliseconds(lastCheckpoint.Timestamp / 1000);
+                        // Timestamps are UTC ticks, as the sessions and the trainer write them.
+                        var firstTimestamp = new DateTime(firstCheckpoint.Timestamp, DateTimeKind.Utc);
+                        var lastTimestamp = new DateTime(lastCheckpoint.Timestamp, DateTimeKind.Utc);
                         // Seconds are rounded to the nearest whole: 12.6 s shows as 13.
                         SessionLengthSecs = Mathf.RoundToInt((float)(lastTimestamp - firstTimestamp).TotalSeconds);
                     }

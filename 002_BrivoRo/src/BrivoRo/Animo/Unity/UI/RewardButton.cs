@@ -77,9 +77,9 @@ namespace BrivoRo.Animo.Unity.UI {
             // leads at a time.
             var isHighestPriorityNeedy = Element.GetNeedyButton() == this;
             State = RewardMode switch {
-                RewardEditMode.None => RewardButtonState.None,
-                RewardEditMode.Locked => RewardButtonState.Locked,
-                RewardEditMode.Edit => isHighestPriorityNeedy ? RewardButtonState.Needy 
+                RewardEditMode.Hidden => RewardButtonState.None,
+                RewardEditMode.TrainingRewards => RewardButtonState.Locked,
+                RewardEditMode.ConfigRewards => isHighestPriorityNeedy ? RewardButtonState.Needy 
                                      : IsAbsent               ? RewardButtonState.Absent
                                      : IsVanish               ? RewardButtonState.WillVanish
                                      : RewardButtonState.Edit,
@@ -88,7 +88,7 @@ namespace BrivoRo.Animo.Unity.UI {
             
             // The needy warning animates unless the element is being edited in edit mode, so it
             // does not flash while the player is editing.
-            bool willAnimateWarning = isHighestPriorityNeedy && (!Element.IsBeingEdited || RewardMode != RewardEditMode.Edit);
+            bool willAnimateWarning = isHighestPriorityNeedy && (!Element.IsBeingEdited || RewardMode != RewardEditMode.ConfigRewards);
             Animator.TrySetInteger(Anim_State, (int)State);
             Animator.TrySetBool(Anim_IsWarning, willAnimateWarning || IsWarning);
             Animator.TrySetBool(Anim_IsHovered, IsHovered);
@@ -112,7 +112,7 @@ namespace BrivoRo.Animo.Unity.UI {
                 Element.UpdatePreview(null);
                 return;
             }
-            var newReward = UpdateReward(Element.CurrentReward, optionIndex.Value);
+            var newReward = UpdateReward(Element.CurrentReward.Copy(), optionIndex.Value);
             Element.UpdatePreview(newReward);
         }
 
@@ -121,9 +121,9 @@ namespace BrivoRo.Animo.Unity.UI {
                 Element.UpdatePreview(null);
                 return;
             }
-            // Both hover and close build from the current reward, not the preview, so earlier
-            // hovers do not stack.
-            var newReward = UpdateReward(Element.CurrentReward, optionIndex.Value);
+            // Both hover and close build from a copy of the current reward, not the preview, so
+            // earlier hovers do not stack and the committed reward changes only here.
+            var newReward = UpdateReward(Element.CurrentReward.Copy(), optionIndex.Value);
             // The preview is cleared before the edit is reported.
             Element.UpdatePreview(null); // no longer show preview
             Element.ReportRewardEdit(newReward);
