@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading;
 using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Objects.Character;
+using BrivoRo.Animo.Rewards;
+using BrivoRo.Animo.Rewards.Categories;
 using Training;
 using Xunit;
 using static BrivoRo.Animo.Objects.Character.CharacterObject;
@@ -28,16 +30,23 @@ public class TrainingTests
         return session;
     }
 
+    /// <summary>The trainer's stand-in measures each checkpoint's model on the level: standing still pays on a one-cell grid.</summary>
     [Fact]
-    public void SessionYieldsACheckpointAndModelAndStopEndsTheTrainer()
+    public void SessionYieldsAMeasuredCheckpointAndModelAndStopEndsTheTrainer()
     {
         Game.BootInstalled();
         var (character, _) = EdgeAgent();
         var db = AnimoSystem.Database;
+        var agentData = db.Agents.Get(1);
+        agentData.CurrentRewards.Add(new RewardFunction { RewardAmount = RewardAmounts.Pos, Reward = MovementRewards.StandingStill });
+        db.Agents.Update(agentData);
 
         var session = TrainUntilCheckpoint(character, 2);
 
-        Assert.Equal(session.Id, db.Checkpoints.Get(db.Agents.Get(1).SelectedCheckpointId).TrainingSessionId);
+        var checkpoint = db.Checkpoints.Get(db.Agents.Get(1).SelectedCheckpointId);
+        Assert.Equal(session.Id, checkpoint.TrainingSessionId);
+        Assert.True(checkpoint.EpisodeCount > 0);
+        Assert.True(checkpoint.OccurrencesByIndex[0] > 0);
         Assert.True(File.Exists(db.Paths.GetAgentModelFilePath(1)));
         Game.Wait(session.Stop());
         Assert.Equal(TrainingSession.States.Stopped, session.State);

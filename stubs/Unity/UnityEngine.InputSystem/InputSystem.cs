@@ -1,4 +1,4 @@
-// Stand-in for Unity's Input System package: devices exist but report no presses; actions never fire by themselves.
+// Stand-in for Unity's Input System package: devices exist and report only the presses a caller plays on them; actions never fire by themselves.
 using System;
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
@@ -152,11 +152,16 @@ namespace UnityEngine.InputSystem.Controls
 {
     public class ButtonControl : InputControl
     {
-        public bool isPressed => false;
+        int pressedFrame = -1;
 
-        public bool wasPressedThisFrame => false;
+        /// <summary>Plays a press of the button: it is down during the next frame of the player loop and released in the one after.</summary>
+        public void Press() => pressedFrame = Time.frameCount + 1;
 
-        public bool wasReleasedThisFrame => false;
+        public bool isPressed => Time.frameCount == pressedFrame;
+
+        public bool wasPressedThisFrame => Time.frameCount == pressedFrame;
+
+        public bool wasReleasedThisFrame => Time.frameCount == pressedFrame + 1;
     }
 
     public class KeyControl : ButtonControl

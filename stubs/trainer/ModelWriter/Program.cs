@@ -1,7 +1,8 @@
 // Stand-in for the outside trainer: it does no learning. Until it is killed or the game's process
-// is gone, it writes a checkpoint for every agent of the initializer at a fixed interval: a .json
-// that CheckpointData reads, a .pt holding the weights, and an .onnx model whose logits are a fixed
-// linear map of the observations with seeded random weights.
+// is gone, it writes a checkpoint for every agent of the initializer at a fixed interval: a .pt
+// holding the weights, an .onnx model whose logits are a fixed linear map of the observations with
+// seeded random weights, and a .json that CheckpointData reads, with the episodes and reward
+// occurrences that these models earn on the initializer's level (see Rollout).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -10,6 +11,8 @@ using System.Linq;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using BrivoRo.Animo.Data;
+using BrivoRo.Animo.Tools;
 using Onnx;
 
 internal static class Program
@@ -33,6 +36,8 @@ internal static class Program
         var sessionId = (string)initializer["SessionId"];
         var sessionDirectory = Path.GetDirectoryName(Path.GetFullPath(initializerPath));
         var agents = (JArray)initializer["Agents"];
+        var level = initializer["Level"].ToObject<LevelData>();
+        AnimoLogger.RegisterLogger(AnimoLogger.StandardLogger);
         Console.WriteLine($"Stand-in trainer for session {sessionId}: {agents.Count} agents, a checkpoint every {interval.TotalSeconds} s, no learning");
 
         var lastTimestamp = 0L;
@@ -50,14 +55,29 @@ internal static class Program
                 Thread.Sleep(200);
             }
 
+            var checkpoints = new List<(string BasePath, long Timestamp, RolloutAgent Agent)>();
             foreach (var agent in agents)
             {
                 // Timestamps are UTC ticks, strictly increasing so no two checkpoints share a name.
                 var timestamp = lastTimestamp = Math.Max(DateTime.UtcNow.Ticks, lastTimestamp + 1);
                 var agentId = (int)agent["Id"];
                 var basePath = Path.Combine(sessionDirectory, $"{agentId}-{timestamp}");
-                WriteCheckpoint(basePath, agent, sessionId, timestamp, agentId * 7919 + round);
-                Console.WriteLine($"Checkpoint {basePath}");
+                var seed = agentId * 7919 + round;
+                WriteModel(basePath, agent, seed);
+                checkpoints.Add((basePath, timestamp, new RolloutAgent(agent, basePath + ".onnx", seed)));
+            }
+
+            // The round's models play the level together, as the agents do on their cloud; the
+            // .json comes last, once its model has been measured.
+            Rollout.Run(level, checkpoints.Select(it => it.Agent).ToList());
+            foreach (var (basePath, timestamp, agent) in checkpoints)
+            {
+                using (agent)
+                {
+                    var checkpoint = agent.Accumulator.OnCheckpointCreated(timestamp, agent.Id, sessionId, agent.Rewards);
+                    WriteAtomically(basePath + ".json", path => File.WriteAllText(path, JsonConvert.SerializeObject(checkpoint, Formatting.Indented)));
+                    Console.WriteLine($"Checkpoint {basePath}: {checkpoint.EpisodeCount} episodes, occurrences [{string.Join(", ", checkpoint.OccurrencesByIndex)}]");
+                }
             }
         }
     }
@@ -76,10 +96,10 @@ internal static class Program
     }
 
     /// <summary>
-    /// Writes the .pt, then the .onnx, then the .json, each under a temporary name that is moved
-    /// into place, so a file is never seen half written.
+    /// Writes the .pt, then the .onnx, each under a temporary name that is moved into place, so a
+    /// file is never seen half written.
     /// </summary>
-    private static void WriteCheckpoint(string basePath, JToken agent, string sessionId, long timestamp, int seed)
+    private static void WriteModel(string basePath, JToken agent, int seed)
     {
         var observationShapes = agent["ObservationSpecs"].Select(spec => spec["Shape"].ToObject<int[]>()).ToArray();
         var actionCount = agent["ActionSpec"]["BranchSizes"].ToObject<int[]>().Sum();
@@ -100,20 +120,6 @@ internal static class Program
         });
         WriteAtomically(basePath + ".onnx", path => CreateModel(observationShapes, actionCount, weights, bias).WriteToFile(path));
 
-        // Nothing is simulated here, so no episode ran and no reward occurred.
-        var rewardFunctions = agent["RewardFunctions"] as JArray ?? new JArray();
-        var checkpoint = new JObject
-        {
-            ["AgentId"] = agent["Id"],
-            ["Timestamp"] = timestamp,
-            ["TrainingSessionId"] = sessionId,
-            ["MeanReward"] = 0f,
-            ["RewardFunctions"] = rewardFunctions,
-            ["RewardOccurrences"] = new JArray(),
-            ["Episodes"] = new JArray(),
-            ["OccurrencesByIndex"] = new JArray(rewardFunctions.Select(_ => 0)),
-        };
-        WriteAtomically(basePath + ".json", path => File.WriteAllText(path, checkpoint.ToString(Formatting.Indented)));
     }
 
     private static void WriteAtomically(string path, Action<string> write)

@@ -1,0 +1,158 @@
+using System.Collections.Generic;
+using System.Linq;
+using BrivoRo.Animo.Data;
+using BrivoRo.Animo.Data.Database;
+using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Rewards;
+using BrivoRo.Animo.Rewards.Categories;
+using BrivoRo.Animo.Unity.UI;
+using UnityEngine.InputSystem;
+using Xunit;
+
+/// <summary>The training screens, played through their buttons on the first cloud.</summary>
+public class TrainingScreenTests
+{
+    static Scene OnCloud()
+    {
+        var scene = Scene.Load(installed: true);
+        scene.LevelManager.OpenCloud(0);
+        scene.LevelManager.Anim_OnCloudEnter();
+        scene.Frames(2);
+        return scene;
+    }
+
+    static void PutPipOnTheCloud(Scene scene)
+    {
+        scene.Editor.CharacterTool.CharacterIdToPlace = 1;
+        scene.Editor.SetTool(LevelEditorTools.Character);
+        Assert.True(scene.Click(scene.Level, new Vec2Int(4, 4)));
+        scene.Frames(2);
+    }
+
+    static void Click(UnityEngine.Component button) => button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
+    /// <summary>Opens a reward button's picker and clicks the option of that name.</summary>
+    static void Pick(Scene scene, RewardButton button, string option)
+    {
+        Click(button);
+        scene.Frames(1);
+        var index = Enumerable.Range(0, button.GetSelectorCount()).Single(i => button.GetSelectorInfo(i).Name == option);
+        Click(scene.Popup.Buttons[index]);
+        scene.Frames(1);
+    }
+
+    static List<RewardFunction> SavedRewards()
+    {
+        var onDisk = new AnimoDatabase(AnimoSystem.Database.Paths);
+        onDisk.Initialize();
+        return onDisk.Agents.Get(1).CurrentRewards;
+    }
+
+    static TrainingSession BeginTraining(Scene scene)
+    {
+        scene.Frames(1);
+        Assert.Null(scene.Play.WarningText);
+        Click(scene.Play);
+        Game.RunUntil(() => TrainingSessionManager.Instance.GetSessionOnCloud(0)?.State == TrainingSession.States.Training);
+        return TrainingSessionManager.Instance.GetSessionOnCloud(0);
+    }
+
+    [Fact]
+    public void RewardsAreEditedThroughTheirButtonsAndTheTrainingBarBeginsOnceValid()
+    {
+        var scene = OnCloud();
+        Assert.Equal("No Animo!", scene.Play.WarningText);
+        Click(scene.Play);
+        scene.Frames(1);
+        Assert.Null(TrainingSessionManager.Instance.GetSessionOnCloud(0));
+
+        PutPipOnTheCloud(scene);
+        Assert.Equal(RewardEditMode.ConfigRewards, scene.TrainingPanel.Mode);
+        Assert.Equal("Pip doesn't have any Rewards!", scene.Play.WarningText);
+        var element = scene.TrainingPanel.RewardList.RewardElements[0];
+        Click(element.AddButton);
+        scene.Frames(1);
+        Pick(scene, element.AmountButton, "BigPos");
+        Pick(scene, element.SourceButton, "Movement");
+        Pick(scene, element.InteractionButton, "StepOn");
+        Assert.Equal("Pip has invalid rewards!", scene.Play.WarningText);
+
+        // A pointer over an option previews it; a press outside the picker cancels it.
+        Click(element.TargetButton);
+        scene.Frames(1);
+        scene.Popup.Buttons[0].OnPointerEnter(null);
+        scene.Frames(1);
+        Assert.Equal(RewardTarget.Anything(), element.PreviewReward.Target);
+        Assert.Null(AnimoSystem.Database.Agents.Get(1).CurrentRewards[0].Target);
+        scene.Popup.Buttons[0].OnPointerExit(null);
+        Mouse.current.press.Press();
+        scene.Frames(2);
+        Assert.Null(element.PreviewReward.Target);
+        Assert.Null(SavedRewards()[0].Target);
+
+        Pick(scene, element.TargetButton, "Anything");
+        var saved = SavedRewards().Single();
+        Assert.Equal((RewardAmounts.BigPos, MovementRewards.StepOn, RewardTarget.Anything()), (saved.RewardAmount, saved.Reward, saved.Target));
+        Assert.Null(scene.Play.WarningText);
+
+        var second = scene.TrainingPanel.RewardList.RewardElements[1];
+        Click(second.AddButton);
+        scene.Frames(1);
+        Assert.Equal("Pip has invalid rewards!", scene.Play.WarningText);
+        Click(second.RemoveButton);
+        scene.Frames(1);
+        Assert.Null(SavedRewards()[1]);
+        Assert.Null(scene.Play.WarningText);
+
+        BeginTraining(scene);
+        scene.Frames(1);
+        Assert.Equal(RewardEditMode.TrainingRewards, scene.TrainingPanel.Mode);
+    }
+
+    /// <summary>Pip on the cloud with a reward it earns as it moves, trained for two checkpoints; its progress tab open.</summary>
+    static void TrainPipAndOpenItsProgress(Scene scene)
+    {
+        PutPipOnTheCloud(scene);
+        var agent = AnimoSystem.Database.Agents.Get(1);
+        agent.CurrentRewards.Add(new RewardFunction { RewardAmount = RewardAmounts.BigPos, Reward = MovementRewards.StepOn, Target = RewardTarget.Anything() });
+        AnimoSystem.Database.Agents.Update(agent);
+        var session = BeginTraining(scene);
+        Game.RunUntil(() => AnimoSystem.Database.Checkpoints.GetAgentCheckpointsForSession(1, session.Id) >= 2);
+        Click(scene.Play);
+        Game.RunUntil(() => TrainingSessionManager.Instance.GetSessionOnCloud(0) == null);
+
+        // What a click on Pip's box in the character bar does.
+        scene.Editor.CharacterTool.CharacterIdToPlace = 1;
+        scene.Editor.SetTool(LevelEditorTools.Character);
+        scene.UI.ShowPanel(Panels.Character);
+        Click(scene.ProgressTab);
+        scene.Frames(4);
+    }
+
+    [Fact]
+    public void TheProgressTabShowsAMeasuredSession()
+    {
+        var scene = OnCloud();
+        TrainPipAndOpenItsProgress(scene);
+        var panel = Assert.Single(scene.Progress.SessionPanelContainer.GetComponentsInChildren<AnimoSessionPanel>());
+        Assert.True(panel.SessionLengthSecs >= 1);
+        Assert.True(int.Parse(panel.StepCountText.text) > 0);
+        Assert.True(panel.TrainingGraph.MaxY > 0);
+    }
+
+    [Fact]
+    public void ResetBrainForgetsTheModelForTheNextStart()
+    {
+        var scene = OnCloud();
+        TrainPipAndOpenItsProgress(scene);
+        Assert.NotNull(AnimoSystem.ModelManager.GetAgentModel(1));
+        Click(scene.ResetBrain);
+        Click(scene.ResetBrain.YesSureButton);
+        scene.Frames(1);
+        Assert.Equal(0, AnimoSystem.Database.Agents.Get(1).SelectedCheckpointTimestamp);
+
+        scene.Restart();
+        Assert.Equal(0, AnimoSystem.Database.Agents.Get(1).SelectedCheckpointTimestamp);
+        Assert.Null(AnimoSystem.ModelManager.GetAgentModel(1));
+    }
+}
