@@ -116,8 +116,8 @@ public class DenseTutorialChapter : TutorialChapter
         await GoToIslandAsync(QuestBehaviour, islandChar, startPos.XZ + Vec2Int.Right * 2);
 
         await ReattemptQuestAsync(islandChar, QuestBehaviour, 
-        ReattemptEncouragementDialogue, 
         ReattemptStartDialogue, 
+        ReattemptEncouragementDialogue, 
         AttemptProgressDialogues, 
         WakeupAnimoReminder,
         4);

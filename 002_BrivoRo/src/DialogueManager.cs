@@ -409,17 +409,20 @@ public class DialogueManager : MonoBehaviour
         {
             if (CommonSaveData.IsCharacterUnlocked(impostor.Id))
             {
-                TrainingSessionManager.Instance.IsAgentTraining(impostor.Id);
+                if (!TrainingSessionManager.Instance.IsAgentTraining(impostor.Id))
+                    impostors.Add(impostor.Id);
             }
         }
 
+        // Only Animo in training are left, so one of them comes.
         if (impostors.Count == 0)
         {
             foreach (CharacterAsset impostor in PrefabLibrary.Instance.Characters)
             {
                 if (CommonSaveData.IsCharacterUnlocked(impostor.Id))
                 {
-                    TrainingSessionManager.Instance.IsAgentTraining(impostor.Id);
+                    if (TrainingSessionManager.Instance.IsAgentTraining(impostor.Id))
+                        impostors.Add(impostor.Id);
                 }
             }
         }

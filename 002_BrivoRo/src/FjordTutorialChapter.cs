@@ -157,8 +157,8 @@ public class FjordTutorialChapter : TutorialChapter
         await ReattemptQuestAsync(
             islandChar,
             QuestBehaviour,
+            ReattemptStartDialogue,
             ReattemptEncouragementDialogue,
-            ReattemptStartDialogue ,
             AttemptProgressDialogues,
             WakeupAnimoReminder,
             MaxReattempts);
@@ -404,10 +404,10 @@ public class FjordTutorialChapter : TutorialChapter
         });
         
         // Limits the reward editor to state and crystal categories, and to the Become and Collect
-        // interactions with InDeepWater as the only state target.
+        // interactions with Ok as the only state target.
         Tutorial.State.CategoryFilter = it => it is StateRewards or CrystalRewards;
         Tutorial.State.InteractionFilter = it => it == StateRewards.Become || it == CrystalRewards.Collect;
-        Tutorial.State.TargetFilter = it => it.Type != RewardTargetTypes.States || it.StateTarget == CharacterObject.States.InDeepWater;
+        Tutorial.State.TargetFilter = it => it.Type != RewardTargetTypes.States || it.StateTarget == CharacterObject.States.Ok;
         Tutorial.State.MaxRewardCount = 2;
         LevelEditor.GridSelection.SelectCharacter(characterId);
         Tutorial.ActivateReminder(SetRewardsReminder);

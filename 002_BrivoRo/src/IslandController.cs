@@ -197,7 +197,7 @@ public class IslandController : MonoBehaviour {
     /// </summary>
     public void OnExiting() {
         foreach(var quest in QuestBehaviours)
-        quest.FailQuest(true);
+        quest.FailQuest(quietly: false);
         
         gameObject.SetActive(false);
     }

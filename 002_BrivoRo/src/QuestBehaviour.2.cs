@@ -227,6 +227,9 @@ public abstract class QuestBehaviour : MonoBehaviour
         if (QuestAsset.ResetIslandOnRestart && _eligibleForReset)
         {
             RestartIsland();
+            // Putting the characters back on the markers has restarted the quest already.
+            if (State == QuestStates.InProgress)
+                return;
         }
 
         Result = QuestResults.Reset;

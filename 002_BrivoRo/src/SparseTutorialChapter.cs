@@ -132,7 +132,7 @@ public class SparseTutorialChapter : TutorialChapter
 
         // Reattempt
         await GoToIslandAsync(QuestBehaviour, islandChar, StartPosition.ToAnimo().XZ);
-        await ReattemptQuestAsync(islandChar, QuestBehaviour, ReattemptEncouragementDialogue, ReattemptStartDialogue, AttemptProgressDialogues, WakeupAnimoReminder);
+        await ReattemptQuestAsync(islandChar, QuestBehaviour, ReattemptStartDialogue, ReattemptEncouragementDialogue, AttemptProgressDialogues, WakeupAnimoReminder);
         await TriggerAndWaitForDialogueEndAsync(CelebrateSuccessDialogue);
         // Keeps the chapter open until the character panel closes, so the next chapter does not
         // start over it.

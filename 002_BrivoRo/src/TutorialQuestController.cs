@@ -148,7 +148,7 @@ public class TutorialQuestController : QuestIslandController
         try
         {
             // narrate first half of tutorial until you're at the edge of the chart room
-            if (CommonSaveData.GetTutorialState() == TutorialStates.NotStarted)
+            if (CommonSaveData.GetTutorialState() == TutorialStates.NotPassedFirstLesson)
             {
                 await IntroChapter.PlayAsync(intro);
                 CommonSaveData.SetTutorialState(TutorialStates.CompletedIntro);

@@ -3,8 +3,8 @@
 /// </summary>
 public enum TutorialStates
 {
-    NotStarted,
     NotPassedFirstLesson,
+    NotStarted = NotPassedFirstLesson,
     CompletedIntro,
     CompletedDense,
     CompletedAll

@@ -1,11 +1,11 @@
 using System;
-using System.Collections;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using UnityEngine;
 
 /// <summary>
-/// Awaiting this resumes on the next frame, in a coroutine of the owner. If the owner is destroyed
-/// or disabled first, the await never resumes, as with a coroutine.
+/// Awaiting this resumes on the next frame of the player loop, whether or not its owner is active
+/// then; once its owner is destroyed, the await ends with an OperationCanceledException.
 /// </summary>
 public readonly struct UnityYieldAwaitable
 {
@@ -29,19 +29,18 @@ public readonly struct UnityYieldAwaitable
 
         public bool IsCompleted => false;
 
+        /// <summary>
+        /// Posted to the main thread's context, which runs its posts once a frame.
+        /// </summary>
         public void OnCompleted(Action continuation)
         {
-            _owner.StartCoroutine(ResumeNextFrame(continuation));
+            SynchronizationContext.Current.Post(state => ((Action)state)(), continuation);
         }
 
         public void GetResult()
         {
-        }
-
-        private static IEnumerator ResumeNextFrame(Action continuation)
-        {
-            yield return null;
-            continuation();
+            if (_owner == null)
+                throw new OperationCanceledException();
         }
     }
 }
