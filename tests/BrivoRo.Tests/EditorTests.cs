@@ -69,20 +69,20 @@ public class UnlockTests
     [Fact]
     public void DiscoveringAnItemUnlocksItAndPutsItInTheItemBar()
     {
-        var scene = Scene.Load(installed: true);
+        var scene = Scene.Load(installed: true).Open(PrefabLibrary.Instance.GetIsland("CaveIsland"));
         var island = scene.Overworld.IslandController;
         Assert.True(island.IsInDiscoveryPhase);
         island.EnableInteraction();
         scene.Frames(1);
-        Assert.Same(PrefabLibrary.Instance.TutorialIsland.IntroDialogue, scene.DialogueManager.CurrentDialogue);
+        Assert.Same(island.IslandAsset.IntroDialogue, scene.DialogueManager.CurrentDialogue);
         scene.ReadDialogues();
-        var crystal = Assert.Single(island.HighlightedItems);
+        var key = Assert.Single(island.HighlightedItems);
 
-        scene.Point(scene.Level, crystal.GridObject.Cell, crystal);
-        Assert.Same(crystal, scene.DiscoverBubble.TrackedBehaviour);
+        scene.Point(scene.Level, key.GridObject.Cell, key);
+        Assert.Same(key, scene.DiscoverBubble.TrackedBehaviour);
         Assert.True(scene.DiscoverBubble.Click());
         scene.Frames(2);
-        var id = new ItemVariantId(TypeIds.Crystal, 0);
+        var id = new ItemVariantId(TypeIds.Flamethrower, 0);
         Assert.Equal(new ItemVariantId?[] { new(TypeIds.Brick, 0), id }, CommonSaveData.GetItemBarItems().Take(2));
         Assert.False(island.IsInDiscoveryPhase);
 
@@ -94,7 +94,7 @@ public class UnlockTests
     [Fact]
     public void WakingAHuskUnlocksItsCharacter()
     {
-        var scene = Scene.Load(installed: true);
+        var scene = Scene.Load(installed: true).Open(PrefabLibrary.Instance.GetIsland("CaveIsland"));
         scene.Overworld.IslandController.EnableInteraction();
         scene.ReadDialogues();
         var moss = scene.Level.Controller.GetCharacterBehaviour(2);

@@ -56,7 +56,7 @@ public class LevelTests
         Assert.True(scene.Click(cloud, new Vec2Int(4, 4)));
         Assert.Equal(0, manager.GetAgentLocation(1).Item2);
 
-        manager.OpenOverworld(PrefabLibrary.Instance.TutorialIsland);
+        manager.OpenOverworld(PrefabLibrary.Instance.MainIsland);
         manager.Anim_OnOverworldEnter();
         scene.Frames(1);
         Assert.Equal(LevelManagerModes.Overworld, manager.Mode);

@@ -1,0 +1,105 @@
+using BrivoRo.Animo;
+using BrivoRo.Animo.Numerics;
+using UnityEngine;
+using Xunit;
+using static GridPointerInteraction;
+
+/// <summary>The quest island from the data, played with the Animo dragged between its markers.</summary>
+public class QuestTests
+{
+    /// <summary>The island's intro read and a step run, Pip put on the island beside the markers.</summary>
+    static Scene OnQuestIslandWithPip()
+    {
+        var scene = Scene.Load(installed: true).Open(PrefabLibrary.Instance.GetIsland("QuestIsland"));
+        scene.Overworld.IslandController.EnableInteraction();
+        scene.Frames(1);
+        scene.ReadDialogues();
+        scene.Frames(2, 1f);
+        scene.Editor.CharacterTool.CharacterIdToPlace = 1;
+        scene.Editor.SetTool(LevelEditorTools.Character);
+        Assert.True(scene.Click(scene.Level, new Vec2Int(1, 1)));
+        return scene;
+    }
+
+    /// <summary>Drags Pip, with the pointer over it, to another cell.</summary>
+    static void DragPip(Scene scene, Vec2Int to)
+    {
+        var pip = scene.Level.Controller.GetCharacterBehaviour(1);
+        var result = scene.Point(scene.Level, pip.GridObject.Cell, pip);
+        Assert.True(scene.Editor.OnInteraction(Gestures.DragStart, ref result, MouseButtons.Primary));
+        scene.Click(scene.Level, to, gesture: Gestures.DragMove);
+        scene.Click(scene.Level, to, gesture: Gestures.DragRelease);
+    }
+
+    static QuestBehaviour Quest(Scene scene, string name) => scene.Overworld.IslandController.GetQuestBehaviour(name);
+
+    [Fact]
+    public void QuestsRecordTheirRunsAndTheStoryAdvances()
+    {
+        var scene = OnQuestIslandWithPip();
+        var story = PrefabLibrary.Instance.StoryStates;
+        Assert.Same(story[0], CommonSaveData.GetCurrentStoryState());
+
+        DragPip(scene, new Vec2Int(0, 4));
+        Assert.Equal(QuestStates.Locked, Quest(scene, "LockedTree").State);
+
+        DragPip(scene, new Vec2Int(0, 0));
+        Assert.Equal(QuestStates.InProgress, Quest(scene, "PlantATree").State);
+        scene.Frames(1, 1f);
+        Assert.Equal(QuestResults.Complete, Quest(scene, "PlantATree").Result);
+        Assert.Same(story[1], CommonSaveData.GetCurrentStoryState());
+        scene.ReadDialogues();
+
+        DragPip(scene, new Vec2Int(0, 2));
+        var avoidFlowers = (CollectCrystalsAvoidFlowersQuestBehaviour)Quest(scene, "AvoidFlowers");
+        Assert.Equal(QuestStates.InProgress, avoidFlowers.State);
+        avoidFlowers.ActualFlowers[0].DestroyImmediate();
+        scene.Frames(1);
+        Assert.Equal(QuestResults.Failed, avoidFlowers.Result);
+
+        // The story's cinematic plays now; its timeline's last marker ends it.
+        Assert.True(Cinematic.IsInCinematic);
+        var timeline = Object.FindObjectOfType<Cinematic>().GetComponentInChildren<AnimoTimelineReceiver>();
+        timeline.OnNotify(default, new AnimoMarker { Action = AnimoTimelineActions.DeactivateTimeline }, null);
+        scene.Frames(1);
+        Assert.Same(story[2], CommonSaveData.GetCurrentStoryState());
+
+        scene.Restart();
+        Assert.Equal((1, 1, 0), (CommonSaveData.GetQuestAttempts("PlantATree"), CommonSaveData.GetQuestAttempts("AvoidFlowers"), CommonSaveData.GetQuestAttempts("LockedTree")));
+        Assert.True(CommonSaveData.HasQuestBeenCompleted("PlantATree"));
+        Assert.False(CommonSaveData.HasQuestBeenCompleted("AvoidFlowers"));
+        Assert.True(CommonSaveData.IsCosmeticUnlocked("PlantATreeHat"));
+        Assert.False(CommonSaveData.IsCosmeticUnlocked("AvoidFlowersHat"));
+        Assert.True(CommonSaveData.HasCinematicBeenWatched("EndingCinematic"));
+        Assert.Same(story[2], CommonSaveData.GetCurrentStoryState());
+    }
+
+    [Fact]
+    public void AQuestThatResetsItsIslandCountsOneAttemptAStart()
+    {
+        var scene = OnQuestIslandWithPip();
+        DragPip(scene, new Vec2Int(2, 0));
+        Assert.Equal(1, CommonSaveData.GetQuestAttempts("ResetTree"));
+        scene.Frames(2, 1f);
+        DragPip(scene, new Vec2Int(1, 1));
+        scene.Frames(2, 1f);
+        DragPip(scene, new Vec2Int(2, 0));
+        Assert.Equal(2, CommonSaveData.GetQuestAttempts("ResetTree"));
+    }
+
+    [Fact]
+    public void AOneTimeDialogueIsRecordedAndNotRepeated()
+    {
+        var scene = Scene.Load(installed: true).Open(PrefabLibrary.Instance.GetIsland("QuestIsland"));
+        var intro = scene.Overworld.IslandController.IslandAsset.IntroDialogue;
+        scene.Overworld.IslandController.EnableInteraction();
+        scene.Frames(1);
+        Assert.Same(intro, scene.DialogueManager.CurrentDialogue);
+        scene.ReadDialogues();
+
+        scene = scene.Restart();
+        Assert.True(CommonSaveData.HasSaidDialogue(intro.DialogueId));
+        scene.DialogueManager.TriggerDialogue(intro);
+        Assert.Null(scene.DialogueManager.CurrentDialogue);
+    }
+}
