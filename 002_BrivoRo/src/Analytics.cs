@@ -290,7 +290,7 @@ public static class Analytics
 
     public static void DiscordButtonPressed()
     {
-        using var report = AnalyticsManager.StartReport("resetPressed");
+        using var report = AnalyticsManager.StartReport("discordPressed");
         report.Send();
     }
 

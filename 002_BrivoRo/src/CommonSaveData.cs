@@ -367,8 +367,8 @@ public class CommonSaveData
     }
 
     public static void SetCharacterName(int id, string name) {
-        // Changes the name in memory only; it reaches disk with the next save of any other change.
         Instance.CharacterNames[id] = name;
+        Save();
     }
 
     // Assume all LevelSaveID have unique names

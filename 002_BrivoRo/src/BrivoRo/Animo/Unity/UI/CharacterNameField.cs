@@ -38,6 +38,8 @@ namespace BrivoRo.Animo.Unity.UI
             if (!string.IsNullOrWhiteSpace(nameValue))
                 CommonSaveData.SetCharacterName(_charId.Value, nameValue);
 
+            // The field shows the stored name again, which a refused name left as it was.
+            _nameCache = null;
             _charId = null;
         }
 

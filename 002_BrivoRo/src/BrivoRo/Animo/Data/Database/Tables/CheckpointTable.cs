@@ -72,10 +72,14 @@ namespace BrivoRo.Animo.Data.Database.Tables
             if (!string.IsNullOrEmpty(item.TrainingSessionId))
                 RemoveFromCache(_checkpointsBySession, item.TrainingSessionId, item);
 
-            // this table is fully in-mem nad the index updated already. 
-            notifier.Notify(item, ModificationType.Delete);
-
             return item;
+        }
+
+        public override void Clear()
+        {
+            base.Clear();
+            _checkpointsByAgent.Clear();
+            _checkpointsBySession.Clear();
         }
 
         /// <summary>
