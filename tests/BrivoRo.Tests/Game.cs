@@ -24,6 +24,8 @@ internal static class Game
         Resources.Folder = Path.Combine(Repository, "002_BrivoRo", "Resources");
         PlatformUtility.ApplicationDirectory = StandInScripts;
         Environment.SetEnvironmentVariable("BRIVORO_TRAINER_CHECKPOINT_SECONDS", "1");
+        // The game's own switch for its cheat chords, read once at the first boot.
+        Environment.SetEnvironmentVariable("ANIMO_CHEATS", "on");
         AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { Directory.Delete(Root, true); } catch (IOException) { } };
     }
 
@@ -51,8 +53,10 @@ internal static class Game
             UnityEngine.Object.Destroy(AnimoSystem.Instance.gameObject);
             PlayerLoop.RunFrame();
         }
-        // The installer keeps its phase as long as the process runs; a new run starts without one.
+        // The installer keeps its phase and the sound engine its bus volumes as long as the process runs; a new run starts
+        // without them.
         typeof(RuntimeTrainerInstaller).GetProperty(nameof(RuntimeTrainerInstaller.Phase)).SetValue(null, SetupPhase.None);
+        ((System.Collections.IDictionary)typeof(FMOD.Studio.Bus).GetField("Volumes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
     }
 
     public static AnimoSystemStates Boot()

@@ -1,4 +1,5 @@
-// Stand-in for the FMOD for Unity package (FMOD, FMOD.Studio, FMODUnity): plays nothing; emitters and buses only keep their state.
+// Stand-in for the FMOD for Unity package (FMOD, FMOD.Studio, FMODUnity): plays nothing; emitters and buses only keep their state, and
+// its one bank lists every bus the game has asked for by path.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -74,17 +75,29 @@ namespace FMOD.Studio
     {
         public RESULT getBusList(out Bus[] array)
         {
-            array = new Bus[0];
+            array = new Bus[System.BusPaths.Count];
+            var i = 0;
+            foreach (var path in System.BusPaths)
+                array[i++] = new Bus { Path = path };
             return RESULT.OK;
         }
     }
 
-    /// <summary>The studio system has no banks loaded.</summary>
+    /// <summary>The studio system has one bank loaded, holding the buses asked for by path.</summary>
     public struct System
     {
+        internal static readonly SortedSet<string> BusPaths = new SortedSet<string>(global::System.StringComparer.Ordinal);
+
+        public RESULT getBus(string path, out Bus bus)
+        {
+            BusPaths.Add(path);
+            bus = new Bus { Path = path };
+            return RESULT.OK;
+        }
+
         public RESULT getBankList(out Bank[] array)
         {
-            array = new Bank[0];
+            array = new[] { new Bank() };
             return RESULT.OK;
         }
     }
@@ -141,7 +154,11 @@ namespace FMODUnity
 
         public static void MuteAllEvents(bool muted) => IsMuted = muted;
 
-        public static Bus GetBus(string path) => new Bus { Path = path };
+        public static Bus GetBus(string path)
+        {
+            StudioSystem.getBus(path, out var bus);
+            return bus;
+        }
 
         public static void PlayOneShot(EventReference eventReference, Vector3 position = default)
         {

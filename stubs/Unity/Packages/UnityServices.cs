@@ -1,4 +1,5 @@
-// Stand-in for Unity Gaming Services (Core, Environments, Analytics): initialisation succeeds and analytics records and sends nothing.
+// Stand-in for Unity Gaming Services (Core, Environments, Analytics): initialisation succeeds; analytics sends nothing and keeps
+// the events it is given, with a copy of their parameters, in RecordedEvents.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -39,15 +40,18 @@ namespace Unity.Services.Analytics
 
     public static class AnalyticsService
     {
-        public static IAnalyticsService Instance { get; } = new NullAnalyticsService();
+        public static IAnalyticsService Instance { get; } = new RecordingAnalyticsService();
 
-        sealed class NullAnalyticsService : IAnalyticsService
+        /// <summary>The events sent in this run, oldest first.</summary>
+        public static List<(string EventName, Dictionary<string, object> Parameters)> RecordedEvents { get; } =
+            new List<(string, Dictionary<string, object>)>();
+
+        sealed class RecordingAnalyticsService : IAnalyticsService
         {
             public Task CheckForRequiredConsents() => Task.CompletedTask;
 
-            public void CustomData(string eventName, IDictionary<string, object> eventParams)
-            {
-            }
+            public void CustomData(string eventName, IDictionary<string, object> eventParams) =>
+                RecordedEvents.Add((eventName, new Dictionary<string, object>(eventParams)));
         }
     }
 }

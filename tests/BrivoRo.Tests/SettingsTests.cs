@@ -1,0 +1,120 @@
+using System.Linq;
+using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Tools;
+using BrivoRo.Animo.Unity.UI;
+using FMODUnity;
+using Unity.Services.Analytics;
+using UnityEngine.InputSystem;
+using Xunit;
+
+/// <summary>The character panel and the settings menu, played through their buttons; what a player sets outlasts a restart.</summary>
+public class SettingsTests
+{
+    static void Click(UnityEngine.Component button) => button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
+    /// <summary>What a click on an Animo's box in the character bar does, then its character panel.</summary>
+    static void ShowCharacter(Scene scene, int id)
+    {
+        scene.Editor.CharacterTool.CharacterIdToPlace = id;
+        scene.Editor.SetTool(LevelEditorTools.Character);
+        scene.UI.ShowPanel(Panels.Character);
+        scene.Frames(3);
+    }
+
+    /// <summary>The player types a name and the input field ends its edit.</summary>
+    static void Rename(Scene scene, string name)
+    {
+        Click(scene.NameField.EditButton);
+        scene.NameField.TextField.text = name;
+        scene.NameField.TextField.onEndEdit.Invoke(name);
+        scene.Frames(2);
+    }
+
+    [Fact]
+    public void ARenameIsKeptAndAnEmptyNameIsRefused()
+    {
+        var scene = Scene.Load(installed: true);
+        ShowCharacter(scene, 1);
+        Assert.Equal("Pip", scene.NameField.TextField.text);
+        Rename(scene, "Biscuit");
+        Rename(scene, "");
+        Assert.Equal("Biscuit", scene.NameField.TextField.text);
+
+        scene.Restart();
+        Assert.Equal("Biscuit", CommonSaveData.GetCharacterName(1));
+    }
+
+    [Fact]
+    public void ACosmeticChosenForTwoCharactersIsKeptForEach()
+    {
+        var scene = Scene.Load(installed: true);
+        CommonSaveData.SetCosmeticUnlocked("PlantATreeHat", true);
+        void Choose(int character, string cosmetic)
+        {
+            ShowCharacter(scene, character);
+            Click(scene.CosmeticsTab);
+            scene.Frames(3);
+            Click(scene.HatCarousel.CosmeticBoxes.Single(box => box.CharacterCosmetic?.CosmeticId == cosmetic));
+            scene.Frames(1);
+        }
+        Choose(1, "PlantATreeHat");
+        Choose(2, "NoHat");
+
+        scene.Restart();
+        Assert.Equal(("PlantATreeHat", "NoHat"), (CommonSaveData.GetCosmeticData(1).HatId, CommonSaveData.GetCosmeticData(2).HatId));
+    }
+
+    [Fact]
+    public void TheMusicVolumeIsKept()
+    {
+        var scene = Scene.Load(installed: true);
+        scene.MusicSlider.Slider.value = 0.25f;
+        RuntimeManager.GetBus(scene.MusicSlider.BusName).getVolume(out var volume);
+        Assert.Equal(0.25f, volume);
+
+        scene = scene.Restart();
+        RuntimeManager.GetBus(scene.MusicSlider.BusName).getVolume(out volume);
+        Assert.Equal(0.25f, volume);
+        Assert.Equal(0.25f, scene.MusicSlider.Slider.value);
+    }
+
+    [Fact]
+    public void ClearSaveDataClearsOnItsThirdClick()
+    {
+        var scene = Scene.Load(installed: true);
+        AnimoSystem.Database.Checkpoints.Update(new AgentCheckpointAccumulator().OnCheckpointCreated(System.DateTime.UtcNow.Ticks, 1, "Session", new()));
+        ShowCharacter(scene, 1);
+        Click(scene.ProgressTab);
+        scene.Frames(3);
+        int Sessions() => scene.Progress.SessionPanelContainer.GetComponentsInChildren<AnimoSessionPanel>().Length;
+        Assert.Equal(1, Sessions());
+
+        Click(scene.ClearSaveData);
+        Click(scene.ClearSaveData);
+        scene.Frames(1);
+        Assert.Equal(1, Sessions());
+        Click(scene.ClearSaveData);
+        scene.Frames(3);
+        Assert.Equal(0, Sessions());
+    }
+
+    [Fact]
+    public void ShiftAUnlocksEverything()
+    {
+        var scene = Scene.Load();
+        Assert.False(CommonSaveData.IsCharacterUnlocked(2));
+        Keyboard.current.shiftKey.Press();
+        Keyboard.current.aKey.Press();
+        scene.Frames(1);
+        Assert.True(CommonSaveData.IsCharacterUnlocked(2));
+        Assert.True(CommonSaveData.IsItemUnlocked(new ItemVariantId(TypeIds.Dog, 0)));
+    }
+
+    [Fact]
+    public void TheDiscordButtonRecordsItsOwnEvent()
+    {
+        var scene = Scene.Load();
+        Click(scene.DiscordButton);
+        Assert.Equal("discordPressed", AnalyticsService.RecordedEvents.Last().EventName);
+    }
+}
