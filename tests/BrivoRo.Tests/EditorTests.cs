@@ -34,20 +34,15 @@ public class EditorTests
         Assert.True(scene.Click(level, new Vec2Int(6, 2)));
         Assert.Equal(2, grid.Objects.OfType<CrystalObject>().Count());
 
-        editor.CharacterTool.CharacterIdToPlace = 2;
-        editor.SetTool(LevelEditorTools.Character);
+        scene.PickCharacter(2);
         Assert.False(scene.Click(level, pip));
         Assert.True(scene.Click(level, new Vec2Int(0, 6)));
         Assert.NotNull(grid.GetCharacter(2));
 
         editor.SetTool(LevelEditorTools.Select);
-        Assert.True(scene.Click(level, new Vec2Int(6, 1), gesture: Gestures.DragStart));
-        scene.Click(level, new Vec2Int(7, 1), gesture: Gestures.DragMove);
-        scene.Click(level, new Vec2Int(7, 1), gesture: Gestures.DragRelease);
+        scene.Drag(level, new Vec2Int(6, 1), new Vec2Int(7, 1));
         Assert.NotNull(grid.GetObjectAt<CrystalObject>(new Vec2Int(7, 1)));
-        Assert.True(scene.Click(level, new Vec2Int(0, 6), gesture: Gestures.DragStart));
-        scene.Click(level, new Vec2Int(0, 7), gesture: Gestures.DragMove);
-        scene.Click(level, new Vec2Int(0, 7), gesture: Gestures.DragRelease);
+        scene.Drag(level, new Vec2Int(0, 6), new Vec2Int(0, 7));
         Assert.Equal(new Vec2Int(0, 7), grid.GetCharacter(2).Cell);
 
         editor.SetTool(LevelEditorTools.Item);

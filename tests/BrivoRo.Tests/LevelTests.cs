@@ -51,8 +51,7 @@ public class LevelTests
         Assert.Same(scene.TrainingCloud.CloudLevels[0].Level, cloud);
         Assert.Equal(PrefabLibrary.Instance.CloudLevelSize.ToAnimo().XZ, cloud.Grid.Size);
 
-        scene.Editor.CharacterTool.CharacterIdToPlace = 1;
-        scene.Editor.SetTool(LevelEditorTools.Character);
+        scene.PickCharacter(1);
         Assert.True(scene.Click(cloud, new Vec2Int(4, 4)));
         Assert.Equal(0, manager.GetAgentLocation(1).Item2);
 

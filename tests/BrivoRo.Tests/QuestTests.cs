@@ -2,7 +2,6 @@ using BrivoRo.Animo;
 using BrivoRo.Animo.Numerics;
 using UnityEngine;
 using Xunit;
-using static GridPointerInteraction;
 
 /// <summary>The quest island from the data, played with the Animo dragged between its markers.</summary>
 public class QuestTests
@@ -15,8 +14,7 @@ public class QuestTests
         scene.Frames(1);
         scene.ReadDialogues();
         scene.Frames(2, 1f);
-        scene.Editor.CharacterTool.CharacterIdToPlace = 1;
-        scene.Editor.SetTool(LevelEditorTools.Character);
+        scene.PickCharacter(1);
         Assert.True(scene.Click(scene.Level, new Vec2Int(1, 1)));
         return scene;
     }
@@ -25,10 +23,7 @@ public class QuestTests
     static void DragPip(Scene scene, Vec2Int to)
     {
         var pip = scene.Level.Controller.GetCharacterBehaviour(1);
-        var result = scene.Point(scene.Level, pip.GridObject.Cell, pip);
-        Assert.True(scene.Editor.OnInteraction(Gestures.DragStart, ref result, MouseButtons.Primary));
-        scene.Click(scene.Level, to, gesture: Gestures.DragMove);
-        scene.Click(scene.Level, to, gesture: Gestures.DragRelease);
+        scene.Drag(scene.Level, pip.GridObject.Cell, to, pip);
     }
 
     static QuestBehaviour Quest(Scene scene, string name) => scene.Overworld.IslandController.GetQuestBehaviour(name);

@@ -10,13 +10,10 @@ using Xunit;
 /// <summary>The character panel and the settings menu, played through their buttons; what a player sets outlasts a restart.</summary>
 public class SettingsTests
 {
-    static void Click(UnityEngine.Component button) => button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-
     /// <summary>What a click on an Animo's box in the character bar does, then its character panel.</summary>
     static void ShowCharacter(Scene scene, int id)
     {
-        scene.Editor.CharacterTool.CharacterIdToPlace = id;
-        scene.Editor.SetTool(LevelEditorTools.Character);
+        scene.PickCharacter(id);
         scene.UI.ShowPanel(Panels.Character);
         scene.Frames(3);
     }
@@ -24,7 +21,7 @@ public class SettingsTests
     /// <summary>The player types a name and the input field ends its edit.</summary>
     static void Rename(Scene scene, string name)
     {
-        Click(scene.NameField.EditButton);
+        Scene.Click(scene.NameField.EditButton);
         scene.NameField.TextField.text = name;
         scene.NameField.TextField.onEndEdit.Invoke(name);
         scene.Frames(2);
@@ -52,9 +49,9 @@ public class SettingsTests
         void Choose(int character, string cosmetic)
         {
             ShowCharacter(scene, character);
-            Click(scene.CosmeticsTab);
+            Scene.Click(scene.CosmeticsTab);
             scene.Frames(3);
-            Click(scene.HatCarousel.CosmeticBoxes.Single(box => box.CharacterCosmetic?.CosmeticId == cosmetic));
+            Scene.Click(scene.HatCarousel.CosmeticBoxes.Single(box => box.CharacterCosmetic?.CosmeticId == cosmetic));
             scene.Frames(1);
         }
         Choose(1, "PlantATreeHat");
@@ -84,16 +81,16 @@ public class SettingsTests
         var scene = Scene.Load(installed: true);
         AnimoSystem.Database.Checkpoints.Update(new AgentCheckpointAccumulator().OnCheckpointCreated(System.DateTime.UtcNow.Ticks, 1, "Session", new()));
         ShowCharacter(scene, 1);
-        Click(scene.ProgressTab);
+        Scene.Click(scene.ProgressTab);
         scene.Frames(3);
         int Sessions() => scene.Progress.SessionPanelContainer.GetComponentsInChildren<AnimoSessionPanel>().Length;
         Assert.Equal(1, Sessions());
 
-        Click(scene.ClearSaveData);
-        Click(scene.ClearSaveData);
+        Scene.Click(scene.ClearSaveData);
+        Scene.Click(scene.ClearSaveData);
         scene.Frames(1);
         Assert.Equal(1, Sessions());
-        Click(scene.ClearSaveData);
+        Scene.Click(scene.ClearSaveData);
         scene.Frames(3);
         Assert.Equal(0, Sessions());
     }
@@ -114,7 +111,7 @@ public class SettingsTests
     public void TheDiscordButtonRecordsItsOwnEvent()
     {
         var scene = Scene.Load();
-        Click(scene.DiscordButton);
+        Scene.Click(scene.DiscordButton);
         Assert.Equal("discordPressed", AnalyticsService.RecordedEvents.Last().EventName);
     }
 }

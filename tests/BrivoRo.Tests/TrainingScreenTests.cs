@@ -23,21 +23,18 @@ public class TrainingScreenTests
 
     static void PutPipOnTheCloud(Scene scene)
     {
-        scene.Editor.CharacterTool.CharacterIdToPlace = 1;
-        scene.Editor.SetTool(LevelEditorTools.Character);
+        scene.PickCharacter(1);
         Assert.True(scene.Click(scene.Level, new Vec2Int(4, 4)));
         scene.Frames(2);
     }
 
-    static void Click(UnityEngine.Component button) => button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-
     /// <summary>Opens a reward button's picker and clicks the option of that name.</summary>
     static void Pick(Scene scene, RewardButton button, string option)
     {
-        Click(button);
+        Scene.Click(button);
         scene.Frames(1);
         var index = Enumerable.Range(0, button.GetSelectorCount()).Single(i => button.GetSelectorInfo(i).Name == option);
-        Click(scene.Popup.Buttons[index]);
+        Scene.Click(scene.Popup.Buttons[index]);
         scene.Frames(1);
     }
 
@@ -52,7 +49,7 @@ public class TrainingScreenTests
     {
         scene.Frames(1);
         Assert.Null(scene.Play.WarningText);
-        Click(scene.Play);
+        Scene.Click(scene.Play);
         Game.RunUntil(() => TrainingSessionManager.Instance.GetSessionOnCloud(0)?.State == TrainingSession.States.Training);
         return TrainingSessionManager.Instance.GetSessionOnCloud(0);
     }
@@ -62,7 +59,7 @@ public class TrainingScreenTests
     {
         var scene = OnCloud();
         Assert.Equal("No Animo!", scene.Play.WarningText);
-        Click(scene.Play);
+        Scene.Click(scene.Play);
         scene.Frames(1);
         Assert.Null(TrainingSessionManager.Instance.GetSessionOnCloud(0));
 
@@ -70,7 +67,7 @@ public class TrainingScreenTests
         Assert.Equal(RewardEditMode.ConfigRewards, scene.TrainingPanel.Mode);
         Assert.Equal("Pip doesn't have any Rewards!", scene.Play.WarningText);
         var element = scene.TrainingPanel.RewardList.RewardElements[0];
-        Click(element.AddButton);
+        Scene.Click(element.AddButton);
         scene.Frames(1);
         Pick(scene, element.AmountButton, "BigPos");
         Pick(scene, element.SourceButton, "Movement");
@@ -78,7 +75,7 @@ public class TrainingScreenTests
         Assert.Equal("Pip has invalid rewards!", scene.Play.WarningText);
 
         // A pointer over an option previews it; a press outside the picker cancels it.
-        Click(element.TargetButton);
+        Scene.Click(element.TargetButton);
         scene.Frames(1);
         scene.Popup.Buttons[0].OnPointerEnter(null);
         scene.Frames(1);
@@ -96,10 +93,10 @@ public class TrainingScreenTests
         Assert.Null(scene.Play.WarningText);
 
         var second = scene.TrainingPanel.RewardList.RewardElements[1];
-        Click(second.AddButton);
+        Scene.Click(second.AddButton);
         scene.Frames(1);
         Assert.Equal("Pip has invalid rewards!", scene.Play.WarningText);
-        Click(second.RemoveButton);
+        Scene.Click(second.RemoveButton);
         scene.Frames(1);
         Assert.Null(SavedRewards()[1]);
         Assert.Null(scene.Play.WarningText);
@@ -118,14 +115,12 @@ public class TrainingScreenTests
         AnimoSystem.Database.Agents.Update(agent);
         var session = BeginTraining(scene);
         Game.RunUntil(() => AnimoSystem.Database.Checkpoints.GetAgentCheckpointsForSession(1, session.Id) >= 2);
-        Click(scene.Play);
+        Scene.Click(scene.Play);
         Game.RunUntil(() => TrainingSessionManager.Instance.GetSessionOnCloud(0) == null);
 
-        // What a click on Pip's box in the character bar does.
-        scene.Editor.CharacterTool.CharacterIdToPlace = 1;
-        scene.Editor.SetTool(LevelEditorTools.Character);
+        scene.PickCharacter(1);
         scene.UI.ShowPanel(Panels.Character);
-        Click(scene.ProgressTab);
+        Scene.Click(scene.ProgressTab);
         scene.Frames(4);
     }
 
@@ -146,8 +141,8 @@ public class TrainingScreenTests
         var scene = OnCloud();
         TrainPipAndOpenItsProgress(scene);
         Assert.NotNull(AnimoSystem.ModelManager.GetAgentModel(1));
-        Click(scene.ResetBrain);
-        Click(scene.ResetBrain.YesSureButton);
+        Scene.Click(scene.ResetBrain);
+        Scene.Click(scene.ResetBrain.YesSureButton);
         scene.Frames(1);
         Assert.Equal(0, AnimoSystem.Database.Agents.Get(1).SelectedCheckpointTimestamp);
 

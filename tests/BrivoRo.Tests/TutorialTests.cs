@@ -4,7 +4,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using static GridPointerInteraction;
 
 public class TutorialTests
 {
@@ -58,13 +57,6 @@ public class TutorialTests
         scene.Frames(3);
     }
 
-    static void Drag(Scene scene, Vec2Int from, Vec2Int to)
-    {
-        Assert.True(scene.Click(scene.Level, from, gesture: Gestures.DragStart));
-        scene.Click(scene.Level, to, gesture: Gestures.DragMove);
-        scene.Click(scene.Level, to, gesture: Gestures.DragRelease);
-    }
-
     [Fact]
     public void TheIntroChapterIsSavedAndTheNextGoesOnPastTheCloud()
     {
@@ -85,17 +77,17 @@ public class TutorialTests
         Marker(scene, soliloquy, AnimoTimelineActions.DeactivateTimeline);
         // The fall-in-water lesson: Pip dragged into the deep water and out again.
         var pip = scene.Level.Grid.GetCharacter(1);
-        Drag(scene, pip.Cell, new Vec2Int(5, 5));
+        scene.Drag(scene.Level, pip.Cell, new Vec2Int(5, 5));
         Assert.True(pip.IsInDeepWater);
         scene.ReadDialogues();
-        Drag(scene, new Vec2Int(5, 5), new Vec2Int(3, 3));
+        scene.Drag(scene.Level, new Vec2Int(5, 5), new Vec2Int(3, 3));
         scene.Frames(3);
         Assert.Equal(TutorialStates.CompletedIntro, CommonSaveData.GetTutorialState());
 
         scene.Frames(2);
         scene.ReadDialogues();
         scene.Frames(2);
-        Drag(scene, pip.Cell, new Vec2Int(2, 4));
+        scene.Drag(scene.Level, pip.Cell, new Vec2Int(2, 4));
         scene.Frames(3, 1f);
         scene.Frames(2);
         scene.ReadDialogues();
