@@ -41,7 +41,7 @@ namespace UnityEngine
             return copy;
         }
 
-        static bool IsSerialized(FieldInfo field) =>
+        internal static bool IsSerialized(FieldInfo field) =>
             !field.IsInitOnly && !field.IsNotSerialized && (field.IsPublic || field.IsDefined(typeof(SerializeField), false))
             && IsSerializableType(field.FieldType);
 

@@ -52,7 +52,7 @@ namespace UnityEngine
 
     /// <summary>
     /// Fields as the engine serialises them: on engine objects and on the game's [Serializable] classes, the
-    /// public or [SerializeField] fields that are not readonly or [NonSerialized]; an asset's name as well.
+    /// fields that Instantiate copies (Cloning.IsSerialized); an asset's name as well.
     /// </summary>
     sealed class AssetContractResolver : DefaultContractResolver
     {
@@ -71,7 +71,7 @@ namespace UnityEngine
                     yield break;
                 foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!field.IsInitOnly && !field.IsNotSerialized && (field.IsPublic || field.IsDefined(typeof(SerializeField), false)))
+                    if (Cloning.IsSerialized(field))
                         yield return field;
                 }
             }
