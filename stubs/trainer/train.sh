@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
-# Stand-in for the outside trainer's train script: no learning; ModelWriter writes checkpoints with seeded random linear models,
-# each measured on the initializer's level through the simulation core.
+# Stand-in for the outside trainer's train script: ModelWriter trains small linear policies on the rewards they earn,
+# on the initializer's level through the simulation core, and writes each as a checkpoint.
 # Usage: train.sh <initializer.json> <game pid>. Until it is killed or the game's process is gone it writes, every
 # $BRIVORO_TRAINER_CHECKPOINT_SECONDS (default 10) seconds, one checkpoint per agent into the initializer's folder.
 # ModelWriter is built on first use into $BRIVORO_TRAINER_HOME, by default ${XDG_DATA_HOME:-$HOME/.local/share}/BrivoRoTrainer.

@@ -1,8 +1,9 @@
-// Stand-in for the outside trainer: it does no learning. Until it is killed or the game's process
-// is gone, it writes a checkpoint for every agent of the initializer at a fixed interval: a .pt
-// holding the weights, an .onnx model whose logits are a fixed linear map of the observations with
-// seeded random weights, and a .json that CheckpointData reads, with the episodes and reward
-// occurrences that these models earn on the initializer's level (see Rollout).
+// Stand-in for the outside trainer: small linear policies that learn from the rewards they earn.
+// Until it is killed or the game's process is gone, it writes a checkpoint for every agent of the
+// initializer at a fixed interval: a .pt holding the weights, an .onnx model whose logits are the
+// same linear map of the observations, and a .json that CheckpointData reads, with the episodes and
+// reward occurrences that this model earned on the initializer's level; then the policy learns
+// from those rewards (see Rollout).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -38,46 +39,39 @@ internal static class Program
         var agents = (JArray)initializer["Agents"];
         var level = initializer["Level"].ToObject<LevelData>();
         AnimoLogger.RegisterLogger(AnimoLogger.StandardLogger);
-        Console.WriteLine($"Stand-in trainer for session {sessionId}: {agents.Count} agents, a checkpoint every {interval.TotalSeconds} s, no learning");
+        Console.WriteLine($"Stand-in trainer for session {sessionId}: {agents.Count} agents, a checkpoint every {interval.TotalSeconds} s");
 
+        // Each agent keeps its policy for the whole session; every round plays it, writes it as
+        // that round's checkpoint with what it earned, and then learns from those rewards.
+        var players = agents.Select(agent => new RolloutAgent(agent, (int)agent["Id"] * 7919)).ToList();
         var lastTimestamp = 0L;
-        for (var round = 1; ; round++)
+        while (true)
         {
             var due = DateTime.UtcNow + interval;
-            while (DateTime.UtcNow < due)
+            Rollout.Run(level, players);
+            while (true)
             {
                 if (!IsRunning(gamePid))
                 {
                     Console.WriteLine($"Game process {gamePid} is gone; stopping");
                     return 0;
                 }
-
+                if (DateTime.UtcNow >= due)
+                    break;
                 Thread.Sleep(200);
             }
 
-            var checkpoints = new List<(string BasePath, long Timestamp, RolloutAgent Agent)>();
-            foreach (var agent in agents)
+            foreach (var agent in players)
             {
                 // Timestamps are UTC ticks, strictly increasing so no two checkpoints share a name.
                 var timestamp = lastTimestamp = Math.Max(DateTime.UtcNow.Ticks, lastTimestamp + 1);
-                var agentId = (int)agent["Id"];
-                var basePath = Path.Combine(sessionDirectory, $"{agentId}-{timestamp}");
-                var seed = agentId * 7919 + round;
-                WriteModel(basePath, agent, seed);
-                checkpoints.Add((basePath, timestamp, new RolloutAgent(agent, basePath + ".onnx", seed)));
-            }
-
-            // The round's models play the level together, as the agents do on their cloud; the
-            // .json comes last, once its model has been measured.
-            Rollout.Run(level, checkpoints.Select(it => it.Agent).ToList());
-            foreach (var (basePath, timestamp, agent) in checkpoints)
-            {
-                using (agent)
-                {
-                    var checkpoint = agent.Accumulator.OnCheckpointCreated(timestamp, agent.Id, sessionId, agent.Rewards);
-                    WriteAtomically(basePath + ".json", path => File.WriteAllText(path, JsonConvert.SerializeObject(checkpoint, Formatting.Indented)));
-                    Console.WriteLine($"Checkpoint {basePath}: {checkpoint.EpisodeCount} episodes, occurrences [{string.Join(", ", checkpoint.OccurrencesByIndex)}]");
-                }
+                var basePath = Path.Combine(sessionDirectory, $"{agent.Id}-{timestamp}");
+                WriteModel(basePath, agent);
+                // The .json comes last, once the model it measures is in place.
+                var checkpoint = agent.Accumulator.OnCheckpointCreated(timestamp, agent.Id, sessionId, agent.Rewards);
+                WriteAtomically(basePath + ".json", path => File.WriteAllText(path, JsonConvert.SerializeObject(checkpoint, Formatting.Indented)));
+                Console.WriteLine($"Checkpoint {basePath}: {checkpoint.EpisodeCount} episodes, occurrences [{string.Join(", ", checkpoint.OccurrencesByIndex)}]");
+                agent.Learn();
             }
         }
     }
@@ -99,17 +93,9 @@ internal static class Program
     /// Writes the .pt, then the .onnx, each under a temporary name that is moved into place, so a
     /// file is never seen half written.
     /// </summary>
-    private static void WriteModel(string basePath, JToken agent, int seed)
+    private static void WriteModel(string basePath, RolloutAgent agent)
     {
-        var observationShapes = agent["ObservationSpecs"].Select(spec => spec["Shape"].ToObject<int[]>()).ToArray();
-        var actionCount = agent["ActionSpec"]["BranchSizes"].ToObject<int[]>().Sum();
-        var random = new Random(seed);
-        var inputCount = observationShapes.Sum(shape => shape.Aggregate(1, (a, b) => a * b));
-        var scale = 1f / MathF.Sqrt(Math.Max(1, inputCount));
-        var weights = observationShapes
-            .Select(shape => Enumerable.Range(0, shape.Aggregate(1, (a, b) => a * b) * actionCount).Select(_ => ((float)random.NextDouble() * 2 - 1) * scale).ToArray())
-            .ToArray();
-        var bias = Enumerable.Range(0, actionCount).Select(_ => ((float)random.NextDouble() * 2 - 1) * 0.1f).ToArray();
+        var (observationShapes, actionCount, weights, bias) = (agent.Shapes, agent.ActionCount, agent.Weights, agent.Bias);
 
         // The .pt holds the same weights as raw little-endian floats, weights then bias.
         WriteAtomically(basePath + ".pt", path =>

@@ -1,7 +1,9 @@
-// Part of the stand-in trainer: measures a round's models. Every agent's model plays the
+// Part of the stand-in trainer: plays and learns. Every agent's linear policy plays the
 // initializer's level through the core's own simulation, as the real trainer's environment does;
-// a RewardEvaluator counts each agent's rewards and an AgentCheckpointAccumulator builds its
-// checkpoint's episodes, step counts and occurrences.
+// a RewardEvaluator counts each agent's rewards, an AgentCheckpointAccumulator builds its
+// checkpoint's episodes, step counts and occurrences, and the policy then learns from the rewards
+// it earned (REINFORCE: each action's log-probability moves with the discounted reward that
+// followed it, less the round's mean).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,48 +15,55 @@ using BrivoRo.Animo.Learning.Sensors.Vector;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Tools;
-using Microsoft.ML.OnnxRuntime;
-using Microsoft.ML.OnnxRuntime.Tensors;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
-/// One agent of the initializer with the model of this round.
+/// One agent of the initializer: its policy, action_logits = Bias + Σᵢ Flatten(obs_i) · Weights[i]
+/// (Weights[i] is [length, actions], row-major), which the .onnx model computes too.
 /// </summary>
-internal sealed class RolloutAgent : IDisposable
+internal sealed class RolloutAgent
 {
+    private const float LearningRate = 0.005f;
+    private const float Discount = 0.95f;
+
     public readonly int Id;
     public readonly List<RewardFunction> Rewards;
     public readonly AgentCheckpointAccumulator Accumulator = new AgentCheckpointAccumulator();
+    public readonly int[][] Shapes;
+    public readonly int ActionCount;
+    public readonly float[][] Weights;
+    public readonly float[] Bias;
     public RewardEvaluator Evaluator;
 
     private readonly Sensor[] _sensors;
-    private readonly int[][] _shapes;
-    private readonly int _actionCount;
-    private readonly InferenceSession _session;
     private readonly Random _random;
+    /// <summary>The round's decisions: observations, probabilities, action, and the reward that followed.</summary>
+    private readonly List<(float[][] Observations, double[] Probabilities, int Action, float Reward, int Episode)> _steps = new();
 
-    public RolloutAgent(JToken agent, string modelPath, int seed)
+    public RolloutAgent(JToken agent, int seed)
     {
         Id = (int)agent["Id"];
         Rewards = agent["RewardFunctions"]?.ToObject<List<RewardFunction>>() ?? new List<RewardFunction>();
         _sensors = agent["SensorConfigs"].ToObject<List<SensorConfig>>().Select(SensorRegistry.Instance.CreateSensor).ToArray();
-        _shapes = agent["ObservationSpecs"].Select(spec => spec["Shape"].ToObject<int[]>()).ToArray();
-        _actionCount = agent["ActionSpec"]["BranchSizes"].ToObject<int[]>().Sum();
-        _session = new InferenceSession(modelPath);
+        Shapes = agent["ObservationSpecs"].Select(spec => spec["Shape"].ToObject<int[]>()).ToArray();
+        ActionCount = agent["ActionSpec"]["BranchSizes"].ToObject<int[]>().Sum();
+        Weights = Shapes.Select(shape => new float[Length(shape) * ActionCount]).ToArray();
+        Bias = new float[ActionCount];
         _random = new Random(seed);
     }
 
+    public static int Length(int[] shape) => shape.Aggregate(1, (a, b) => a * b);
+
     /// <summary>
-    /// As the game's agent does: the sensors' observations go to the model, Forward is masked where
+    /// As the game's agent does: the sensors' observations go to the policy, Forward is masked where
     /// the character can't walk, and the action is sampled from the softmax of the other logits.
     /// </summary>
-    public CharacterObject.Actions Decide(CharacterObject character)
+    public CharacterObject.Actions Decide(CharacterObject character, int episode)
     {
-        var inputs = new List<NamedOnnxValue>();
+        var observations = new float[_sensors.Length][];
         for (var i = 0; i < _sensors.Length; i++)
         {
-            var shape = _shapes[i];
-            var data = new float[shape.Aggregate(1, (a, b) => a * b)];
+            var data = observations[i] = new float[Length(Shapes[i])];
             switch (_sensors[i])
             {
                 case VectorSensor vector:
@@ -81,32 +90,69 @@ internal sealed class RolloutAgent : IDisposable
                     break;
                 }
             }
-            inputs.Add(NamedOnnxValue.CreateFromTensor("obs_" + i, new DenseTensor<float>(data, new[] { 1 }.Concat(shape).ToArray())));
         }
 
-        float[] logits;
-        using (var results = _session.Run(inputs))
-            logits = results.First(it => it.Name == "action_logits").AsTensor<float>().ToArray();
+        var logits = (float[])Bias.Clone();
+        for (var i = 0; i < observations.Length; i++)
+            for (var j = 0; j < observations[i].Length; j++)
+                if (observations[i][j] != 0)
+                    for (var a = 0; a < ActionCount; a++)
+                        logits[a] += observations[i][j] * Weights[i][j * ActionCount + a];
 
-        var masked = new bool[_actionCount];
+        var masked = new bool[ActionCount];
         masked[(int)CharacterObject.Actions.Forward] = !character.IsOnGrid || !character.CanWalkForward();
-        var max = Enumerable.Range(0, _actionCount).Where(i => !masked[i]).Select(i => logits[i]).DefaultIfEmpty(0).Max();
-        var weights = Enumerable.Range(0, _actionCount).Select(i => masked[i] ? 0 : Math.Exp(logits[i] - max)).ToArray();
-        var pick = _random.NextDouble() * weights.Sum();
+        var max = Enumerable.Range(0, ActionCount).Where(i => !masked[i]).Select(i => logits[i]).DefaultIfEmpty(0).Max();
+        var probabilities = Enumerable.Range(0, ActionCount).Select(i => masked[i] ? 0 : Math.Exp(logits[i] - max)).ToArray();
+        var total = probabilities.Sum();
+        for (var i = 0; i < ActionCount; i++)
+            probabilities[i] /= total;
+        var pick = _random.NextDouble();
         var action = 0;
-        for (var i = 0; i < weights.Length; i++)
+        for (var i = 0; i < ActionCount; i++)
         {
-            if (weights[i] == 0)
+            if (probabilities[i] == 0)
                 continue;
             action = i;
-            pick -= weights[i];
+            pick -= probabilities[i];
             if (pick < 0)
                 break;
         }
+        _steps.Add((observations, probabilities, action, 0, episode));
         return action <= (int)CharacterObject.Actions.Use ? (CharacterObject.Actions)action : CharacterObject.Actions.Wait;
     }
 
-    public void Dispose() => _session.Dispose();
+    /// <summary>Gives the agent's last decision the reward of the step it led to.</summary>
+    public void AddReward(float reward)
+    {
+        if (_steps.Count > 0)
+            _steps[^1] = _steps[^1] with { Reward = _steps[^1].Reward + reward };
+    }
+
+    /// <summary>One policy-gradient step from the round's decisions, which are then forgotten.</summary>
+    public void Learn()
+    {
+        var returns = new double[_steps.Count];
+        for (var t = _steps.Count - 1; t >= 0; t--)
+            returns[t] = _steps[t].Reward + (t + 1 < _steps.Count && _steps[t + 1].Episode == _steps[t].Episode ? Discount * returns[t + 1] : 0);
+        var mean = returns.DefaultIfEmpty(0).Average();
+        var deviation = Math.Sqrt(returns.Select(it => (it - mean) * (it - mean)).DefaultIfEmpty(0).Average());
+        for (var t = 0; t < _steps.Count && deviation > 1e-6; t++)
+        {
+            var (observations, probabilities, action, _, _) = _steps[t];
+            var step = (float)(LearningRate * (returns[t] - mean) / deviation);
+            for (var a = 0; a < ActionCount; a++)
+            {
+                // ∂ log p(action) / ∂ logit a = [a = action] − p(a)
+                var gradient = step * ((a == action ? 1 : 0) - (float)probabilities[a]);
+                Bias[a] += gradient;
+                for (var i = 0; i < observations.Length; i++)
+                    for (var j = 0; j < observations[i].Length; j++)
+                        if (observations[i][j] != 0)
+                            Weights[i][j * ActionCount + a] += gradient * observations[i][j];
+            }
+        }
+        _steps.Clear();
+    }
 }
 
 internal static class Rollout
@@ -144,7 +190,7 @@ internal static class Rollout
                 {
                     var character = grid.GetCharacter(agent.Id);
                     if (character != null && !character.ForceHeuristicBehaviour)
-                        character.NextAction = agent.Decide(character);
+                        character.NextAction = agent.Decide(character, episode);
                     agent.Evaluator.ClearExecutionCounts();
                 }
                 grid.SimulationRunner.Simulate();
@@ -153,7 +199,10 @@ internal static class Rollout
                 foreach (var agent in agents)
                     for (var i = 0; i < agent.Rewards.Count; i++)
                         for (var n = agent.Evaluator.GetExecutionCount(i); n > 0; n--)
+                        {
                             agent.Accumulator.AddReward(i, step);
+                            agent.AddReward(agent.Rewards[i].Scale);
+                        }
                 if (level.EndConditions.IsMet(grid, step))
                     break;
             }
