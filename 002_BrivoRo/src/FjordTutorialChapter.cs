@@ -399,15 +399,15 @@ public class FjordTutorialChapter : TutorialChapter
         data.CurrentRewards.Clear();
         data.CurrentRewards.Add(new RewardFunction
         {
-            RewardAmount = RewardAmounts.Enormous,
+            RewardAmount = RewardAmounts.XBigPos,
             Reward = CrystalRewards.Collect,
         });
         
         // Limits the reward editor to state and crystal categories, and to the Become and Collect
-        // interactions with Ok as the only state target.
+        // interactions with InDeepWater as the only state target.
         Tutorial.State.CategoryFilter = it => it is StateRewards or CrystalRewards;
         Tutorial.State.InteractionFilter = it => it == StateRewards.Become || it == CrystalRewards.Collect;
-        Tutorial.State.TargetFilter = it => it.Type != RewardTargetTypes.States || it.StateTarget == CharacterObject.States.Ok;
+        Tutorial.State.TargetFilter = it => it.Type != RewardTargetTypes.States || it.StateTarget == CharacterObject.States.InDeepWater;
         Tutorial.State.MaxRewardCount = 2;
         LevelEditor.GridSelection.SelectCharacter(characterId);
         Tutorial.ActivateReminder(SetRewardsReminder);

@@ -28,16 +28,6 @@ public class TrainingScreenTests
         scene.Frames(2);
     }
 
-    /// <summary>Opens a reward button's picker and clicks the option of that name.</summary>
-    static void Pick(Scene scene, RewardButton button, string option)
-    {
-        Scene.Click(button);
-        scene.Frames(1);
-        var index = Enumerable.Range(0, button.GetSelectorCount()).Single(i => button.GetSelectorInfo(i).Name == option);
-        Scene.Click(scene.Popup.Buttons[index]);
-        scene.Frames(1);
-    }
-
     static List<RewardFunction> SavedRewards()
     {
         var onDisk = new AnimoDatabase(AnimoSystem.Database.Paths);
@@ -69,9 +59,9 @@ public class TrainingScreenTests
         var element = scene.TrainingPanel.RewardList.RewardElements[0];
         Scene.Click(element.AddButton);
         scene.Frames(1);
-        Pick(scene, element.AmountButton, "BigPos");
-        Pick(scene, element.SourceButton, "Movement");
-        Pick(scene, element.InteractionButton, "StepOn");
+        scene.Pick(element.AmountButton, "BigPos");
+        scene.Pick(element.SourceButton, "Movement");
+        scene.Pick(element.InteractionButton, "StepOn");
         Assert.Equal("Pip has invalid rewards!", scene.Play.WarningText);
 
         // A pointer over an option previews it; a press outside the picker cancels it.
@@ -87,7 +77,7 @@ public class TrainingScreenTests
         Assert.Null(element.PreviewReward.Target);
         Assert.Null(SavedRewards()[0].Target);
 
-        Pick(scene, element.TargetButton, "Anything");
+        scene.Pick(element.TargetButton, "Anything");
         var saved = SavedRewards().Single();
         Assert.Equal((RewardAmounts.BigPos, MovementRewards.StepOn, RewardTarget.Anything()), (saved.RewardAmount, saved.Reward, saved.Target));
         Assert.Null(scene.Play.WarningText);

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+using BrivoRo.Animo.Data;
 using System.Reflection;
 using BrivoRo.Animo.Numerics;
 using TMPro;
@@ -60,7 +63,7 @@ public class TutorialTests
     [Fact]
     public void TheIntroChapterIsSavedAndTheNextGoesOnPastTheCloud()
     {
-        var scene = Scene.Load(tutorial: true);
+        var scene = Scene.Load(tutorial: TutorialStates.NotPassedFirstLesson);
         var island = scene.Overworld.IslandController;
         var tutorial = Assert.IsType<TutorialQuestController>(island.QuestController);
         var intro = Field<IntroTutorialChapter>(tutorial, "IntroChapter");
@@ -101,5 +104,144 @@ public class TutorialTests
         scene.Open(PrefabLibrary.Instance.MainIsland);
         scene.Frames(3);
         Assert.True(tutorial == null);
+    }
+}
+
+public class TutorialPathTests
+{
+    /// <summary>The tutorial island's quest marker.</summary>
+    static readonly Vec2Int Marker = new(2, 4);
+
+    /// <summary>
+    /// Play on the training bar; the chapter's dialogues are read until the accuracy it waits for is
+    /// reached. Returns the session's checkpoints.
+    /// </summary>
+    static List<CheckpointData> Train(Scene scene, string accuracyAchieved)
+    {
+        Scene.Click(scene.Play);
+        scene.Frames(2);
+        scene.ReadDialogues();
+        var session = TrainingSessionManager.Instance.GetSessionOnCloud(0);
+        Game.RunUntil(() =>
+        {
+            scene.Frames(1);
+            if (scene.DialogueManager.CurrentDialogue?.name is { } name && name != accuracyAchieved)
+                scene.ReadDialogues();
+            return scene.DialogueManager.CurrentDialogue != null;
+        }, 300);
+        var checkpoints = new List<CheckpointData>();
+        AnimoSystem.Database.Checkpoints.GetAgentCheckpointsForSession(1, session.Id, checkpoints);
+        scene.ReadDialogues();
+        return checkpoints;
+    }
+
+    /// <summary>
+    /// A chapter's last step, back on the island: Pip woken, then dragged onto the quest's marker
+    /// for each attempt until the trained Pip completes the quest, or the skip button shows and is
+    /// clicked.
+    /// </summary>
+    static void Reattempt(Scene scene, TutorialStates done)
+    {
+        scene.LevelManager.Anim_OnOverworldEnter();
+        scene.Frames(2);
+        scene.ReadDialogues();
+        scene.Level.Controller.GetCharacterBehaviour(1).GetComponentInChildren<WakeUpBubble>().Click();
+        var skip = ((TutorialQuestController)scene.Overworld.IslandController.QuestController).SkipButton;
+        for (var attempt = 0; CommonSaveData.GetTutorialState() != done; attempt++)
+        {
+            Assert.True(attempt < 8, "The quest neither ends nor offers its skip button");
+            if (skip.gameObject.activeSelf)
+                scene.ClickInFrame(skip);
+            else
+            {
+                var pip = scene.Level.Controller.GetCharacterBehaviour(1);
+                scene.Drag(scene.Level, pip.Character.Cell, Marker, pip);
+            }
+            for (var step = 0; step < 30 && CommonSaveData.GetTutorialState() != done; step++)
+            {
+                scene.Frames(1, 1f);
+                scene.ReadDialogues();
+            }
+        }
+    }
+
+    [Fact]
+    public void TheTutorialPlaysThroughDenseAndFjordToTheWorldMap()
+    {
+        var scene = Scene.Load(installed: true, tutorial: TutorialStates.CompletedIntro);
+        scene.Overworld.IslandController.EnableInteraction();
+        for (var i = 0; i < 3; i++)
+        {
+            scene.Frames(2);
+            scene.ReadDialogues();
+        }
+        // Dense: a first attempt at the quest, then the cloud, where the reward editor shows.
+        scene.Drag(scene.Level, scene.Level.Grid.GetCharacter(1).Cell, Marker);
+        scene.Frames(3, 1f);
+        scene.Frames(2);
+        scene.ReadDialogues();
+        scene.Frames(2);
+        scene.LevelManager.Anim_OnCloudEnter();
+        scene.Frames(3);
+        scene.ReadDialogues();
+        Assert.True(scene.TrainingPanel.IsShowing);
+        var collect = scene.TrainingPanel.RewardList.RewardElements[0];
+        Scene.Click(collect.AddButton);
+        scene.Frames(1);
+        scene.Pick(collect.AmountButton, "BigPos");
+        scene.Pick(collect.SourceButton, "Crystal");
+        scene.Pick(collect.InteractionButton, "Collect");
+        var checkpoints = Train(scene, "DenseAccuracyAchieved");
+        // The cloud holds 24 crystals: within 60 checkpoints Pip collects more than 80% of them an
+        // episode, and more in its later checkpoints than in its first, as the progress graph reads them.
+        Assert.InRange(checkpoints.Count, 1, 60);
+        Assert.Contains(checkpoints, it => (float)it.OccurrencesByIndex[0] / it.Episodes.Length / 24 > 0.8f);
+        Assert.True(checkpoints[^1].MeanRewardByIndex(0) > checkpoints[0].MeanRewardByIndex(0));
+        scene.Frames(2);
+        scene.ReadDialogues();
+        Reattempt(scene, TutorialStates.CompletedDense);
+
+        // A new session resumes at Fjord, whose introduction was said in the last one: its first
+        // attempt at the quest is next.
+        scene = scene.Restart();
+        scene.Overworld.IslandController.EnableInteraction();
+        scene.Frames(2);
+        scene.ReadDialogues();
+        scene.Drag(scene.Level, scene.Level.Grid.GetCharacter(1).Cell, Marker);
+        Game.RunUntil(() => { scene.Frames(1, 1f); return scene.DialogueManager.CurrentDialogue != null; });
+        Assert.Equal("FjordFirstAttemptEnd", scene.DialogueManager.CurrentDialogue.name);
+        scene.ReadDialogues();
+        scene.Frames(2);
+        scene.LevelManager.Anim_OnCloudEnter();
+        scene.Frames(3);
+        scene.ReadDialogues();
+        // The fjord: two rows of holes make a strait through the cloud, with ten crystals apart.
+        Scene.Click(scene.UI.ToolBar.ToolButtons.Find(it => it.Tool == LevelEditorTools.Terrain));
+        for (var x = 1; x < 9; x++)
+            foreach (var z in new[] { 4, 6 })
+                for (var i = 0; i < 2; i++)
+                    Assert.True(scene.Click(scene.Level, new Vec2Int(x, z), GridPointerInteraction.MouseButtons.Secondary));
+        Scene.Click(scene.UI.ToolBar.ToolButtons.Find(it => it.Tool == LevelEditorTools.Item));
+        foreach (var (x, z) in new[] { (1, 5), (3, 5), (7, 5), (1, 1), (3, 1), (5, 1), (7, 1), (1, 8), (3, 8), (5, 8) })
+            Assert.True(scene.Click(scene.Level, new Vec2Int(x, z)));
+        for (var i = 0; i < 3; i++)
+        {
+            scene.Frames(1);
+            scene.ReadDialogues();
+        }
+        // The collect reward is set; the player adds the fear of deep water, the one state offered.
+        var fear = scene.TrainingPanel.RewardList.RewardElements[1];
+        Scene.Click(fear.AddButton);
+        scene.Frames(1);
+        scene.Pick(fear.AmountButton, "SmallNeg");
+        scene.Pick(fear.SourceButton, "State");
+        scene.Pick(fear.InteractionButton, "Become");
+        Assert.Equal("InDeepWater", fear.TargetButton.GetSelectorInfo(Assert.Single(Enumerable.Range(0, fear.TargetButton.GetSelectorCount()))).Item1);
+        scene.Pick(fear.TargetButton, "InDeepWater");
+        Train(scene, "FjordAccuracyAchieved");
+        Reattempt(scene, TutorialStates.CompletedAll);
+        scene.LevelManager.Anim_OnMapEnter();
+        scene.Frames(2);
+        Assert.Equal(LevelManagerModes.WorldMap, scene.LevelManager.Mode);
     }
 }

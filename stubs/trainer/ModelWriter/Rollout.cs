@@ -23,7 +23,7 @@ using Newtonsoft.Json.Linq;
 /// </summary>
 internal sealed class RolloutAgent
 {
-    private const float LearningRate = 0.005f;
+    private const float LearningRate = 2f;
     private const float Discount = 0.95f;
 
     public readonly int Id;
@@ -139,7 +139,7 @@ internal sealed class RolloutAgent
         for (var t = 0; t < _steps.Count && deviation > 1e-6; t++)
         {
             var (observations, probabilities, action, _, _) = _steps[t];
-            var step = (float)(LearningRate * (returns[t] - mean) / deviation);
+            var step = (float)(LearningRate * (returns[t] - mean) / deviation / _steps.Count);
             for (var a = 0; a < ActionCount; a++)
             {
                 // ∂ log p(action) / ∂ logit a = [a = action] − p(a)
@@ -157,11 +157,11 @@ internal sealed class RolloutAgent
 
 internal static class Rollout
 {
-    public const int Episodes = 4;
+    public const int Episodes = 16;
     /// <summary>Length of an episode on a level without a step limit, as the tutorials set it.</summary>
     public const int DefaultEpisodeSteps = 100;
     /// <summary>Keeps a round short whatever the level's step limit.</summary>
-    public const int MaxStepsPerRound = 400;
+    public const int MaxStepsPerRound = 3200;
 
     /// <summary>
     /// Plays episodes of the level, reset and wiggled as the game's cloud does, with all the agents
