@@ -181,6 +181,7 @@ public class AnimoSystem : MonoBehaviour
         Database.Clear();
         CommonSaveData.Clear();
         CreateDefaultData();
+        Analytics.DataCleared();
 
     }
 

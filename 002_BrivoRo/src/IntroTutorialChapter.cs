@@ -100,6 +100,7 @@ public class IntroTutorialChapter : TutorialChapter
         {
             if (introChar.Character.IsInDeepWater)
             {
+                Analytics.FellInWater(introChar.Character.CharacterId);
                 DialogueManager.TriggerDialogue(FallInWaterDialogue, false);
                 break;
             }

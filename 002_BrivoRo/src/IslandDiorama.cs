@@ -74,5 +74,6 @@ public class IslandDiorama : MonoBehaviour {
 
     public void OnClicked() {
         Animator.TrySetTrigger(Anim_OnClicked);
+        Analytics.DioramaClicked(Island.SaveId);
     }
 }

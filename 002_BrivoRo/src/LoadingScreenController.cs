@@ -52,6 +52,7 @@ public class LoadingScreenController : MonoBehaviour {
         // The build info is read once, at startup.
         BuildInfo.text = GetBuildInfo();
 
+        BeginGameButton.onClick.AddListener(Analytics.BeginPressed);
         BeginGameButton.onClick.AddListener(() => StartCoroutine(BeginGame()));
 
         ContinuegameButton.onClick.AddListener(() => StartCoroutine(BeginGame()));
@@ -61,6 +62,7 @@ public class LoadingScreenController : MonoBehaviour {
         CreditsButton.onClick.AddListener(() => CreditsScreen.SetActive(!CreditsScreen.activeSelf));
 
         SkipTutorialButton.onClick.AddListener(() => {
+            Analytics.SkipTutorialPressed();
             CommonSaveData.SetTutorialState(TutorialStates.CompletedAll);
             StartCoroutine(BeginGame());
         });
@@ -163,6 +165,7 @@ public class LoadingScreenController : MonoBehaviour {
     }
 
     public void OnRestartGame() {
+        Analytics.RestartGamePressed();
         AnimoSystem.ClearSaveData();
         StartCoroutine(BeginGame());
     }

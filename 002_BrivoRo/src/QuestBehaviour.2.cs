@@ -233,6 +233,7 @@ public abstract class QuestBehaviour : MonoBehaviour
         }
 
         Result = QuestResults.Reset;
+        Analytics.QuestProgressReset(QuestId);
         NeedsIslandResetFrame = null;
         OnReset();
         // The item layout is checked again after OnReset; when the quest still cannot be won it

@@ -53,9 +53,10 @@ internal static class Game
             UnityEngine.Object.Destroy(AnimoSystem.Instance.gameObject);
             PlayerLoop.RunFrame();
         }
-        // The installer keeps its phase and the sound engine its bus volumes as long as the process runs; a new run starts
-        // without them.
+        // The installer keeps its phase, the sound engine its bus volumes and the application its quit request as long as the
+        // process runs; a new run starts without them.
         typeof(RuntimeTrainerInstaller).GetProperty(nameof(RuntimeTrainerInstaller.Phase)).SetValue(null, SetupPhase.None);
+        typeof(Application).GetProperty(nameof(Application.QuitRequested)).SetValue(null, false);
         ((System.Collections.IDictionary)typeof(FMOD.Studio.Bus).GetField("Volumes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
     }
 

@@ -7,7 +7,7 @@ using Xunit;
 public class QuestTests
 {
     /// <summary>The island's intro read and a step run, Pip put on the island beside the markers.</summary>
-    static Scene OnQuestIslandWithPip()
+    internal static Scene OnQuestIslandWithPip()
     {
         var scene = Scene.Load(installed: true).Open(PrefabLibrary.Instance.GetIsland("QuestIsland"));
         scene.Overworld.IslandController.EnableInteraction();
@@ -20,7 +20,7 @@ public class QuestTests
     }
 
     /// <summary>Drags Pip, with the pointer over it, to another cell.</summary>
-    static void DragPip(Scene scene, Vec2Int to)
+    internal static void DragPip(Scene scene, Vec2Int to)
     {
         var pip = scene.Level.Controller.GetCharacterBehaviour(1);
         scene.Drag(scene.Level, pip.GridObject.Cell, to, pip);

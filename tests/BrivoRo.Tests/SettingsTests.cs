@@ -1,10 +1,13 @@
 using System.Linq;
 using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity.UI;
 using FMODUnity;
 using Unity.Services.Analytics;
+using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The character panel and the settings menu, played through their buttons; what a player sets outlasts a restart.</summary>
@@ -76,7 +79,7 @@ public class SettingsTests
     }
 
     [Fact]
-    public void ClearSaveDataClearsOnItsThirdClick()
+    public void ClearSaveDataClearsAndQuitsOnItsThirdClick()
     {
         var scene = Scene.Load(installed: true);
         AnimoSystem.Database.Checkpoints.Update(new AgentCheckpointAccumulator().OnCheckpointCreated(System.DateTime.UtcNow.Ticks, 1, "Session", new()));
@@ -90,9 +93,11 @@ public class SettingsTests
         Scene.Click(scene.ClearSaveData);
         scene.Frames(1);
         Assert.Equal(1, Sessions());
+        Assert.False(Application.QuitRequested);
         Scene.Click(scene.ClearSaveData);
         scene.Frames(3);
         Assert.Equal(0, Sessions());
+        Assert.True(Application.QuitRequested);
     }
 
     [Fact]
@@ -108,10 +113,30 @@ public class SettingsTests
     }
 
     [Fact]
-    public void TheDiscordButtonRecordsItsOwnEvent()
+    public void ButtonsAndHandlersRecordTheirOwnEvents()
     {
-        var scene = Scene.Load();
-        Scene.Click(scene.DiscordButton);
-        Assert.Equal("discordPressed", AnalyticsService.RecordedEvents.Last().EventName);
+        var scene = QuestTests.OnQuestIslandWithPip();
+        void Records(System.Action play, params string[] events)
+        {
+            var from = AnalyticsService.RecordedEvents.Count;
+            play();
+            Assert.Subset(AnalyticsService.RecordedEvents.Skip(from).Select(e => e.EventName).ToHashSet(), events.ToHashSet());
+        }
+        Records(() => QuestTests.DragPip(scene, new Vec2Int(0, 0)), "questProgressReset");
+        Records(() => Scene.Click(scene.DiscordButton), "discordPressed");
+        Records(() => Scene.Click(scene.UI.CloudButton), "cloudButtonPressed");
+        scene.LevelManager.Anim_OnCloudEnter();
+        Assert.True(scene.Click(scene.TrainingCloud.CloudLevels[0].Level, new Vec2Int(0, 0)));
+        Records(() => Scene.Click(scene.UI.CloudButton), "backToCloudButtonPressed");
+        Records(() => Scene.Click(scene.UI.ReturnToIslandButton), "exitCloudButtonPressed");
+        Records(() => Scene.Click(scene.UI.MapButton), "worldMapButtonPressed");
+        Records(() => { for (var i = 0; i < 3; i++) Scene.Click(scene.ClearSaveData); }, "clearProgressPressed", "dataCleared");
+
+        var screen = TutorialTests.LoadingScreen();
+        Records(() => Scene.Click(screen.BeginGameButton), "beginPressed");
+        Records(() => Scene.Click(screen.SkipTutorialButton), "skipTutorialPressed");
+        Scene.Click(screen.RestartFromBeginningButton);
+        Records(() => Scene.Click(screen.RestartDisclaimer.GetComponentInChildren<Button>()), "resetPressed", "dataCleared");
+        Object.DestroyImmediate(screen.gameObject);
     }
 }

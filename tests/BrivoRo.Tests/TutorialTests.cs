@@ -4,26 +4,24 @@ using BrivoRo.Animo.Data;
 using System.Reflection;
 using BrivoRo.Animo.Numerics;
 using TMPro;
+using Unity.Services.Analytics;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 public class TutorialTests
 {
-    /// <summary>The loading scene's screen, built as the engine loads it, on a fresh save.</summary>
-    [Fact]
-    public void AFreshSaveShowsBegin()
+    /// <summary>The loading scene's screen, built as the engine loads it; its restart disclaimer's Yes restarts the game.</summary>
+    internal static LoadingScreenController LoadingScreen()
     {
-        Game.Reset();
-        Game.Boot();
         var root = new GameObject("LoadingScreen");
         root.SetActive(false);
         var screen = root.AddComponent<LoadingScreenController>();
         T Add<T>(string name) where T : Component => Child(name).AddComponent<T>();
-        GameObject Child(string name)
+        GameObject Child(string name, GameObject parent = null)
         {
             var child = new GameObject(name);
-            child.transform.SetParent(root.transform, false);
+            child.transform.SetParent((parent ?? root).transform, false);
             return child;
         }
         screen.BuildInfo = Add<TextMeshProUGUI>("BuildInfo");
@@ -40,14 +38,26 @@ public class TutorialTests
         screen.InstallErrorNotice = Child("InstallErrorNotice");
         screen.DemoDisclaimer = Child("DemoDisclaimer");
         screen.RestartDisclaimer = Child("RestartDisclaimer");
+        Child("Yes", screen.RestartDisclaimer).AddComponent<Button>().onClick.AddListener(screen.OnRestartGame);
         screen.InstallationText = Add<TextMeshProUGUI>("InstallationText");
         screen.InstallationBar = Add<Slider>("InstallationBar");
+        screen.UICanvasGroup = root.AddComponent<CanvasGroup>();
         screen.DoUpdate = true;
         root.SetActive(true);
+        return screen;
+    }
+
+    /// <summary>The loading screen on a fresh save.</summary>
+    [Fact]
+    public void AFreshSaveShowsBegin()
+    {
+        Game.Reset();
+        Game.Boot();
+        var screen = LoadingScreen();
         PlayerLoop.RunFrame();
         Assert.True(screen.BeginGameButton.gameObject.activeSelf);
         Assert.False(screen.ContinuegameButton.gameObject.activeSelf);
-        Object.DestroyImmediate(root);
+        Object.DestroyImmediate(screen.gameObject);
     }
 
     static T Field<T>(object target, string name) =>
@@ -83,6 +93,7 @@ public class TutorialTests
         scene.Drag(scene.Level, pip.Cell, new Vec2Int(5, 5));
         Assert.True(pip.IsInDeepWater);
         scene.ReadDialogues();
+        Assert.Contains(AnalyticsService.RecordedEvents, e => e.EventName == "fellInWater" && e.Parameters.Values.Single() is 1);
         scene.Drag(scene.Level, new Vec2Int(5, 5), new Vec2Int(3, 3));
         scene.Frames(3);
         Assert.Equal(TutorialStates.CompletedIntro, CommonSaveData.GetTutorialState());

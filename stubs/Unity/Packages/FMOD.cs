@@ -1,5 +1,5 @@
 // Stand-in for the FMOD for Unity package (FMOD, FMOD.Studio, FMODUnity): plays nothing; emitters and buses only keep their state, and
-// its one bank lists every bus the game has asked for by path.
+// its one bank lists from the start the buses of the game's audio project that the game names (Ambiance, Music and SFX).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -75,7 +75,7 @@ namespace FMOD.Studio
     {
         public RESULT getBusList(out Bus[] array)
         {
-            array = new Bus[System.BusPaths.Count];
+            array = new Bus[System.BusPaths.Length];
             var i = 0;
             foreach (var path in System.BusPaths)
                 array[i++] = new Bus { Path = path };
@@ -83,14 +83,13 @@ namespace FMOD.Studio
         }
     }
 
-    /// <summary>The studio system has one bank loaded, holding the buses asked for by path.</summary>
+    /// <summary>The studio system has one bank loaded, holding the audio project's buses.</summary>
     public struct System
     {
-        internal static readonly SortedSet<string> BusPaths = new SortedSet<string>(global::System.StringComparer.Ordinal);
+        internal static readonly string[] BusPaths = { "bus:/Ambiance", "bus:/Music", "bus:/SFX" };
 
         public RESULT getBus(string path, out Bus bus)
         {
-            BusPaths.Add(path);
             bus = new Bus { Path = path };
             return RESULT.OK;
         }

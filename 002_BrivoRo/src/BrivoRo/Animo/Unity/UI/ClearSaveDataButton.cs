@@ -9,7 +9,7 @@ namespace BrivoRo.Animo.Unity.UI
         public int Attempts { get; set; }
         private bool IsInstalling => AnimoSystem.SystemState == AnimoSystemStates.Installing;
 
-        protected override async void OnButtonClick()
+        protected override void OnButtonClick()
         {
             if (IsInstalling)
                 return;
@@ -21,7 +21,9 @@ namespace BrivoRo.Animo.Unity.UI
                 return;
             }
 
+            Analytics.ClearProgressPressed();
             AnimoSystem.ClearSaveData();
+            Application.Quit();
         }
 
         protected override void OnDisable()

@@ -14,10 +14,12 @@ namespace BrivoRo.Animo.Unity.UI
             // Both branches make the same call, so the current mode does not change the result.
             if (LevelManager.Mode == LevelManagerModes.TrainingCloud)
             {
+                Analytics.BackToCloudButtonPressed();
                 LevelManager.OpenCloud(null);
             }
             else
             {
+                Analytics.CloudButtonPressed();
                 LevelManager.OpenCloud(null);
             }
         }

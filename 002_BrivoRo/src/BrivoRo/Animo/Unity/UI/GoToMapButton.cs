@@ -8,6 +8,7 @@ namespace BrivoRo.Animo.Unity.UI
     {
         protected override void OnButtonClick()
         {
+            Analytics.WorldMapButtonPressed();
             LevelManager.OpenWorldMap();
         }
 
