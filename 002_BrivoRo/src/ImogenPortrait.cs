@@ -52,6 +52,11 @@ public class ImogenPortrait : AnimoUIElement
     }
 
 
+    private void Update()
+    {
+        Animator.TrySetInteger(Anim_HintState, (int)GetHintState());
+    }
+
     /// <summary>
     /// Sets HasTriggeredHint first, so the hint is used up even if no story state or hint is found.
     /// </summary>

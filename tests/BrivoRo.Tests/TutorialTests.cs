@@ -3,6 +3,7 @@ using System.Linq;
 using BrivoRo.Animo.Data;
 using System.Reflection;
 using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Unity.UI;
 using TMPro;
 using Unity.Services.Analytics;
 using UnityEngine;
@@ -115,6 +116,28 @@ public class TutorialTests
         scene.Open(PrefabLibrary.Instance.MainIsland);
         scene.Frames(3);
         Assert.True(tutorial == null);
+    }
+
+    /// <summary>
+    /// The hint bubble on Imogen's portrait, the info panel open at another island: a click plays the
+    /// story state's hint and highlights its island; the portrait then offers no hint.
+    /// </summary>
+    [Fact]
+    public void TheHintBubbleGivesAHintOnceAndHighlightsItsIsland()
+    {
+        var scene = Scene.Load();
+        scene.UI.ShowPanel(Panels.Info);
+        scene.Frames(2);
+        var islands = scene.UI.InfoPanel.IslandList;
+        Scene.Click(islands.Buttons[^1]);
+        Assert.Equal(HintDialogueStates.Hint, scene.Portrait.GetHintState());
+        Scene.Click(scene.Portrait.HintBubble);
+        scene.Frames(1);
+        var hint = Assert.Single(CommonSaveData.GetCurrentStoryState().HintDialogues);
+        Assert.Equal(hint.Dialogue, scene.DialogueManager.CurrentDialogue);
+        Assert.Equal(hint.TargetIsland, ((InfoPanelIslandButton)islands.SelectedButton).Island);
+        scene.ReadDialogues();
+        Assert.Equal(HintDialogueStates.Off, scene.Portrait.GetHintState());
     }
 }
 
