@@ -140,16 +140,18 @@ internal sealed class RolloutAgent
         {
             var (observations, probabilities, action, _, _) = _steps[t];
             var step = (float)(LearningRate * (returns[t] - mean) / deviation / _steps.Count);
+            // ∂ log p(action) / ∂ logit a = [a = action] − p(a)
+            var gradient = new float[ActionCount];
             for (var a = 0; a < ActionCount; a++)
             {
-                // ∂ log p(action) / ∂ logit a = [a = action] − p(a)
-                var gradient = step * ((a == action ? 1 : 0) - (float)probabilities[a]);
-                Bias[a] += gradient;
-                for (var i = 0; i < observations.Length; i++)
-                    for (var j = 0; j < observations[i].Length; j++)
-                        if (observations[i][j] != 0)
-                            Weights[i][j * ActionCount + a] += gradient * observations[i][j];
+                gradient[a] = step * ((a == action ? 1 : 0) - (float)probabilities[a]);
+                Bias[a] += gradient[a];
             }
+            for (var i = 0; i < observations.Length; i++)
+                for (var j = 0; j < observations[i].Length; j++)
+                    if (observations[i][j] != 0)
+                        for (var a = 0; a < ActionCount; a++)
+                            Weights[i][j * ActionCount + a] += gradient[a] * observations[i][j];
         }
         _steps.Clear();
     }
