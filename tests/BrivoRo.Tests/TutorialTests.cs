@@ -187,10 +187,7 @@ public class TutorialPathTests
             if (skip.gameObject.activeSelf)
                 scene.ClickInFrame(skip);
             else
-            {
-                var pip = scene.Level.Controller.GetCharacterBehaviour(1);
-                scene.Drag(scene.Level, pip.Character.Cell, Marker, pip);
-            }
+                QuestTests.DragPip(scene, Marker);
             for (var step = 0; step < 30 && CommonSaveData.GetTutorialState() != done; step++)
             {
                 scene.Frames(1, 1f);
@@ -210,7 +207,7 @@ public class TutorialPathTests
             scene.ReadDialogues();
         }
         // Dense: a first attempt at the quest, then the cloud, where the reward editor shows.
-        scene.Drag(scene.Level, scene.Level.Grid.GetCharacter(1).Cell, Marker);
+        QuestTests.DragPip(scene, Marker);
         scene.Frames(3, 1f);
         scene.Frames(2);
         scene.ReadDialogues();
@@ -241,7 +238,7 @@ public class TutorialPathTests
         scene.Overworld.IslandController.EnableInteraction();
         scene.Frames(2);
         scene.ReadDialogues();
-        scene.Drag(scene.Level, scene.Level.Grid.GetCharacter(1).Cell, Marker);
+        QuestTests.DragPip(scene, Marker);
         Game.RunUntil(() => { scene.Frames(1, 1f); return scene.DialogueManager.CurrentDialogue != null; });
         Assert.Equal("FjordFirstAttemptEnd", scene.DialogueManager.CurrentDialogue.name);
         scene.ReadDialogues();
