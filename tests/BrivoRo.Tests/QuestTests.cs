@@ -1,5 +1,7 @@
 using BrivoRo.Animo;
+using System.Linq;
 using BrivoRo.Animo.Numerics;
+using Unity.Services.Analytics;
 using UnityEngine;
 using Xunit;
 
@@ -96,5 +98,25 @@ public class QuestTests
         Assert.True(CommonSaveData.HasSaidDialogue(intro.DialogueId));
         scene.DialogueManager.TriggerDialogue(intro);
         Assert.Null(scene.DialogueManager.CurrentDialogue);
+    }
+
+    [Fact]
+    public void TheWorldMapIgnoresALockedIslandsDioramaAndOpensAnUnlockedOne()
+    {
+        var scene = Scene.Load();
+        Scene.Click(scene.UI.MapButton);
+        scene.LevelManager.Anim_OnMapEnter();
+        scene.Frames(1);
+        var events = AnalyticsService.RecordedEvents.Count;
+
+        scene.Click(scene.Dioramas.Single(diorama => diorama.Island.name == "FootballIsland"));
+        Assert.Equal(events, AnalyticsService.RecordedEvents.Count);
+
+        var island = PrefabLibrary.Instance.GetIsland("QuestIsland");
+        scene.Click(scene.Dioramas.Single(diorama => diorama.Island == island));
+        Assert.Contains(AnalyticsService.RecordedEvents.Skip(events), e => e.EventName == "dioramaClicked" && e.Parameters.Values.Single() is "QuestIsland");
+        scene.LevelManager.Anim_OnOverworldEnter();
+        scene.Frames(1);
+        Assert.Same(island, scene.Overworld.CurrentIslandAsset);
     }
 }

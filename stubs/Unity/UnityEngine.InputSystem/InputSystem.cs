@@ -170,6 +170,11 @@ namespace UnityEngine.InputSystem.Controls
 
     public class Vector2Control : InputControl
     {
-        public Vector2 ReadValue() => Vector2.zero;
+        Vector2 value;
+
+        /// <summary>Plays a move of the control to a value, which it reports from then on.</summary>
+        public void Move(Vector2 to) => value = to;
+
+        public Vector2 ReadValue() => value;
     }
 }

@@ -44,6 +44,9 @@ namespace UnityEngine
             internal set => isActive = value;
         }
 
+        /// <summary>The object's physics layer (0–31), which raycast masks select.</summary>
+        public int layer { get; set; }
+
         public bool activeInHierarchy => isActive && (ownTransform.parent == null || ownTransform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value)

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine's physics: Ray and Plane compute real values; there are no collider shapes, so Physics.Raycast hits nothing.
+// Stand-in for UnityEngine's physics: Ray and Plane compute real values; there are no collider shapes, so Physics.Raycast returns only
+// the hit a caller plays (Physics.PlayHit) for the next frame, when that collider is enabled and its object's layer is in the mask.
 namespace UnityEngine
 {
     public struct Ray
@@ -67,10 +68,23 @@ namespace UnityEngine
 
     public static class Physics
     {
+        static Collider playedHit;
+        static int playedFrame = -1;
+
+        /// <summary>Plays a raycast hit on a collider: it is under the pointer during the next frame of the player loop.</summary>
+        public static void PlayHit(Collider collider)
+        {
+            playedHit = collider;
+            playedFrame = Time.frameCount + 1;
+        }
+
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             hitInfo = default;
-            return false;
+            if (Time.frameCount != playedFrame || !playedHit || !playedHit.enabled || (layerMask & (1 << playedHit.gameObject.layer)) == 0)
+                return false;
+            hitInfo = new RaycastHit { transform = playedHit.transform, point = playedHit.transform.position };
+            return true;
         }
     }
 }

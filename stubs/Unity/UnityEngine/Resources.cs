@@ -144,6 +144,8 @@ namespace UnityEngine
         public bool IsReferenced(object context, object value) => byId.Values.Contains(value);
 
         public void AddReference(object context, string reference, object value) => byId[reference] = value;
+
+        public bool Has(string reference) => byId.ContainsKey(reference);
     }
 
     /// <summary>
@@ -159,7 +161,7 @@ namespace UnityEngine
 
         public override bool CanConvert(Type objectType) =>
             typeof(Component).IsAssignableFrom(objectType) || objectType == typeof(GameObject)
-            || typeof(ScriptableObject).IsAssignableFrom(objectType) && objectType.IsAbstract;
+            || typeof(ScriptableObject).IsAssignableFrom(objectType);
 
         public override bool CanWrite => false;
 
@@ -171,8 +173,15 @@ namespace UnityEngine
                 return null;
             var token = JToken.Load(reader);
             var data = token as JObject ?? new JObject { ["Class"] = token };
+            var references = (AssetReferences)serializer.ReferenceResolver;
             if (data["$ref"] is JValue reference)
-                return serializer.ReferenceResolver.ResolveReference(serializer, (string)reference);
+            {
+                // As in the engine, an asset may be named before it is written out: a concrete asset type
+                // gets its object now, and the "$id" that comes later fills it.
+                if (!references.Has((string)reference) && typeof(ScriptableObject).IsAssignableFrom(objectType) && !objectType.IsAbstract)
+                    references.AddReference(serializer, (string)reference, Activator.CreateInstance(objectType));
+                return references.ResolveReference(serializer, (string)reference);
+            }
             var type = data["Class"] is JValue className ? FindType((string)className) : objectType;
             var id = (string)data["$id"];
             var children = data["Children"] as JArray;
@@ -181,9 +190,9 @@ namespace UnityEngine
 
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
-                var asset = (ScriptableObject)Activator.CreateInstance(type);
+                var asset = id != null && references.Has(id) ? (ScriptableObject)references.ResolveReference(serializer, id) : (ScriptableObject)Activator.CreateInstance(type);
                 if (id != null)
-                    serializer.ReferenceResolver.AddReference(serializer, id, asset);
+                    references.AddReference(serializer, id, asset);
                 serializer.Populate(data.CreateReader(), asset);
                 return asset;
             }
@@ -196,7 +205,7 @@ namespace UnityEngine
                 go.transform.SetParent(parent.transform, false);
             Object result = type == typeof(GameObject) ? go : type == typeof(Transform) ? go.transform : go.AddComponent(type);
             if (id != null)
-                serializer.ReferenceResolver.AddReference(serializer, id, result);
+                references.AddReference(serializer, id, result);
             building = go;
             try
             {
