@@ -3,5 +3,6 @@
 /// </summary>
 public enum InfoPanelTabs
 {
-    Quest
+    Quest,
+    Topics
 }

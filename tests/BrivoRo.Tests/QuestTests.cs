@@ -1,6 +1,7 @@
 using BrivoRo.Animo;
 using System.Linq;
 using BrivoRo.Animo.Numerics;
+using TMPro;
 using Unity.Services.Analytics;
 using UnityEngine;
 using Xunit;
@@ -118,5 +119,23 @@ public class QuestTests
         scene.LevelManager.Anim_OnOverworldEnter();
         scene.Frames(1);
         Assert.Same(island, scene.Overworld.CurrentIslandAsset);
+    }
+
+    [Fact]
+    public void TheInfoPanelNamesTheIslandsAndQuestsAndListsTheTopicsTheStoryHasReached()
+    {
+        var scene = Scene.Load();
+        Scene.Click(scene.UI.InfoPanelButton);
+        scene.Frames(2);
+        var info = scene.UI.InfoPanel;
+        Assert.Equal(InfoPanelTabs.Quest, info.Tab);
+        Assert.Equal("Quest Island", ((InfoPanelIslandButton)info.IslandList.SelectedButton).Text.text);
+        Assert.Equal("Plant a tree.", info.QuestListPage.QuestElements[0].GetComponentInChildren<TextMeshProUGUI>().text);
+
+        Scene.Click(scene.TopicsTab);
+        scene.Frames(2);
+        Assert.True(info.TopicList.IsShowing && info.TopicView.activeSelf && !info.QuestListPage.IsShowing);
+        Assert.Equal(new[] { true, false }, info.TopicList.Buttons.Select(button => button.IsShowing));
+        Assert.True(info.InfoPages[0].gameObject.activeSelf);
     }
 }

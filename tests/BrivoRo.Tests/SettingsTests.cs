@@ -65,6 +65,18 @@ public class SettingsTests
     }
 
     [Fact]
+    public void TheCompassPickerShowsEachAnimoWithItsPicture()
+    {
+        var scene = Scene.Load(installed: true);
+        ShowCharacter(scene, 1);
+        Scene.Click(scene.Compass);
+        scene.Frames(2);
+        var animo = scene.UI.UnlockedCharacterVariants.Count;
+        Assert.True(animo > 0);
+        Assert.All(scene.Popup.Buttons.Take(animo), button => Assert.NotNull(button.SelectionImage.sprite));
+    }
+
+    [Fact]
     public void TheMusicVolumeIsKept()
     {
         var scene = Scene.Load(installed: true);

@@ -235,6 +235,7 @@ public class TutorialPathTests
         // A new session resumes at Fjord, whose introduction was said in the last one: its first
         // attempt at the quest is next.
         scene = scene.Restart();
+        var tutorial = (TutorialQuestController)scene.Overworld.IslandController.QuestController;
         scene.Overworld.IslandController.EnableInteraction();
         scene.Frames(2);
         scene.ReadDialogues();
@@ -246,15 +247,17 @@ public class TutorialPathTests
         scene.LevelManager.Anim_OnCloudEnter();
         scene.Frames(3);
         scene.ReadDialogues();
-        // The fjord: two rows of holes make a strait through the cloud, with ten crystals apart.
+        // The fjord: the player digs a hole, and a build reminder shows on the cloud; half a minute
+        // on, so does the button that builds the fjord for them.
         Scene.Click(scene.UI.ToolBar.ToolButtons.Find(it => it.Tool == LevelEditorTools.Terrain));
-        for (var x = 1; x < 9; x++)
-            foreach (var z in new[] { 4, 6 })
-                for (var i = 0; i < 2; i++)
-                    Assert.True(scene.Click(scene.Level, new Vec2Int(x, z), GridPointerInteraction.MouseButtons.Secondary));
-        Scene.Click(scene.UI.ToolBar.ToolButtons.Find(it => it.Tool == LevelEditorTools.Item));
-        foreach (var (x, z) in new[] { (1, 5), (3, 5), (7, 5), (1, 1), (3, 1), (5, 1), (7, 1), (1, 8), (3, 8), (5, 8) })
-            Assert.True(scene.Click(scene.Level, new Vec2Int(x, z)));
+        Assert.True(scene.Click(scene.Level, new Vec2Int(1, 4), GridPointerInteraction.MouseButtons.Secondary));
+        scene.Frames(31, 1f);
+        Assert.False(tutorial.gameObject.activeInHierarchy);
+        var shown = tutorial.ReminderCanvas.transform.Cast<Transform>().Where(it => it.gameObject.activeInHierarchy).Select(it => it.name);
+        Assert.Equal(new[] { "FjordNotEnoughHolesReminder", "DoItForMeButton" }, shown);
+        scene.ClickInFrame(tutorial.DoItForMeButton);
+        scene.Frames(2);
+        Assert.Equal("FjordSetRewards", scene.DialogueManager.CurrentDialogue?.name);
         for (var i = 0; i < 3; i++)
         {
             scene.Frames(1);

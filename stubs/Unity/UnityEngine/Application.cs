@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Application: the start sets persistentDataPath; Quit ends the player loop.
+// Stand-in for UnityEngine's Application: the start sets persistentDataPath; Quit only records the request (QuitRequested).
 using System.Runtime.InteropServices;
 
 namespace UnityEngine
@@ -24,7 +24,7 @@ namespace UnityEngine
 
         public static int targetFrameRate { get; set; } = -1;
 
-        /// <summary>Set by Quit; the start stops calling RunFrame once it is true.</summary>
+        /// <summary>Set by Quit, for a caller that runs frames to read; the start boots and exits without reading it.</summary>
         public static bool QuitRequested { get; private set; }
 
         public static RuntimePlatform platform =>

@@ -185,7 +185,8 @@ namespace UnityEngine
             var type = data["Class"] is JValue className ? FindType((string)className) : objectType;
             var id = (string)data["$id"];
             var children = data["Children"] as JArray;
-            foreach (var key in new[] { "Class", "$id", "Children" })
+            var inactive = data["activeSelf"] is JValue active && !(bool)active;
+            foreach (var key in new[] { "Class", "$id", "Children", "activeSelf" })
                 data.Remove(key);
 
             if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -203,6 +204,8 @@ namespace UnityEngine
                 PlayerLoop.MakePrefab(go);
             else
                 go.transform.SetParent(parent.transform, false);
+            if (inactive)
+                go.SetActive(false);
             Object result = type == typeof(GameObject) ? go : type == typeof(Transform) ? go.transform : go.AddComponent(type);
             if (id != null)
                 references.AddReference(serializer, id, result);

@@ -1,12 +1,8 @@
 // Stand-in for UnityEngine's Time: advanced by PlayerLoop.RunFrame.
-using System.Diagnostics;
-
 namespace UnityEngine
 {
     public static class Time
     {
-        static readonly Stopwatch clock = Stopwatch.StartNew();
-
         public static float time { get; private set; }
 
         public static float deltaTime { get; private set; }
@@ -17,12 +13,14 @@ namespace UnityEngine
 
         public static int frameCount { get; private set; }
 
-        public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
+        /// <summary>The unscaled time of the frames played: the player's clock, whatever the time scale.</summary>
+        public static float realtimeSinceStartup { get; private set; }
 
         internal static void Advance(float unscaledDelta)
         {
             frameCount++;
             unscaledDeltaTime = unscaledDelta;
+            realtimeSinceStartup += unscaledDelta;
             deltaTime = unscaledDelta * timeScale;
             time += deltaTime;
         }
