@@ -40,10 +40,13 @@ namespace UnityEngine
                 ContractResolver = AssetContractResolver.Instance,
                 Converters = { new PrefabConverter() },
             });
-            serializer.ReferenceResolver = new AssetReferences();
+            var references = new AssetReferences();
+            serializer.ReferenceResolver = references;
             T asset;
             using (var reader = new JsonTextReader(new StringReader(File.ReadAllText(json))))
                 asset = serializer.Deserialize<T>(reader);
+            if (references.Ahead.Count > 0)
+                throw new JsonSerializationException($"No asset with \"$id\": \"{references.Ahead.First()}\"");
             asset.name = Path.GetFileName(path);
             AssetContractResolver.FillAbsentLists(asset, new HashSet<object>());
             return asset;
@@ -143,9 +146,16 @@ namespace UnityEngine
 
         public bool IsReferenced(object context, object value) => byId.Values.Contains(value);
 
-        public void AddReference(object context, string reference, object value) => byId[reference] = value;
+        public void AddReference(object context, string reference, object value)
+        {
+            byId[reference] = value;
+            Ahead.Remove(reference);
+        }
 
         public bool Has(string reference) => byId.ContainsKey(reference);
+
+        /// <summary>Assets named by a "$ref" whose "$id" hasn't come yet.</summary>
+        public readonly HashSet<string> Ahead = new HashSet<string>();
     }
 
     /// <summary>
@@ -179,7 +189,10 @@ namespace UnityEngine
                 // As in the engine, an asset may be named before it is written out: a concrete asset type
                 // gets its object now, and the "$id" that comes later fills it.
                 if (!references.Has((string)reference) && typeof(ScriptableObject).IsAssignableFrom(objectType) && !objectType.IsAbstract)
+                {
                     references.AddReference(serializer, (string)reference, Activator.CreateInstance(objectType));
+                    references.Ahead.Add((string)reference);
+                }
                 return references.ResolveReference(serializer, (string)reference);
             }
             var type = data["Class"] is JValue className ? FindType((string)className) : objectType;
