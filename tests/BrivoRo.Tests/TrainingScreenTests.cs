@@ -57,11 +57,7 @@ public class TrainingScreenTests
         Assert.Equal(RewardEditMode.ConfigRewards, scene.TrainingPanel.Mode);
         Assert.Equal("Pip doesn't have any Rewards!", scene.Play.WarningText);
         var element = scene.TrainingPanel.RewardList.RewardElements[0];
-        Scene.Click(element.AddButton);
-        scene.Frames(1);
-        scene.Pick(element.AmountButton, "BigPos");
-        scene.Pick(element.SourceButton, "Movement");
-        scene.Pick(element.InteractionButton, "StepOn");
+        scene.AddReward(element, "BigPos", "Movement", "StepOn");
         Assert.Equal("Pip has invalid rewards!", scene.Play.WarningText);
 
         // A pointer over an option previews it; a press outside the picker cancels it.

@@ -102,13 +102,7 @@ public class TutorialTests
         scene.Frames(2);
         scene.ReadDialogues();
         scene.Frames(2);
-        scene.Drag(scene.Level, pip.Cell, new Vec2Int(2, 4));
-        scene.Frames(3, 1f);
-        scene.Frames(2);
-        scene.ReadDialogues();
-        scene.Frames(2);
-        scene.LevelManager.Anim_OnCloudEnter();
-        scene.Frames(3);
+        TutorialPathTests.FirstAttemptThenCloud(scene);
         Assert.Equal(LevelManagerModes.TrainingCloud, scene.LevelManager.Mode);
         Assert.Equal("DenseIntroduceCloud", scene.DialogueManager.CurrentDialogue?.name);
 
@@ -145,6 +139,18 @@ public class TutorialPathTests
 {
     /// <summary>The tutorial island's quest marker.</summary>
     static readonly Vec2Int Marker = new(2, 4);
+
+    /// <summary>Dense's first attempt: Pip dragged onto the marker, the attempt's end read, then the cloud that the chapter opens.</summary>
+    internal static void FirstAttemptThenCloud(Scene scene)
+    {
+        QuestTests.DragPip(scene, Marker);
+        scene.Frames(3, 1f);
+        scene.Frames(2);
+        scene.ReadDialogues();
+        scene.Frames(2);
+        scene.LevelManager.Anim_OnCloudEnter();
+        scene.Frames(3);
+    }
 
     /// <summary>
     /// Play on the training bar; the chapter's dialogues are read until the accuracy it waits for is
@@ -207,21 +213,11 @@ public class TutorialPathTests
             scene.ReadDialogues();
         }
         // Dense: a first attempt at the quest, then the cloud, where the reward editor shows.
-        QuestTests.DragPip(scene, Marker);
-        scene.Frames(3, 1f);
-        scene.Frames(2);
-        scene.ReadDialogues();
-        scene.Frames(2);
-        scene.LevelManager.Anim_OnCloudEnter();
-        scene.Frames(3);
+        FirstAttemptThenCloud(scene);
         scene.ReadDialogues();
         Assert.True(scene.TrainingPanel.IsShowing);
         var collect = scene.TrainingPanel.RewardList.RewardElements[0];
-        Scene.Click(collect.AddButton);
-        scene.Frames(1);
-        scene.Pick(collect.AmountButton, "BigPos");
-        scene.Pick(collect.SourceButton, "Crystal");
-        scene.Pick(collect.InteractionButton, "Collect");
+        scene.AddReward(collect, "BigPos", "Crystal", "Collect");
         var checkpoints = Train(scene, "DenseAccuracyAchieved");
         // The cloud holds 24 crystals: within 60 checkpoints Pip collects more than 80% of them an
         // episode, and more in its later checkpoints than in its first, as the progress graph reads them.
@@ -265,11 +261,7 @@ public class TutorialPathTests
         }
         // The collect reward is set; the player adds the fear of deep water, the one state offered.
         var fear = scene.TrainingPanel.RewardList.RewardElements[1];
-        Scene.Click(fear.AddButton);
-        scene.Frames(1);
-        scene.Pick(fear.AmountButton, "SmallNeg");
-        scene.Pick(fear.SourceButton, "State");
-        scene.Pick(fear.InteractionButton, "Become");
+        scene.AddReward(fear, "SmallNeg", "State", "Become");
         Assert.Equal("InDeepWater", fear.TargetButton.GetSelectorInfo(Assert.Single(Enumerable.Range(0, fear.TargetButton.GetSelectorCount()))).Item1);
         scene.Pick(fear.TargetButton, "InDeepWater");
         Train(scene, "FjordAccuracyAchieved");
