@@ -152,10 +152,25 @@ namespace UnityEngine
             Ahead.Remove(reference);
         }
 
-        public bool Has(string reference) => byId.ContainsKey(reference);
-
         /// <summary>Assets named by a "$ref" whose "$id" hasn't come yet.</summary>
         public readonly HashSet<string> Ahead = new HashSet<string>();
+
+        /// <summary>
+        /// The object a "$ref" names. As in the engine, an asset may be named before it is written out: a
+        /// concrete asset type gets its object now, and the "$id" that comes later fills it.
+        /// </summary>
+        public object Resolve(string reference, Type type)
+        {
+            if (!byId.ContainsKey(reference) && typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+            {
+                byId[reference] = Activator.CreateInstance(type);
+                Ahead.Add(reference);
+            }
+            return ResolveReference(null, reference);
+        }
+
+        /// <summary>The object that an earlier "$ref" made for this "$id", if one did.</summary>
+        public object MadeAhead(string id) => id != null && Ahead.Contains(id) ? byId[id] : null;
     }
 
     /// <summary>
@@ -185,16 +200,7 @@ namespace UnityEngine
             var data = token as JObject ?? new JObject { ["Class"] = token };
             var references = (AssetReferences)serializer.ReferenceResolver;
             if (data["$ref"] is JValue reference)
-            {
-                // As in the engine, an asset may be named before it is written out: a concrete asset type
-                // gets its object now, and the "$id" that comes later fills it.
-                if (!references.Has((string)reference) && typeof(ScriptableObject).IsAssignableFrom(objectType) && !objectType.IsAbstract)
-                {
-                    references.AddReference(serializer, (string)reference, Activator.CreateInstance(objectType));
-                    references.Ahead.Add((string)reference);
-                }
-                return references.ResolveReference(serializer, (string)reference);
-            }
+                return references.Resolve((string)reference, objectType);
             var type = data["Class"] is JValue className ? FindType((string)className) : objectType;
             var id = (string)data["$id"];
             var children = data["Children"] as JArray;
@@ -204,7 +210,7 @@ namespace UnityEngine
 
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
-                var asset = id != null && references.Has(id) ? (ScriptableObject)references.ResolveReference(serializer, id) : (ScriptableObject)Activator.CreateInstance(type);
+                var asset = (ScriptableObject)(references.MadeAhead(id) ?? Activator.CreateInstance(type));
                 if (id != null)
                     references.AddReference(serializer, id, asset);
                 serializer.Populate(data.CreateReader(), asset);
