@@ -544,7 +544,7 @@ namespace BrivoRo.Animo
             GroundMaterials materialAtCurrentLocation = Grid.GetGroundMaterialAt(Transform.Cell);
             // A move to the same transform is a no-op unless the caller says the ground under us
             // changed, as OnFloorChanged does.
-            if (materialAtCurrentLocation == originGroundMaterial && target == Transform)
+            if ((originGroundMaterial == null || materialAtCurrentLocation == originGroundMaterial) && target == Transform)
                 return false;
 
             // Placement is checked before rotation, so a blocked cell prevents even the turn.
