@@ -246,7 +246,7 @@ namespace BrivoRo.Animo.Intents
 			{
 				// A target that no remaining dog occupies can run at once. Otherwise the mover
 				// must wait for the occupant's intent.
-				if (!targetCellToIntentDict.TryGetValue(moveIntent.moveTargetCell, out var neighbourIntent))
+				if (!targetCellToIntentDict.TryGetValue(moveIntent.moveTargetCell, out var neighbourIntent) || neighbourIntent == moveIntent)
 					moveIntent.Execute();
 				else
 					keyDependencyDict.Add(moveIntent, neighbourIntent);
@@ -262,8 +262,11 @@ namespace BrivoRo.Animo.Intents
 				// Null means the dependency chain returned to an intent already on the path, so
 				// the dogs form a loop.
 				if (DependencyCost(keyIntent, keyDependencyDict, CostComparer.CostDict, loopIntents, visitedSetBuff) == null)
-					keyIntent.Cancel();
+					visitedSetBuff.Add(keyIntent);
 			}
+			// Every intent in or chained into a loop is cancelled once all chains have been walked.
+			foreach (var loopIntent in visitedSetBuff)
+				loopIntent.Cancel();
 
 			using var intentList = CostComparer.CostDict.Keys.GetPooledCopy();
 			// Ascending cost executes each occupant before the dog moving into its cell.
