@@ -136,7 +136,7 @@ namespace BrivoRo.Animo.Learning.Sensors.Encoders
             return objectInfo.CreatesObjects is not null && Array.IndexOf(objectInfo.CreatesObjects, TypeIds.Fire) >= 0 ? 1 :
                 objectInfo.TypeId switch
                 {
-                    TypeIds.Flute => 1,
+                    TypeIds.Flamethrower => 1,
                     TypeIds.Torch => 1,
                     TypeIds.Fire => 1,
                     _ => 0
