@@ -130,6 +130,10 @@ namespace BrivoRo.Animo.Learning.Sensors.Grid
                     var newStateX = Math.Max(objectStateValues[0], groundObject.StateObservation.Item1);
                     var newStateZ = Math.Max(objectStateValues[1], groundObject.StateObservation.Item2);
                     (objectStateValues[0], objectStateValues[1]) = (newStateX, newStateZ);
+
+                    // Without additive encoding only the held object is written for this actor.
+                    if (!_additiveSensorObservationEncoding)
+                        break;
                 }
 
                 ObservationEncoder.AddObjectTypeObservation(groundObject, _sensorObservationEncoding, typeEncodingValues);
