@@ -343,10 +343,10 @@ namespace BrivoRo.Animo.Numerics {
         /// </summary>
         public bool IsAxisAligned { [MethodImpl(AggOpt)] get => (X != 0) ^ (Z != 0); }
         /// <summary>
-        /// This is true when an odd number of the four tests hold. (0,1) gives true and (1,-1)
+        /// This is true when one component is zero and the other is 1 or -1. (0,1) gives true and (1,-1)
         /// gives false.
         /// </summary>
-        public bool IsUnitDirection { [MethodImpl(AggOpt)] get => (X == 1) ^ (Z == 1) ^ (X == -1) ^ (Z == -1); }
+        public bool IsUnitDirection { [MethodImpl(AggOpt)] get => ((X == 0) ^ (Z == 0)) && (X + Z == 1 || X + Z == -1); }
 
         [MethodImpl(AggOpt)]
         public Vec2Int ToUnitDirection() {
