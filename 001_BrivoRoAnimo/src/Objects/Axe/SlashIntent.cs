@@ -78,6 +78,8 @@ namespace BrivoRo.Animo.Objects.Axe {
 
             using var _ = PooledDict<Vec2Int, SlashIntent>.Acquire(out var cellSlashIntents);
             foreach (var slashIntent in uniqueSlashIntents) {
+                if (slashIntent.IntentState == States.Cancelled)
+                    continue;
                 var targetCell = slashIntent.Source.Transform.FrontCell;
                 if (cellSlashIntents.TryGetValue(targetCell, out var otherSlashIntent)) {
                     otherSlashIntent.Causers.Add(slashIntent.User);
