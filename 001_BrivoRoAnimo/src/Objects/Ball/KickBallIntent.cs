@@ -95,8 +95,8 @@ namespace BrivoRo.Animo.Objects.Ball
 
                 using (PooledList<Vec2Int>.Acquire(out var validDirs))
                 {
-                    // Each axis direction is tried. The first out-of-range direction stops the
-                    // scan, so later ones are never tested.
+                    // Each axis direction is tried. An out-of-range direction is skipped, and the
+                    // scan goes on to the rest.
                     foreach (var dir in Vec2Int.UnitDirections)
                     {
                         // The candidate cell keeps the ball's Y, so the test below mirrors the
@@ -104,7 +104,7 @@ namespace BrivoRo.Animo.Objects.Ball
                         var targetCell = ball.Position + (Vec3Int)dir;
                         if (!grid.IsInRange(targetCell.XZ))
                         {
-                            break;
+                            continue;
                         }
 
                         var bottomHeight = 0;
