@@ -65,6 +65,22 @@ public class RewardTests
     }
 
     [Fact]
+    public void PaintingABareCellPaysAPaintUnderNothing()
+    {
+        var grid = Flat();
+        var c = AddCharacter(grid, 3, 3);
+        Hold<BrivoRo.Animo.Objects.PaintBrush.BluePaintBrushObject>(c);
+        var evaluator = Observe(grid, c.CharacterId, new RewardFunction
+        {
+            RewardAmount = RewardAmounts.Pos,
+            Reward = RewardRegistry.Instance.Get("BluePaintBrushRewards").Get("PaintUnder"),
+            Target = RewardTarget.Nothing(),
+        });
+
+        Assert.Equal(1, StepReward(evaluator, c, Actions.Use));
+    }
+
+    [Fact]
     public void AfterStepRewardPaysOnEveryStepWhileItHolds()
     {
         var grid = Flat();

@@ -69,7 +69,7 @@ namespace BrivoRo.Animo.Objects.PaintBrush
 
 	/// <summary>
 	/// Rewards a successful paint whose cell holds a matching non-paint object within one height
-	/// step of the user.
+	/// step of the user, or, for a Nothing target, holds none.
 	/// </summary>
 	public class PaintUnderObjectReward : TargetedReward
 	{
@@ -102,6 +102,7 @@ namespace BrivoRo.Animo.Objects.PaintBrush
 				return false;
 			}
 
+			var foundObject = false;
 			foreach ( var go in paintIntent.ObjectsOnPaintedCell )
 			{
 				// Paint objects sit on the painted cell too, so they are skipped and cannot
@@ -111,13 +112,14 @@ namespace BrivoRo.Animo.Objects.PaintBrush
 					continue;
 				}
 
+				foundObject = true;
 				if ( CheckTarget( go, target ) )
 				{
 					return true;
 				}
 			}
 
-			return false;
+			return target.Type == RewardTargetTypes.Nothing && !foundObject;
 		}
 	}
 
