@@ -418,10 +418,9 @@ namespace BrivoRo.Animo.Data.Database
             var modelPath = Paths.GetAgentModelFilePath(agentId);
             var checkpointpath = Paths.GetAgentCheckpointFilePath(agentId);
             
-            // File.Copy without overwrite throws if this session's folder already holds a saved
-            // brain.
-            File.Copy(modelPath, savedBrainModelPath);
-            File.Copy(checkpointpath, savedBrainCheckpointPath);
+            // Replaces any brain already saved in this session's folder.
+            File.Copy(modelPath, savedBrainModelPath, true);
+            File.Copy(checkpointpath, savedBrainCheckpointPath, true);
         }
 
         public void DeleteAgentBrain(int agentId)
