@@ -419,14 +419,14 @@ namespace BrivoRo.Animo.Unity.UI
         }
         
         /// <summary>
-        /// Panels.Award is not listed and throws here, so OnPointerClick must not run while the
-        /// award panel is current.
+        /// Panels.Award has no panel element here and gives null, like Panels.None.
         /// </summary>
         private AnimoPanelElement GetPanel(Panels panel)
         {
             return panel switch
             {
                 Panels.None => null,
+                Panels.Award => null,
                 Panels.Character => CharacterPanel,
                 Panels.Item => ItemPanel,
                 Panels.Info => InfoPanel,
