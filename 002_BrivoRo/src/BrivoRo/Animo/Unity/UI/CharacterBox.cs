@@ -110,8 +110,6 @@ namespace BrivoRo.Animo.Unity.UI
             Animator.TrySetBool(Anim_RequiresAttention,
                 islandId != null && characterBehavior && characterBehavior.IsHelpless);
 
-            Animator.TrySetBool(Anim_OnNewCheckpointReceived, true);
-
             // True only when the current level has a behaviour for this character, i.e. it is
             // present in the loaded level.
             Animator.TrySetBool(Anim_IsOnThisIsland, characterBehavior);
