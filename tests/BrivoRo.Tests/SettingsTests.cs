@@ -59,6 +59,8 @@ public class SettingsTests
         }
         Choose(1, "PlantATreeHat");
         Choose(2, "NoHat");
+        // A locked box chooses nothing.
+        Scene.Click(scene.HatCarousel.CosmeticBoxes.First(box => box.CharacterCosmetic == null));
 
         scene.Restart();
         Assert.Equal(("PlantATreeHat", "NoHat"), (CommonSaveData.GetCosmeticData(1).HatId, CommonSaveData.GetCosmeticData(2).HatId));

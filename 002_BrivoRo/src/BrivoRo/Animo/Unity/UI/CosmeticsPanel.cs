@@ -31,6 +31,10 @@ namespace BrivoRo.Animo.Unity.UI
             var cosmeticData = CommonSaveData.GetCosmeticData(AnimoUI.SelectedCharacterId);
 
             var slotId = cosmeticSlotCarousel.SlotId;
+            if (cosmeticBox.CharacterCosmetic == null)
+            {
+                return;
+            }
             var cosmeticId = cosmeticBox.CharacterCosmetic.CosmeticId;
 
             // Picking the cosmetic already worn does nothing, which skips a save write and a photo
