@@ -51,7 +51,7 @@ namespace BrivoRo.Animo.Unity.UI {
             if (LevelManager.Level == null) return;
             if (IsPlayButton) {
                 // Training cannot start while the level has a warning; stopping is always allowed.
-                if (WarningText != null) return;
+                if (!string.IsNullOrEmpty(WarningText)) return;
                 Play();
             }
             else {
