@@ -127,6 +127,17 @@ public class TrainingScreenTests
         var scene = OnCloud();
         TrainPipAndOpenItsProgress(scene);
         Assert.NotNull(AnimoSystem.ModelManager.GetAgentModel(1));
+        // A confirmation left open while Pip begins training again resets nothing.
+        Scene.Click(scene.ResetBrain);
+        BeginTraining(scene);
+        scene.PickCharacter(1);
+        Scene.Click(scene.ResetBrain.YesSureButton);
+        scene.Frames(1);
+        Assert.NotNull(AnimoSystem.ModelManager.GetAgentModel(1));
+        Scene.Click(scene.Play);
+        Game.RunUntil(() => TrainingSessionManager.Instance.GetSessionOnCloud(0) == null);
+        scene.PickCharacter(1);
+
         Scene.Click(scene.ResetBrain);
         Scene.Click(scene.ResetBrain.YesSureButton);
         scene.Frames(1);

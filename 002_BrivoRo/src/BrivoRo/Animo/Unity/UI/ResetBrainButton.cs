@@ -13,6 +13,7 @@ namespace BrivoRo.Animo.Unity.UI {
         public Button NotSureButton;
         public Button CantResetWhileTrainingButton;
         public Button ResettingButton;
+        int? confirmCharacterId;
 
         public override string ToolTip {
             get {
@@ -31,6 +32,7 @@ namespace BrivoRo.Animo.Unity.UI {
         protected override void OnButtonClick() {
             if (!AnimoUI.SelectedCharacterId.HasValue) return;
             if (TrainingSessionManager.Instance.IsAgentTraining(AnimoUI.SelectedCharacterId)) return; // no peeking
+            confirmCharacterId = AnimoUI.SelectedCharacterId;
             AreYouSureObject.SetActive(true);
         }
 
@@ -41,6 +43,8 @@ namespace BrivoRo.Animo.Unity.UI {
         void OnConfirm() {
             if (!AnimoUI.SelectedCharacterId.HasValue) return;
             AreYouSureObject.SetActive(false);
+            if (AnimoUI.SelectedCharacterId != confirmCharacterId) return;
+            if (TrainingSessionManager.Instance.IsAgentTraining(AnimoUI.SelectedCharacterId)) return;
             int characterId = AnimoUI.SelectedCharacterId.Value;
             var database = AnimoSystem.Database;
             database.DeleteAgentBrain(characterId);
