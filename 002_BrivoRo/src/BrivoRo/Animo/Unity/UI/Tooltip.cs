@@ -78,12 +78,12 @@ namespace BrivoRo.Animo.Unity.UI
             bool forceLower = newElement.ForceTooltipLeft;
 
             var size = rt.TransformVector(width, height, 0);
-            var baseSize = tooltipAnchor ? rt.TransformVector(rect.width, rect.height, 0) : Vector3.zero;
+            var baseSize = tooltipAnchor ? Vector3.zero : rt.TransformVector(rect.width, rect.height, 0);
             
             
             
-            // Flips left or down when the tooltip would overflow the screen. It also shifts by the
-            // anchored element's size so that it sits on the opposite side.
+            // Flips left or down when the tooltip would overflow the screen. Without an anchor it also
+            // shifts by the element's size so that it sits on the opposite side.
             if (forceLeft || basePosition.x + size.x > Screen.width)
             {
                 basePosition.x -= size.x + baseSize.x;
