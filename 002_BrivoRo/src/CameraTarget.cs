@@ -130,14 +130,14 @@ public class CameraTarget : MonoBehaviour
         if (_nonDragMoveDirection.sqrMagnitude > Mathf.Epsilon)
         {
             NonDragVelocity = Vector3.MoveTowards(NonDragVelocity, _nonDragMoveDirection * NonDragMoveSpeed, NonDragAcceleration * Time.deltaTime);
-            // NonDragVelocity is added every frame without scaling by deltaTime, so the distance
-            // moved depends on frame rate.
-            transform.position += NonDragVelocity;
+            // NonDragVelocity is per second, so it is scaled by deltaTime before being added, and
+            // the distance moved does not depend on frame rate.
+            transform.position += NonDragVelocity * Time.deltaTime;
         }
         else if (NonDragVelocity.sqrMagnitude > Mathf.Epsilon)
         {
             NonDragVelocity = Vector3.MoveTowards(NonDragVelocity, Vector3.zero, NonDragDeceleration * Time.deltaTime);
-            transform.position += NonDragVelocity;
+            transform.position += NonDragVelocity * Time.deltaTime;
         }
 
         _oldPosition = transform.position;
