@@ -77,6 +77,7 @@ public class DialogueReceiver : MonoBehaviour, INotificationReceiver
             return;
         }
 
+        CurrentWaitingDialogue = null;
         Director.Play();
     }
 }
