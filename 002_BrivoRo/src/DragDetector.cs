@@ -65,8 +65,8 @@ public class DragDetector : IDisposable
 
             var delta = lastPosition - pressPosition.Value;
 
-            // The squared magnitude is what gets converted and compared to the inch threshold.
-            if (InputUtility.PixelsToInches(delta.sqrMagnitude) >= slopInches)
+            // The distance moved is what gets converted and compared to the inch threshold.
+            if (InputUtility.PixelsToInches(delta.magnitude) >= slopInches)
             {
                 StartDrag(lastPosition);
             }
@@ -88,6 +88,7 @@ public class DragDetector : IDisposable
         else
         {
             // A release before the slop was passed counts as a click, not a drag.
+            pressPosition = null;
             DragCancelled?.Invoke();
         }
     }
