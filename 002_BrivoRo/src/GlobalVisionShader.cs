@@ -43,8 +43,8 @@ public class GlobalVisionShader : MonoBehaviour
             // Alpha8 stores one byte per texel, so Pixels holds exactly 64 * 64 = 4096 bytes to
             // match SetPixelData.
             Texture = new(texWidth, texHeight, TextureFormat.Alpha8, false);
-            Pixels = new byte[texWidth * texHeight];
         }
+        if (Pixels.Length != texWidth * texHeight) Pixels = new byte[texWidth * texHeight];
 
         // Is Vision On?
         IsVisionEnabled = CalculateVision();
@@ -76,13 +76,15 @@ public class GlobalVisionShader : MonoBehaviour
         // Cells
         foreach (Vector2 point in Points)
         {
-            // Points are made relative to Min so each lands in a texel; a point at 63 or more
-            // units from Min on either axis indexes past the buffer.
+            // Points are made relative to Min so each lands in a texel; a point at 64 or more
+            // units from Min on either axis falls outside the texture and is skipped.
             Vector2 p = point - Min;
             int x = (int)Mathf.Floor(p.x);
+            int y = (int)Mathf.Floor(p.y);
+            if (x < 0 || x >= texWidth || y < 0 || y >= texHeight) continue;
             // Row-major index: a point offset by (3.7, 2.2) from Min writes texel 2 * 64 + 3 =
             // 131.
-            int i = (int)Mathf.Floor(p.y) * texWidth + x;
+            int i = y * texWidth + x;
             Pixels[i] = 255;
         }
         Texture.SetPixelData(Pixels, 0);
