@@ -131,7 +131,9 @@ public class GridObjectDragger : MonoBehaviour
 
         if (level == null)
         {
-            // Returning here leaves IsDragging true, so the next drag start will throw.
+            // The drag state is cleared here so the next drag start can begin.
+            IsDragging = false;
+            DraggedObjectBehaviour = null;
             return false;
         }
 
