@@ -199,11 +199,12 @@ public class GridView : MonoBehaviour
     }
 
     /// <summary>
-    /// Rounds to the nearest whole cell; the local position is not divided by BlockSize here.
+    /// Rounds to the nearest whole cell after dividing the local position by BlockSize.
     /// </summary>
     public Vec3Int LocalToGridPosition(Vector3 localPosition)
     {
-        return localPosition.RoundToInt().ToAnimo();
+        var gridPosition = new Vector3(localPosition.x / BlockSize.x, localPosition.y / BlockSize.y, localPosition.z / BlockSize.z);
+        return gridPosition.RoundToInt().ToAnimo();
     }
 
     public Vector3 CellToLocalPosition(Vec2Int gridPosition)
