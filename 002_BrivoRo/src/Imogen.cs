@@ -126,7 +126,7 @@ public class Imogen : MonoBehaviour
         Animator.TrySetInteger(Anim_OverrideAnimation, CurrentAnimationOverride);
         // Uses 0 as the story-state animation id when there is no current story state.
         Animator.TrySetInteger(Anim_StoryState, CommonSaveData.GetCurrentStoryState()?.AnimationId ?? 0);
-        Animator.TrySetBool(Anim_IsTalking, DialogueManager.IsTalking);
+        Animator.TrySetBool(Anim_IsTalking, DialogueManager && DialogueManager.IsTalking);
         
         var unlockedCount = CommonSaveData.UnlockedCharacterCount;
         
