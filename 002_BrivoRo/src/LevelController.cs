@@ -190,7 +190,12 @@ public class LevelController : MonoBehaviour
 		{
 			character.Animation.TriggerSpawn();
 		}
-		TryAddObjectToGridAndLevel(character,targetPos,isUserSource);
+		var result = TryAddObjectToGridAndLevel(character,targetPos,isUserSource);
+		if (!result.PlacementSuccessful || result.CreationFailed)
+		{
+			Destroy(character.gameObject);
+			return null;
+		}
 		return character;
 	}
 
@@ -203,7 +208,12 @@ public class LevelController : MonoBehaviour
 			AnimoLogger.LogWarning($"Could not create GridObject behaviour for {gridObject}");
 			return null;
 		}
-		TryAddObjectToGridAndLevel(item,targetPos,isUserSource);
+		var result = TryAddObjectToGridAndLevel(item,targetPos,isUserSource);
+		if (!result.PlacementSuccessful || result.CreationFailed)
+		{
+			Destroy(item.gameObject);
+			return null;
+		}
 		return item;
 	}
 
@@ -215,7 +225,12 @@ public class LevelController : MonoBehaviour
 		if (gridObject == null) return null;
 
 		var item = global::PrefabLibrary.Instance.SpawnObjectBehaviour(gridObject);
-		TryAddObjectToGridAndLevel(item,targetPos,isUserSource);
+		var result = TryAddObjectToGridAndLevel(item,targetPos,isUserSource);
+		if (!result.PlacementSuccessful || result.CreationFailed)
+		{
+			Destroy(item.gameObject);
+			return null;
+		}
 		return item;
 	}
 
