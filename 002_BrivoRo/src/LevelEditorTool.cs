@@ -118,7 +118,7 @@ public abstract class LevelEditorTool
         {
             // Visual object and object behaviour should always exist for active objects on a level 
             var behaviour = Level.Controller.GetObjectBehaviour(obj);
-            if (behaviour == null || !CanInteractWith(behaviour))
+            if (behaviour == null || behaviour == hitObject || !CanInteractWith(behaviour))
                 continue;
 
             interactionCandidates?.Add(behaviour);
