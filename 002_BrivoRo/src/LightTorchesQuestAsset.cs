@@ -78,6 +78,8 @@ public class LightTorchesQuestBehaviour : QuestBehaviour<LightTorchesQuest>
         // the next attempt.
         foreach (var torch in ActualTorches)
         {
+            if (torch == null)
+                continue;
             var fire = Grid.GetObjectAt<FireObject>(torch.Cell);
             if(fire!=null)
                 Level.Controller.RemoveObjectFromGridAndLevel(fire,true, false);
@@ -91,6 +93,8 @@ public class LightTorchesQuestBehaviour : QuestBehaviour<LightTorchesQuest>
         // destroyed.
         foreach (var torch in ActualTorches)
         {
+            if (torch == null)
+                continue;
             var fire = Grid.GetObjectAt<FireObject>(torch.Cell);
             if(fire!=null)
                 Level.Controller.RemoveObjectFromGridAndLevel(fire,true, false);
