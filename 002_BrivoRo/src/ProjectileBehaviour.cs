@@ -63,7 +63,7 @@ public abstract class ProjectileBehaviour : HoldableObjectBehaviour
         HomePosition = Pivot.localPosition;
         // The pivot's rest height above the object's root is used as the ball radius, lifting
         // every path point off the floor by that much.
-        _ballRadius = HomePosition.y - transform.position.y;
+        _ballRadius = Pivot.position.y - transform.position.y;
     }
 
     protected void LateUpdate()
