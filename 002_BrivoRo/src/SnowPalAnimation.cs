@@ -141,6 +141,7 @@ public class SnowPalAnimation : ActorAnimation
     {
         Animator.TrySetTrigger(Anim_ResetTurn);
         Animator.TrySetBool(Anim_IsPaused, false);
+        Animator.TrySetBool(Anim_WasHit, false);
 
         var hitIntent = SnowPal.FindIssuedIntent<BrivoRo.Animo.Intents.OnTargetedIntent>();
 
