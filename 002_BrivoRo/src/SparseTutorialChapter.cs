@@ -184,11 +184,11 @@ public class SparseTutorialChapter : TutorialChapter
                 continue;
             }
 
-            // The spacing check is reached only after the too-many warning has fired at least
-            // once. Until then a count within range keeps looping.
-            if (!hasDoneTooMany)
+            // Once the count is within range, the too-many flag is cleared and the spacing check
+            // runs.
+            if (hasDoneTooMany)
             {
-                continue;
+                hasDoneTooMany = false;
             }
 
             var maybeTooCloseTime = await CheckConditionAsync(totalTooCloseTime, TooCloseReminder, TooCloseDialogue, AreCrystalsTooClose(crystalPool.List));
