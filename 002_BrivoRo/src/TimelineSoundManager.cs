@@ -29,9 +29,9 @@ public class TimelineSoundManager : MonoBehaviour, INotificationReceiver
         {
             // A different marker replaces the current one. Reapplying the same marker skips the
             // cancel.
-            if(CurrentOverride != audioOverrideMarker)
+            if(CurrentOverride != null && CurrentOverride != audioOverrideMarker)
             {
-                AudioManager.CancelOverride(audioOverrideMarker);
+                AudioManager.CancelOverride(CurrentOverride);
             }
 
             AudioManager.SetOverride(audioOverrideMarker);
