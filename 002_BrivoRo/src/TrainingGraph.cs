@@ -150,11 +150,10 @@ public class TrainingGraph : AnimoUIElement
         for (int i = 0; i < colorTuples.Count; i++)
         {
             RewardUISettings.ColorTuple tuple = colorTuples[i];
-            // Reward colour slots start at 1. This adds 1 to the property ID, which works only if
-            // the IDs for the numbered names happen to be consecutive.
+            // Reward colour slots start at 1. The numbered property names are looked up by name.
             int offsetIndex = i + 1;
-            material.SetColor(_shader_rewardMaxColor + offsetIndex, tuple.MainColor);
-            material.SetColor(_shader_rewardMinColor + offsetIndex, tuple.SecondaryColor);
+            material.SetColor(Shader.PropertyToID("_RewardMaxColor" + offsetIndex), tuple.MainColor);
+            material.SetColor(Shader.PropertyToID("_RewardMinColor" + offsetIndex), tuple.SecondaryColor);
         }
 
         material.SetFloat(_shader_zeroPosition, ZeroLinePosition);
