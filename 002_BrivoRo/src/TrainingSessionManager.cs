@@ -63,7 +63,15 @@ public class TrainingSessionManager
         // Subscribed before Start so that no checkpoint found during start-up is missed.
         session.OnCheckpointDetected += ProcessCheckpointPath;
         _sessions[cloudIndex] = session;
-        await session.Start();
+        try
+        {
+            await session.Start();
+        }
+        catch
+        {
+            if (_sessions[cloudIndex] == session) _sessions[cloudIndex] = null;
+            throw;
+        }
         Analytics.TrainingStarted(cloudIndex);
         // Fire-and-forget. This frees the slot and reports analytics when the session exits.
         MonitorSessionEnd(session);

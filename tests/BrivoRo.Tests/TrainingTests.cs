@@ -88,6 +88,10 @@ public class TrainingTests
         Game.BootInstalled();
         var (character, _) = EdgeAgent();
         var manager = TrainingSessionManager.Instance;
+        // A trainer that cannot start leaves the cloud and its agent free for the next start.
+        PlatformUtility.ScriptsDirectory = Game.Folder("no-trainer");
+        Assert.ThrowsAny<Exception>(() => Game.Wait(manager.CreateSession(LevelOf(character), 0)));
+        PlatformUtility.ScriptsDirectory = Game.StandInScripts;
         TrainUntilCheckpoint(character, 0);
 
         Refused("Cloud already in session.", manager.CreateSession(LevelOf(character), 0));
