@@ -368,9 +368,9 @@ public abstract class TutorialChapter
             {
                 foreach (var dialogueInfo in accuracyGatedDialogues)
                 {
-                    // Inclusive on both ends, so a threshold equal to the previous progress can
+                    // Exclusive of the previous progress, so a threshold already reached does not
                     // fire again on a later increase.
-                    if (dialogueInfo.Accuracy >= progress && dialogueInfo.Accuracy <= quest.Progress)
+                    if (dialogueInfo.Accuracy > progress && dialogueInfo.Accuracy <= quest.Progress)
                     {
                         await TriggerAndWaitForDialogueEndAsync(dialogueInfo.Dialogue);
                     }
