@@ -150,15 +150,17 @@ namespace BrivoRo.Animo.Intents
             using var loopSetPooled = PooledSet<WalkIntent>.Acquire(out var loopSet);
             CostComparer.CostDict.Clear();
 
-            // Costs are cached across roots, but the visited set is per root. A walk whose chain
-            // cannot be resolved is cancelled.
+            // Costs are cached across roots, but the visited set is per root. Every walk in or
+            // chained into a loop is cancelled once all chains have been walked.
             foreach (var walkIntent in depDict.Keys)
             {
                 visitedMap.Clear();
                 if (DependencyCost(walkIntent, depDict, CostComparer.CostDict, visitedMap,
                         loopSet) == null)
-                    walkIntent.Cancel();
+                    loopSet.Add(walkIntent);
             }
+            foreach (var loopIntent in loopSet)
+                loopIntent.Cancel();
 
             // Sorted by ascending cost, so each walk runs after the one it waits on. In A→B→C with
             // C free, C runs early, B gets cost 0 and A gets cost 1.
@@ -194,8 +196,7 @@ namespace BrivoRo.Animo.Intents
             if (depCostDict.TryGetValue(walkIntent, out var foundCost)) return foundCost;
             
             // Meeting a walk again on the same root's path means a loop. Every walk on that path
-            // returns null, but only the root is cancelled. For A→B→A, A is cancelled; B then sees
-            // A cancelled and gets cost 0.
+            // returns null and goes into loopSet.
             if(visitedSet.Contains(walkIntent))
             {
                 // if it gets circular and can't get back to a free intent, then it can't be saved
