@@ -180,7 +180,7 @@ namespace BrivoRo.Animo
             {
                 // Without a resolver, every intent in the set is cancelled. The warning is skipped
                 // only for priority -4.
-                if (priority != -4f)
+                if (priority != IntentPriorities.TerminalPriority)
                 {
                     AnimoLogger.LogWarning($"Conflicting intent has no resolver for priority {priority}");
                 }

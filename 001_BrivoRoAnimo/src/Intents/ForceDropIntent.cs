@@ -16,7 +16,7 @@ namespace BrivoRo.Animo.Intents
 		/// <summary>
 		/// Runs just after ArcLaunch at 2.51 in the early-to-late order.
 		/// </summary>
-		public override float Priority => 2.49f;
+		public override float Priority => IntentPriorities.ForceDrop;
 		public Results Result { get; private set; }
 		public HoldableObject DroppedObject { get; private set; }
 		public GridObject OverrideObject { get; set; }

@@ -19,7 +19,7 @@ namespace BrivoRo.Animo.Intents
 
 
 		public Actor Source => (Actor)base.Source;
-		public override float Priority => 4f;
+		public override float Priority => IntentPriorities.GrabObject;
 		public HoldableObject GrabbedObject { get; private set; }
 		public HoldableObject DroppedObject { get; private set; }
 

@@ -15,7 +15,7 @@ namespace BrivoRo.Animo.Intents
         /// All the notice intents share priority -4, so they rank after every action intent in this
         /// set.
         /// </summary>
-        public override float Priority => -4f;
+        public override float Priority => IntentPriorities.OnCaughtIntent;
 
         protected override void OnValidate()
         {

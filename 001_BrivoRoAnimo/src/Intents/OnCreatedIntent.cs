@@ -10,7 +10,7 @@ namespace BrivoRo.Animo.Intents
   /// </summary>
   public class OnCreatedIntent : Intent
   {
-    public override float Priority => -4;
+    public override float Priority => IntentPriorities.OnCreatedIntent;
 
     protected override void OnCalculateAffectedCells(List<Vec2Int> outAffectedCells)
     {

@@ -9,7 +9,7 @@ namespace BrivoRo.Animo.Intents
     /// </summary>
     public class OnDestroyedIntent : Intent
     {
-        public override float Priority => -4f;
+        public override float Priority => IntentPriorities.OnDestroyed;
 
         protected override void OnCalculateAffectedCells(List<Vec2Int> outAffectedCells) =>
             outAffectedCells.Add(Source.Transform.Cell);

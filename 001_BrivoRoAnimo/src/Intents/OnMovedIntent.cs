@@ -9,7 +9,7 @@ namespace BrivoRo.Animo.Intents
     /// </summary>
     public class OnMovedIntent : Intent
     {
-        public override float Priority => -4f;
+        public override float Priority => IntentPriorities.OnMoved;
 
         public GridTransform? TargetTransform { get; set; }
         public GridTransform? OriginTransform { get; set; }

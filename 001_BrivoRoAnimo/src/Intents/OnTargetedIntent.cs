@@ -12,7 +12,7 @@ namespace BrivoRo.Animo.Intents
         public Intent OriginIntent { get; set; } = null;
         public Actor OriginActor { get; set; }
 
-        public override float Priority => -4f;
+        public override float Priority => IntentPriorities.OnTargeted;
 
 
         protected override void OnValidate()

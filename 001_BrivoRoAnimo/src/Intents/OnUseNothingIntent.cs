@@ -8,7 +8,7 @@ namespace BrivoRo.Animo.Intents
   /// </summary>
   public class OnUseNothingIntent : Intent
   {
-    public override float Priority => -3.30f;
+    public override float Priority => IntentPriorities.UseFailed;
 
     protected override void OnCalculateAffectedCells(List<Vec2Int> outAffectedCells)
     {

@@ -18,7 +18,7 @@ namespace BrivoRo.Animo.Intents
             Plant
         }
 
-        public override float Priority => 3.75f;
+        public override float Priority => IntentPriorities.Plant;
 
         public override bool DidSucceed => Result != Results.Fail;
 

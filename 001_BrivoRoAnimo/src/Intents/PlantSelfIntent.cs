@@ -10,7 +10,7 @@ namespace BrivoRo.Animo.Intents
     /// </summary>
     public class PlantSelfIntent : HeldUseIntent
     {
-        public override float Priority => 3.75f;
+        public override float Priority => IntentPriorities.Plant;
 
         public override bool DidSucceed => PlantPosition.HasValue;
 

@@ -14,7 +14,7 @@ namespace BrivoRo.Animo.Intents
             Push  // GridObject was pushed.
         }
 
-        public override float Priority => 7;
+        public override float Priority => IntentPriorities.PushObject;
 
         public Vec2Int PushDirection { get; set; }
 

@@ -9,7 +9,7 @@ namespace BrivoRo.Animo.Intents
     /// </summary>
     public class TransformObjectIntent : Intent
     {
-        public override float Priority => 2.825f;
+        public override float Priority => IntentPriorities.TransformObject;
 
         public TypeIds? TargetType { get; set; }
 

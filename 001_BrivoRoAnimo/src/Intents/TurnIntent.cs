@@ -17,7 +17,7 @@ namespace BrivoRo.Animo.Intents
             Turned  // turned.
         }
 
-        public override float Priority => 4.5f;
+        public override float Priority => IntentPriorities.CharacterTurn;
 
         public Results Result { get; private set; }
 

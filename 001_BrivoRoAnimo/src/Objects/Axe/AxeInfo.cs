@@ -2,6 +2,7 @@
 using System;
 using BrivoRo.Animo.Config;
 using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Intents;
 
 namespace BrivoRo.Animo.Objects.Axe {
     /// <summary>
@@ -51,7 +52,7 @@ namespace BrivoRo.Animo.Objects.Axe {
         public override System.Collections.Generic.List<(float, IntentConflictResolver)>? RegisterConflictResolvers() {
             System.Collections.Generic.List<(float, IntentConflictResolver)> results = new System.Collections.Generic.List<(float, IntentConflictResolver)>();
 
-            results.Add((2.9f, SlashIntent.ResolveSlash));
+            results.Add((IntentPriorities.Slash, SlashIntent.ResolveSlash));
 
             return results;
         }

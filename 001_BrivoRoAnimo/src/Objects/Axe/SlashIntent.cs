@@ -13,7 +13,7 @@ namespace BrivoRo.Animo.Objects.Axe {
         /// <summary>
         /// This is the same value as the resolver weight registered in AxeInfo.
         /// </summary>
-        public override float Priority => 2.9f;
+        public override float Priority => IntentPriorities.Slash;
         /// <summary>
         /// A slash succeeds when at least one object in the front cell accepted it.
         /// </summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using BrivoRo.Animo.Config;
 using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Intents.ConflictResolvers;
 
 namespace BrivoRo.Animo.Objects.Ball
@@ -51,10 +52,10 @@ namespace BrivoRo.Animo.Objects.Ball
         public override List<(float, IntentConflictResolver)> RegisterConflictResolvers()
         {
             var resolvers = new List<(float, IntentConflictResolver)>();
-            resolvers.Add((2.51f, new IntentConflictResolver(ExecuteAllConflictResolver.Resolve)));
-            resolvers.Add((2.52f, new IntentConflictResolver(ExecuteAllConflictResolver.Resolve)));
-            resolvers.Add((2.53f, new IntentConflictResolver(ExecuteAllConflictResolver.Resolve)));
-            resolvers.Add((2.54f, new IntentConflictResolver(KickBallIntent.ResolveKick)));
+            resolvers.Add((IntentPriorities.ArcLaunch, new IntentConflictResolver(ExecuteAllConflictResolver.Resolve)));
+            resolvers.Add((IntentPriorities.BallRoll, new IntentConflictResolver(ExecuteAllConflictResolver.Resolve)));
+            resolvers.Add((IntentPriorities.ThrowBall, new IntentConflictResolver(ExecuteAllConflictResolver.Resolve)));
+            resolvers.Add((IntentPriorities.KickBall, new IntentConflictResolver(KickBallIntent.ResolveKick)));
             return resolvers;
         }
     }

@@ -25,7 +25,7 @@ namespace BrivoRo.Animo.Objects.Ball
         public Results? Result { get; private set; }
         public Vec2Int OriginalDirection { get; set; }
 
-        public override float Priority => 2.52f;
+        public override float Priority => IntentPriorities.BallRoll;
         public int Distance { get; set; }
         /// <summary>
         /// Each ricochet reverses the direction. For example, 0 ricochets go forward, 1 goes back

@@ -14,7 +14,7 @@ namespace BrivoRo.Animo.Objects.Ball
     public class KickBallIntent : UseIntent
     {
         public const int KickDistance = 3;
-        public override float Priority => 2.54f;
+        public override float Priority => IntentPriorities.KickBall;
 
         public BallObject Source => (BallObject)base.Source;
         public override bool DidSucceed => RollBallIntent != null;

@@ -20,7 +20,7 @@ namespace BrivoRo.Animo.Objects.Ball
         public static readonly int[] Arc = new[] { 2, 3, 2, 1, 0 };
         public static readonly int[] BounceArc = new[] { 1, 0 };
 
-        public override float Priority => 2.53f;
+        public override float Priority => IntentPriorities.ThrowBall;
         new public BallObject Source => (BallObject)base.Source;
         public override bool DidSucceed => ArcIntent != null;
         public ArcLaunchIntent ArcIntent { get; private set; }

@@ -15,7 +15,7 @@ namespace BrivoRo.Animo.Objects.Bat
     {
         public readonly List<GridObject> SmackedObjects = new List<GridObject>();
         public override bool DidSucceed => SmackedObjects.Count > 0;
-        public override float Priority => 7.5f;
+        public override float Priority => IntentPriorities.Smack;
         /// <summary>
         /// Among smacked objects the lowest UsePriority is reported as the target; null when none.
         /// </summary>

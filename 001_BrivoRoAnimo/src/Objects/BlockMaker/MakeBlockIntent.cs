@@ -14,7 +14,7 @@ namespace BrivoRo.Animo.Objects.BlockMaker
     {
         public new BlockMakerObject Source => (BlockMakerObject) base.Source;
 
-        public override float Priority => 100f;
+        public override float Priority => IntentPriorities.MakeBlock;
         public override bool DidSucceed => NewFloorPosition.HasValue;
         public Vec3Int? NewFloorPosition { get; private set; }
         public GroundMaterials PreviousGroundMaterial { get; private set; }

@@ -79,7 +79,7 @@ namespace BrivoRo.Animo.Objects.Character
             // to running every intent.
             return new List<(float, IntentConflictResolver)>
             {
-                (5.0f, WalkIntent.ResolveWalk),
+                (IntentPriorities.CharacterWalk, WalkIntent.ResolveWalk),
                 (-3.0f, Intents.ConflictResolvers.ExecuteAllConflictResolver.Resolve),
                 (IntentPriorities.TerminalPriority, Intents.ConflictResolvers.ExecuteAllConflictResolver.Resolve),
             };

@@ -25,7 +25,7 @@ namespace BrivoRo.Animo.Objects.Character
         /// <summary>
         /// Runs after intents with higher priority values, and before state-change intents at -4.
         /// </summary>
-        public override float Priority => -3;
+        public override float Priority => IntentPriorities.Hug;
         public override bool DidSucceed => _huggedCharacter != null;
 
         protected override void OnRecycle()
@@ -66,7 +66,7 @@ namespace BrivoRo.Animo.Objects.Character
         /// None marks a recycled intent with no state assigned yet.
         /// </summary>
         public CharacterObject.States NewState = CharacterObject.States.None;
-        public override float Priority => -4;
+        public override float Priority => IntentPriorities.OnCharacterStateChanged;
 
         protected override void OnRecycle()
         {

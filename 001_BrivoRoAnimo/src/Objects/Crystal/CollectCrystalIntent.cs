@@ -25,7 +25,7 @@ namespace BrivoRo.Animo.Objects.Crystal
         /// <summary>
         /// Ranks below PetDogIntent's 6.75.
         /// </summary>
-        public override float Priority => 2.75f;
+        public override float Priority => IntentPriorities.CollectCrystal;
 
         // --------------------------------------------------
         // FUNCTIONS

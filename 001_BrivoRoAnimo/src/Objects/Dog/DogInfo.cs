@@ -47,8 +47,8 @@ namespace BrivoRo.Animo.Objects.Dog {
 
         public override List<(float priority, IntentConflictResolver resolver)> RegisterConflictResolvers() {
             return new List<(float priority, IntentConflictResolver resolver)> {
-                (6.5f, DogMoveIntent.ResolveDogWalk),
-                (6f, DogMoveIntent.ResolveDogWalk),
+                (IntentPriorities.DogAction1, DogMoveIntent.ResolveDogWalk),
+                (IntentPriorities.DogAction2, DogMoveIntent.ResolveDogWalk),
             };
         }
 

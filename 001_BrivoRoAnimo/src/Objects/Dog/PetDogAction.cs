@@ -86,7 +86,7 @@ namespace BrivoRo.Animo.Objects.Dog
         // PROPERTIES
         // --------------------------------------------------
 
-        public override float Priority => 6.75f;
+        public override float Priority => IntentPriorities.PetDog;
 
         public override bool DidSucceed => _didSucceed;
         

@@ -13,7 +13,7 @@ namespace BrivoRo.Animo.Objects.Fire {
     /// </summary>
     public class BurnIntent : Intents.Intent {
         public new FireObject Source => (FireObject)base.Source;
-        public override float Priority => 11; // Execute before moving Objects to account for their EndPosition
+        public override float Priority => IntentPriorities.Burn; // Execute before moving Objects to account for their EndPosition
 
         protected override void OnCalculateAffectedCells(List<Vec2Int> outAffectedCells) {
             outAffectedCells.Add(Source.Cell);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using BrivoRo.Animo.Config;
 using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Intents.ConflictResolvers;
 using BrivoRo.Animo.Tools;
 
@@ -37,7 +38,7 @@ namespace BrivoRo.Animo.Objects.Fire {
 
         public override List<(float priority, IntentConflictResolver resolver)> RegisterConflictResolvers() {
             return new List<(float priority, IntentConflictResolver resolver)> {
-                (11, ExecuteAllConflictResolver.Resolve)
+                (IntentPriorities.Burn, ExecuteAllConflictResolver.Resolve)
             };
         }
     }

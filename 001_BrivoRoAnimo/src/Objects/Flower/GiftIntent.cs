@@ -14,7 +14,7 @@ namespace BrivoRo.Animo.Objects.Flower
     public class GiftIntent : HeldUseIntent
     {
         public new HoldableObject Source => base.Source;
-        public override float Priority => 300f;
+        public override float Priority => IntentPriorities.GiftFlower;
         public override bool DidSucceed => Receiver != null;
         public override GridObject UseTarget => Receiver;
 

@@ -20,7 +20,7 @@ namespace BrivoRo.Animo.Objects.Flower
         private const int StepsDeductedFromWiltTimer = 10;
         
         public new FlowerObject Source => (FlowerObject) base.Source;
-        public override float Priority => 3.65f;
+        public override float Priority => IntentPriorities.MakeFlowerSeed;
         public FlowerSeedObject CreatedSeed;
         public override bool DidSucceed => CreatedSeed != null;
 

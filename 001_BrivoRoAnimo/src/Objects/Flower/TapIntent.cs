@@ -14,7 +14,7 @@ namespace BrivoRo.Animo.Objects.Flower
     public class TapIntent : UseIntent
     {
         public new Actor Source => (Actor) base.Source;
-        public override float Priority => 200f;
+        public override float Priority => IntentPriorities.Tap;
 
         public Intent ResultIntent { get; private set; }
 

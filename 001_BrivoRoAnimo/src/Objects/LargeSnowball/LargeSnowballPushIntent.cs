@@ -10,7 +10,7 @@ namespace BrivoRo.Animo.Objects.LargeSnowball
 	public class LargeSnowballPushIntent : UseIntent {
         #region Intent overrides
 
-        public override float Priority => 7.25f;
+        public override float Priority => IntentPriorities.PushLargeSnowball;
         
         /// <summary>
         /// PushIntent is null until OnExecute runs and after a recycle, so reading DidSucceed

@@ -219,7 +219,7 @@ namespace BrivoRo.Animo.Objects.PaintBrush
 	public class PaintIntent : HeldUseIntent
 	{
 		public new PaintBrushObject Source => (PaintBrushObject)base.Source!;
-		public override float Priority => 3.5f;
+		public override float Priority => IntentPriorities.Paint;
 
 		private bool _didSucceed;
 		public override bool DidSucceed => _didSucceed;

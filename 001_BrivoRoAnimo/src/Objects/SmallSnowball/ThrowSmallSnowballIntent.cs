@@ -6,7 +6,7 @@ namespace BrivoRo.Animo.Objects.SmallSnowball
 {
     public class ThrowSmallSnowballIntent : HeldUseIntent
     {
-        public override float Priority => 2.55f;
+        public override float Priority => IntentPriorities.ThrowSmallSnowball;
 
         public override bool DidSucceed => SnowballArc != null;
         public override GridObject UseTarget => null;

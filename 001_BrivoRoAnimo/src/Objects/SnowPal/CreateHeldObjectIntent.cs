@@ -18,7 +18,7 @@ namespace BrivoRo.Animo.Objects.SnowPal
 
         public TypeIds TypeId;
 
-        public override float Priority => 400f;
+        public override float Priority => IntentPriorities.CreateHeldObject;
         public new Actor Source => (Actor)base.Source;
 
         protected override void OnValidate()

@@ -9,7 +9,7 @@ namespace BrivoRo.Animo.Objects.SnowPal
     /// </summary>
     public class OnSnowPalHurtIntent : Intent
     {
-        public override float Priority => -4f;
+        public override float Priority => IntentPriorities.TerminalPriority;
 
         protected override void OnCalculateAffectedCells(List<Vec2Int> outAffectedCells)
         => outAffectedCells.Add(Source.Cell);

@@ -10,7 +10,7 @@ namespace BrivoRo.Animo.Objects.SnowballHeap
     /// </summary>
     public class GrabSnowballIntent : UseIntent
     {
-        public override float Priority => 4.25f;
+        public override float Priority => IntentPriorities.TakeSnowball;
         public override bool DidSucceed => GrabbedSnowball != null;
 
         public SmallSnowballObject GrabbedSnowball { get; set; }

@@ -15,7 +15,7 @@ public class OnExtinguishTorchIntent : Intents.Intent
     /// <summary>
     /// Set one lower than the light intent's -1.
     /// </summary>
-    public override float Priority => -2f;
+    public override float Priority => Intents.IntentPriorities.ExtinguishTorch;
 
     /// <summary>
     /// Used for animation reasons, to know if the fire was extinguished.

@@ -11,7 +11,7 @@ public class OnLightTorchIntent : Intents.Intent
     /// <summary>
     /// Set one higher than the extinguish intent's -2.
     /// </summary>
-    public override float Priority => -1f;
+    public override float Priority => Intents.IntentPriorities.LightTorch;
 
     /// <summary>
     /// Used for animation reasons, to know if the torch was lit or just stayed lit.

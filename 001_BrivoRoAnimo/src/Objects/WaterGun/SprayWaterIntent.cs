@@ -21,7 +21,7 @@ namespace BrivoRo.Animo.Objects.WaterGun
         /// </summary>
         public new WaterGunObject Source => (WaterGunObject) base.Source!;
 
-        public override float Priority => 12;
+        public override float Priority => IntentPriorities.Watering;
         /// <summary>
         /// Read from the gun, which resets EndPosition each step. A spray stopped by high terrain
         /// therefore reports failure.
