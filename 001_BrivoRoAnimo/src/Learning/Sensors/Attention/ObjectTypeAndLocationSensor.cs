@@ -26,7 +26,7 @@ namespace BrivoRo.Animo.Learning.Sensors.Attention
             // Layout: the type encoding, two state values, one held flag, then ten location
             // values. Length must match the slicing in GetObservations.
             Length = _typeEncodingLength 
-                     + 2 
+                     + GridObject.StateObservationLength 
                      + IsHeldObservationLength
                      + LocationObservationLength;
         }
@@ -39,7 +39,7 @@ namespace BrivoRo.Animo.Learning.Sensors.Attention
             
             var i = 0;
             var objectTypeEncodingObservation = values.Slice(i, _typeEncodingLength); i += _typeEncodingLength;
-            var objectStateObservation = values.Slice(i, 2); i += 2;
+            var objectStateObservation = values.Slice(i, GridObject.StateObservationLength); i += GridObject.StateObservationLength;
             // i advances by 1 here, which only holds while IsHeldObservationLength is 1.
             var objectIsBeingHeldObservation = values.Slice(i, IsHeldObservationLength); i++;
             var objectLocationObservation = values.Slice(i, LocationObservationLength);

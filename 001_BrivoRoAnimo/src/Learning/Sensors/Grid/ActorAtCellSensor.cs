@@ -35,7 +35,7 @@ namespace BrivoRo.Animo.Learning.Sensors.Grid
         /// <summary>
         /// 4 + 4 + 2 + 2 = 12 values; the last 2 hold the actor's state observation.
         /// </summary>
-        public override int Length => ActorLength + VariantLength + RotationLength + +2;
+        public override int Length => ActorLength + VariantLength + RotationLength + GridObject.StateObservationLength;
 
         public ActorAtCellSensor(SensorConfig sensorConfig) : base(sensorConfig)
         {
@@ -66,7 +66,7 @@ namespace BrivoRo.Animo.Learning.Sensors.Grid
             var rotationValues = values.Slice(index, RotationLength);
             index += RotationLength;
 
-            var stateValues = values.Slice(index, 2);
+            var stateValues = values.Slice(index, GridObject.StateObservationLength);
 
             ObservationEncoder.AddBinaryNumberObservation(actorCode, actorValues);
             // Negative variants are written as 0, so they look the same as variant 0; variants

@@ -29,7 +29,7 @@ namespace BrivoRo.Animo.Learning.Sensors.Grid
             // channel count.
             _typeEncodingLength = ObservationEncoder.GetObjectTypeObservationLength(_sensorObservationEncoding);
 
-            Length = _typeEncodingLength + 2; // type encoding + objectState x,z
+            Length = _typeEncodingLength + GridObject.StateObservationLength; // type encoding + objectState x,z
         }
 
         public override void GetObservations(CharacterObject character, Vec2Int absoluteCell, Span<float> values)
@@ -48,7 +48,7 @@ namespace BrivoRo.Animo.Learning.Sensors.Grid
                 return;
 
             var typeEncodingValues = values.Slice(0, _typeEncodingLength);
-            var objectStateValues = values.Slice(_typeEncodingLength, 2);
+            var objectStateValues = values.Slice(_typeEncodingLength, GridObject.StateObservationLength);
 
             ObservationEncoder.AddObjectTypeObservation(heldObject, _sensorObservationEncoding, typeEncodingValues);
 

@@ -24,7 +24,7 @@ namespace BrivoRo.Animo.Learning.Sensors.Grid
             { TypeIds.Fire,     0b000},
             { TypeIds.BluePaint,0b001},
             { TypeIds.RedPaint, 0b010},
-            { TypeIds.None,     0b111 },
+            { TypeIds.None,     UnknownMediumIndex },
         };
         public const int UnknownMediumIndex = 0b111;
         public MediumAtCellOneHotSensor(SensorConfig sensorConfig) : base(sensorConfig)

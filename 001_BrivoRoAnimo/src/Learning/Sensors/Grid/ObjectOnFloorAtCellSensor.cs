@@ -100,7 +100,7 @@ namespace BrivoRo.Animo.Learning.Sensors.Grid
 
             _typeEncodingLength = ObservationEncoder.GetObjectTypeObservationLength(_sensorObservationEncoding);
 
-            Length = _typeEncodingLength + 2; // type encoding + objectState x,z
+            Length = _typeEncodingLength + GridObject.StateObservationLength; // type encoding + objectState x,z
         }
 
         public override void GetObservations(CharacterObject character, Vec2Int absoluteCell, Span<float> values)
@@ -108,7 +108,7 @@ namespace BrivoRo.Animo.Learning.Sensors.Grid
             values.Clear();
 
             var typeEncodingValues = values.Slice(0, _typeEncodingLength);
-            var objectStateValues = values.Slice(_typeEncodingLength, 2);
+            var objectStateValues = values.Slice(_typeEncodingLength, GridObject.StateObservationLength);
 
             Actor actor;
             using var groundObjectsDisposable = character.Grid.LeaseObjectsOfTypeAt<GridObject>(absoluteCell);

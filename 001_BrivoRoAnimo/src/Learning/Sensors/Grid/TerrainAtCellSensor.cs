@@ -13,7 +13,7 @@ namespace BrivoRo.Animo.Learning.Sensors.Grid
     {
         public const string Id = "TerrainAtCellSensor";
 
-        public override int Length => 12;
+        public override int Length => ObservationEncoder.NumTerrainProperties;
 
         public TerrainAtCellSensor(SensorConfig sensorConfig) : base(sensorConfig)
         {
