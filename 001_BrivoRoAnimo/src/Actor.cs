@@ -90,8 +90,7 @@ namespace BrivoRo.Animo
 
             // Leased on the origin grid because by now the actor has already been removed, so the
             // grid-less LeaseIntent overload would throw.
-            ForceDropIntent forceDropIntent = LeaseIntent<ForceDropIntent>(originGrid);
-            outIntents.Add(forceDropIntent);
+            outIntents.Add(LeaseIntent<ForceDropIntent>(originGrid));
         }
 
         /// <summary>

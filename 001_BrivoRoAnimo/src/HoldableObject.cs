@@ -77,7 +77,7 @@ namespace BrivoRo.Animo
             OnGrabbed(outGrabIntents);
         }
 
-        internal void ReleasedBy(Actor actor, List<Intent> outGrabIntents)
+        internal void ReleasedBy(Actor actor, List<Intent> outReleaseIntents)
         {
             if (this.Holder != null)
                 throw new System.Exception("Bro this ain't theirs");
@@ -87,7 +87,7 @@ namespace BrivoRo.Animo
             Container = null;
             // The dropped object takes the actor's transform, so it lands where the actor stands.
             Transform = actor.Transform;
-            OnReleased(actor, outGrabIntents);
+            OnReleased(actor, outReleaseIntents);
         }
 
         public override void OnDestroyed(VoxelGrid originGrid, List<Intent> outIntents)

@@ -348,7 +348,7 @@ namespace BrivoRo.Animo
         /// Out-of-range cells report the material with value 2.
         /// </summary>
         public GroundMaterials GetGroundMaterialAt(Vec2Int cellPosition) =>
-            (GroundMaterials)(IsInRange(cellPosition) ? (int)Storage.GetGroundMaterialAt(cellPosition) : 2);
+            IsInRange(cellPosition) ? Storage.GetGroundMaterialAt(cellPosition) : GroundMaterials.DeepWater;
 
         public bool HasWaterAt(Vec3Int position) =>
             IsInRange(position) && Storage.HasWaterAt(position);

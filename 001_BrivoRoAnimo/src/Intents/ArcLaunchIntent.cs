@@ -29,7 +29,7 @@ namespace BrivoRo.Animo.Intents
 		/// Used when no bounce arc is set: one cell up, then one cell back at the bounce height.
 		/// </summary>
 		public static readonly int[] DefaultBounceArc = {1, 0};
-		public override float Priority => 2.51f;
+		public override float Priority => IntentPriorities.ArcLaunch;
 		public Vec2Int OriginalDirection { get; set; }
 		public Vec2Int CurrentDirection;
 
@@ -280,8 +280,7 @@ namespace BrivoRo.Animo.Intents
 			if (Grid.IsInRange(cell) == false) return 0;
 			var colliderObject = Grid.GetObjectAt(cell, obj => obj.Info.IsOccupier);
 			if (colliderObject == null) return Grid.GetSurfaceHeight(cell);
-			var top = colliderObject.Transform.Position.Y + colliderObject.Height;
-			return top;
+			return colliderObject.Transform.Position.Y + colliderObject.Height;
 		}
 
 		private bool WillCatch(Actor potentialCatcher)

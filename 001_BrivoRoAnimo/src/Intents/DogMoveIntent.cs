@@ -29,7 +29,7 @@ namespace BrivoRo.Animo.Intents
 		/// <summary>
 		/// The first action ranks above the second (6.5 against 6.0).
 		/// </summary>
-		public override float Priority => IntentIndex == 0 ? 6.5f : 6.0f;
+		public override float Priority => IntentIndex == 0 ? IntentPriorities.DogAction1 : IntentPriorities.DogAction2;
 
 		public DogObject.Actions FirstAction;
 		public DogObject.Actions SecondAction;
@@ -252,20 +252,20 @@ namespace BrivoRo.Animo.Intents
 					keyDependencyDict.Add(moveIntent, neighbourIntent);
 			}
 
-			using var _3 = PooledSet<DogMoveIntent>.Acquire(out var loopIntents);
-			using var _4 = PooledSet<DogMoveIntent>.Acquire(out var visitedSetBuff);
+			using var _3 = PooledSet<DogMoveIntent>.Acquire(out var visitedSet);
+			using var _4 = PooledSet<DogMoveIntent>.Acquire(out var loopSet);
 
 			CostComparer.CostDict.Clear();
 			foreach (var keyIntent in keyDependencyDict.Keys)
 			{
-				loopIntents.Clear();
+				visitedSet.Clear();
 				// Null means the dependency chain returned to an intent already on the path, so
 				// the dogs form a loop.
-				if (DependencyCost(keyIntent, keyDependencyDict, CostComparer.CostDict, loopIntents, visitedSetBuff) == null)
-					visitedSetBuff.Add(keyIntent);
+				if (DependencyCost(keyIntent, keyDependencyDict, CostComparer.CostDict, visitedSet, loopSet) == null)
+					loopSet.Add(keyIntent);
 			}
 			// Every intent in or chained into a loop is cancelled once all chains have been walked.
-			foreach (var loopIntent in visitedSetBuff)
+			foreach (var loopIntent in loopSet)
 				loopIntent.Cancel();
 
 			using var intentList = CostComparer.CostDict.Keys.GetPooledCopy();

@@ -13,7 +13,7 @@ namespace BrivoRo.Animo.Intents
     public class WalkIntent : Intent
     {
         public Actor Source => (Actor)base.Source;
-        public override float Priority => 5;
+        public override float Priority => IntentPriorities.CharacterWalk;
         public MoveResults MoveResult { get; private set; }
         
         public Vec3Int StartPosition;
@@ -146,7 +146,7 @@ namespace BrivoRo.Animo.Intents
                     depDict.Add(targetingIntent, targetedByIntent);
             }
 
-            using var visitedSetPooled = PooledSet<WalkIntent>.Acquire(out var visitedMap);
+            using var visitedSetPooled = PooledSet<WalkIntent>.Acquire(out var visitedSet);
             using var loopSetPooled = PooledSet<WalkIntent>.Acquire(out var loopSet);
             CostComparer.CostDict.Clear();
 
@@ -154,8 +154,8 @@ namespace BrivoRo.Animo.Intents
             // chained into a loop is cancelled once all chains have been walked.
             foreach (var walkIntent in depDict.Keys)
             {
-                visitedMap.Clear();
-                if (DependencyCost(walkIntent, depDict, CostComparer.CostDict, visitedMap,
+                visitedSet.Clear();
+                if (DependencyCost(walkIntent, depDict, CostComparer.CostDict, visitedSet,
                         loopSet) == null)
                     loopSet.Add(walkIntent);
             }

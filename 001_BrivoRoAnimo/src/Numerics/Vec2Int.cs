@@ -263,7 +263,7 @@ namespace BrivoRo.Animo.Numerics {
 
         [MethodImpl(AggOpt)]
         public override bool Equals(object other) {
-            return other is Vec2Int vector3Int && this.Equals(vector3Int);
+            return other is Vec2Int vector2Int && this.Equals(vector2Int);
         }
 
         [MethodImpl(AggOpt)]
@@ -366,10 +366,8 @@ namespace BrivoRo.Animo.Numerics {
 
         [MethodImpl(AggOpt)]
         public void Deconstruct(out int x, out int z) {
-            var tempX = X;
-            var tempZ = Z;
-            x = tempX;
-            z = tempZ;
+            x = X;
+            z = Z;
         }
 
         /// <summary>

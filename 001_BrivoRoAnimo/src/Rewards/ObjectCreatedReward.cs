@@ -17,8 +17,8 @@ namespace BrivoRo.Animo.Rewards
         /// </summary>
         public override bool EvaluateOnIntentExecute(CharacterObject characterObject, Intent intentCausedByCharacter, RewardTarget? target)
         {
-            var ret = intentCausedByCharacter as OnMovedIntent;
-            return ret != null && ret.Source.TypeId == _targetId;
+            var movedIntent = intentCausedByCharacter as OnMovedIntent;
+            return movedIntent != null && movedIntent.Source.TypeId == _targetId;
         }
     }
 }

@@ -16,8 +16,8 @@ namespace BrivoRo.Animo.Rewards
         /// </summary>
         public override bool EvaluateOnIntentExecute(CharacterObject characterObject, Intent intentCausedByCharacter, RewardTarget? target)
         {
-            var ret = intentCausedByCharacter as OnDestroyedIntent;
-            return ret != null && ret.Source.TypeId == _targetId;
+            var destroyedIntent = intentCausedByCharacter as OnDestroyedIntent;
+            return destroyedIntent != null && destroyedIntent.Source.TypeId == _targetId;
         }
     }
 }

@@ -23,7 +23,6 @@ namespace BrivoRo.Animo.Serialization
                 return null;
             }
             
-            using var guids = PooledList<string>.Acquire();
             var list = serializer.Deserialize<string[]>(reader);
             reader.Skip();
             if (list == null)

@@ -36,14 +36,14 @@ namespace BrivoRo.Animo.Objects.Ball
 
             switch (intentCausedByCharacter)
             {
-                case ProjectileIntent kickIntent:
+                case ProjectileIntent projectileIntent:
                 {
                     if (target.Type == RewardTargetTypes.GroundTargets)
                     {
                         // Check if ball flies over the ground target position
-                        for (var i = 1; i < kickIntent.Path.Count - 1; i++)
+                        for (var i = 1; i < projectileIntent.Path.Count - 1; i++)
                         {
-                            var pathPoint = kickIntent.Path[i];
+                            var pathPoint = projectileIntent.Path[i];
                             // Only Path and Descent points are airborne. Bounce, Ricochet and None
                             // points are contacts or resting cells, not fly-overs.
                             if (pathPoint.PathPointType != ProjectileIntent.PathPointTypes.Path &&
@@ -58,9 +58,9 @@ namespace BrivoRo.Animo.Objects.Ball
                     }
 
                     // Check objects along the path (after source)
-                    for (var i = 1; i < kickIntent.Path.Count - 1; i++)
+                    for (var i = 1; i < projectileIntent.Path.Count - 1; i++)
                     {
-                        var pathPoint = kickIntent.Path[i];
+                        var pathPoint = projectileIntent.Path[i];
                         if (pathPoint.PathPointType != ProjectileIntent.PathPointTypes.Path &&
                             pathPoint.PathPointType != ProjectileIntent.PathPointTypes.Descent)
                             continue;
@@ -73,7 +73,7 @@ namespace BrivoRo.Animo.Objects.Ball
                             {
                                 // The ball itself sits in the cells it passes, so it must not
                                 // count as the target.
-                                if (obj == kickIntent.Source) continue;
+                                if (obj == projectileIntent.Source) continue;
                                 if (CheckTarget(obj, target)) return true;
                             }
                         }

@@ -37,17 +37,17 @@ namespace BrivoRo.Animo.Objects.Ball
 
             switch (intentCausedByCharacter)
             {
-                case ProjectileIntent kickIntent:
+                case ProjectileIntent projectileIntent:
                 {
                     // A Block target is met by a ricochet point that has no objects at it, so the
                     // ball hit bare terrain rather than a grid object.
                     if (target.Type == RewardTargetTypes.Block)
                     {
-                        foreach (var point in kickIntent.Path)
+                        foreach (var point in projectileIntent.Path)
                         {
                             if (point.PathPointType == ProjectileIntent.PathPointTypes.Ricochet)
                             {
-                                if (point.GetObjects(kickIntent) == 0)
+                                if (point.GetObjects(projectileIntent) == 0)
                                 {
                                     return true;
                                 }
@@ -58,12 +58,12 @@ namespace BrivoRo.Animo.Objects.Ball
 
                     // Ricochets are checked before bounces. Either list can grant the reward, so
                     // the order only decides which match returns first.
-                    foreach (var tuple in kickIntent.RicochetedGridObjects)
+                    foreach (var tuple in projectileIntent.RicochetedGridObjects)
                     {
                         var gridObject = tuple.Item2;
                         if (CheckTarget(gridObject, target)) return true;
                     }
-                    foreach (var tuple in kickIntent.BouncedGridObjects)
+                    foreach (var tuple in projectileIntent.BouncedGridObjects)
                     {
                         var gridObject = tuple.Item2;
                         if (CheckTarget(gridObject, target)) return true;

@@ -27,13 +27,13 @@ namespace BrivoRo.Animo.Objects.Ball
                 {
                     // A ball counts as hitting the character whether it bounced off it or
                     // ricocheted from it.
-                    case ArcLaunchIntent kick when kick.Source?.TypeId == TypeIds.Ball:
+                    case ArcLaunchIntent arc when arc.Source?.TypeId == TypeIds.Ball:
                     {
-                        foreach (var (idx, obj) in kick.BouncedGridObjects)
+                        foreach (var (idx, obj) in arc.BouncedGridObjects)
                         {
                             if (obj == character) return true;
                         }
-                        foreach (var (idx, obj) in kick.RicochetedGridObjects)
+                        foreach (var (idx, obj) in arc.RicochetedGridObjects)
                         {
                             if (obj == character) return true;
                         }

@@ -51,9 +51,7 @@ namespace BrivoRo.Animo.Objects.Ball
 
             // Strictly smaller, so equal distances, e.g. 9 and 9, pay neither this reward nor the
             // towards one.
-            bool isHitFirst = firstTargetDis < secTargetDis;
-
-            return isHitFirst;
+            return firstTargetDis < secTargetDis;
         }
     }
 }

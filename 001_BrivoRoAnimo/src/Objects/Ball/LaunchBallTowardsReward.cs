@@ -52,9 +52,7 @@ namespace BrivoRo.Animo.Objects.Ball
 
             // Squared distances avoid square roots, e.g. 25 at the start and 9 at the next point
             // returns true. The two targets may be different objects.
-            bool isHitFirst = firstTargetDis > secTargetDis;
-
-            return isHitFirst;
+            return firstTargetDis > secTargetDis;
         }
     }
 }

@@ -189,11 +189,9 @@ namespace BrivoRo.Animo.Objects.Character
         /// </summary>
         protected virtual Actions DecideAction()
         {
-            var actionTaken = NextAction is null && ForceHeuristicBehaviour
+            ActionTaken = NextAction is null && ForceHeuristicBehaviour
                 ? HeuristicBehaviour.DecideAction(this)
                 : NextAction.GetValueOrDefault();
-
-            ActionTaken = actionTaken;
             // Cleared right after reading so an action is consumed once; without a new value, the
             // next step waits or falls back to the heuristic.
             NextAction = null;

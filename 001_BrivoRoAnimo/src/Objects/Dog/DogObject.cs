@@ -250,15 +250,15 @@ namespace BrivoRo.Animo.Objects.Dog
             {
                 if (intent is ProjectileIntent { Source: { WasDestroyedOrTransformed: false, TypeId: TypeIds.Ball } } projectileIntent)
                 {
-                    if (projectileIntent.Source is HoldableObject holdableAanimoObject)
+                    if (projectileIntent.Source is HoldableObject ball)
                     {
-                        if (HomeCell.Value.DistanceTo(projectileIntent.Path[0].Position.XZ) > LeashDistance && HomeCell.Value.DistanceTo(holdableAanimoObject.Cell) > LeashDistance)
+                        if (HomeCell.Value.DistanceTo(projectileIntent.Path[0].Position.XZ) > LeashDistance && HomeCell.Value.DistanceTo(ball.Cell) > LeashDistance)
                         {
                             continue;
                         }
 
                         using var _ = PooledList<Vec2Int>.Acquire(out var path);
-                        var canGetTo = AStar.GetPathTo(Grid, Cell, holdableAanimoObject.Cell, path, 10, CanWalkThrough);
+                        var canGetTo = AStar.GetPathTo(Grid, Cell, ball.Cell, path, 10, CanWalkThrough);
                         if (!canGetTo) continue;
 
                         // The first Actor among the causers is taken as the thrower; causers that
@@ -267,7 +267,7 @@ namespace BrivoRo.Animo.Objects.Dog
                         {
                             if (c is Actor actorCauser)
                             {
-                                BallThrown(holdableAanimoObject, actorCauser);
+                                BallThrown(ball, actorCauser);
                                 break;
                             }
                         }
@@ -800,9 +800,9 @@ namespace BrivoRo.Animo.Objects.Dog
         /// Forward or back take precedence over sideways. A cell straight ahead gives MoveForward;
         /// one behind gives TurnAround, even when it also lies to the side.
         /// </summary>
-        private static Actions DeltaToAction(Vec3Int secondDelta)
+        private static Actions DeltaToAction(Vec3Int delta)
         {
-            var (x, _, z) = secondDelta;
+            var (x, _, z) = delta;
             return z switch
             {
                 > 0 => Actions.MoveForward,

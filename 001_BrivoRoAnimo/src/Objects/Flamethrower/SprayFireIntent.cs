@@ -40,15 +40,15 @@ namespace BrivoRo.Animo.Objects.Flamethrower {
         }
 
         protected override void OnHeldUseExecute(List<Intent> outChildIntents) {
-            var fireTransform = User.Transform.FrontCell.ToSurface(Grid);
+            var firePosition = User.Transform.FrontCell.ToSurface(Grid);
 
             // Fail if the Surface is above the Flamethrower if the agent was standing still - but allow if the agent was jumping
-            if (fireTransform.Y > User.Position.Y + 1) {
+            if (firePosition.Y > User.Position.Y + 1) {
                 return;
             }
 
             // Sanity Check fire placement
-            if (!Grid.CanPlace(TypeIds.Fire, fireTransform.XZ)) {
+            if (!Grid.CanPlace(TypeIds.Fire, firePosition.XZ)) {
                 return;
             }
 
@@ -65,7 +65,7 @@ namespace BrivoRo.Animo.Objects.Flamethrower {
             }
             
             var fire = new FireObject();
-            bool didSpray = fire.TryAddToGrid(Grid, fireTransform.XZ, true, outChildIntents);
+            bool didSpray = fire.TryAddToGrid(Grid, firePosition.XZ, true, outChildIntents);
             if (!didSpray) {
                 return;
             }

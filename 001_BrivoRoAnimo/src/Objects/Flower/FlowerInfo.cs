@@ -13,8 +13,8 @@ namespace BrivoRo.Animo.Objects.Flower
     {
         #region Private methods
 
-        private readonly TypeIds[] createsFlowers = { TypeIds.FlowerSeed };
-        private readonly TypeIds[] transformsFlowers = { TypeIds.WiltedFlower };
+        private readonly TypeIds[] createsObjects = { TypeIds.FlowerSeed };
+        private readonly TypeIds[] transformsInto = { TypeIds.WiltedFlower };
 
         #endregion
 
@@ -22,8 +22,8 @@ namespace BrivoRo.Animo.Objects.Flower
         
         public override TypeIds TypeId => TypeIds.Flower; 
         public override Type Type => typeof(FlowerObject);
-        public override TypeIds[] CreatesObjects => createsFlowers;
-        public override TypeIds[] TransformsInto => transformsFlowers;
+        public override TypeIds[] CreatesObjects => createsObjects;
+        public override TypeIds[] TransformsInto => transformsInto;
         public override ObjectGroup ObjectGroup => ObjectGroup.Regular;
         public override bool IsOccupier => false;
         /// <summary>

@@ -57,9 +57,7 @@ namespace BrivoRo.Animo.Objects.LargeSnowball
             var newDistFromTarget = (destinationObject.Cell - destinationPos).SqrMagnitude;
 
             // See if the object was moved away from the target
-            var success = originDistFromTarget < newDistFromTarget;
-
-            return success;
+            return originDistFromTarget < newDistFromTarget;
         }
 
         #endregion

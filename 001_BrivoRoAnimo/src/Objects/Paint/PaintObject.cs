@@ -61,9 +61,7 @@ namespace BrivoRo.Animo.Objects.Paint
         }
         public override GridObject CreateObject()
         {
-            var result = new BluePaintObject();
-
-            return result;
+            return new BluePaintObject();
         }
     }
 

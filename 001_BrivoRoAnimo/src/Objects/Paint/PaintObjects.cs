@@ -38,15 +38,15 @@ namespace BrivoRo.Animo.Objects.Paint
             {
                 // Loops over a pooled copy, so destroying objects does not change the list being
                 // iterated.
-                foreach (GridObject local in pooledObjects.List)
+                foreach (GridObject otherObject in pooledObjects.List)
                 {
-                    if (local == this)
+                    if (otherObject == this)
                         continue;
 
                     // The paint that moved survives. Any other paint in the cell is destroyed,
                     // whichever colour it is.
-                    if (local is PaintObject)
-                        local.Destroy(outIntents);
+                    if (otherObject is PaintObject)
+                        otherObject.Destroy(outIntents);
                 }
             }
 

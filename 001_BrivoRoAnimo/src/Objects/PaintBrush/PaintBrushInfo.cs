@@ -68,9 +68,7 @@ namespace BrivoRo.Animo.Objects.PaintBrush
         }
         public override GridObject CreateObject()
         {
-            var result = new BluePaintBrushObject();
-
-            return result;
+            return new BluePaintBrushObject();
         }
     }
 

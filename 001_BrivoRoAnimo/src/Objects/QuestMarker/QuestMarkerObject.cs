@@ -47,9 +47,7 @@ namespace BrivoRo.Animo.Objects.QuestMarker
         }
         public override GridObject CreateObject()
         {
-            var result = new QuestMarkerObject();
-
-            return result;
+            return new QuestMarkerObject();
         }
 
         /// <summary>

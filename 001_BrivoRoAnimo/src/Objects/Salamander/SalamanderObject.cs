@@ -65,12 +65,7 @@ namespace BrivoRo.Animo.Objects.Salamander
         /// </summary>
         public override GridObject CreateObject()
         {
-            var result = new SalamanderObject
-            {
-
-            };
-
-            return result;
+            return new SalamanderObject();
         }
     }
 

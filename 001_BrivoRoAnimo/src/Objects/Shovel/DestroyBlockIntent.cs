@@ -14,7 +14,7 @@ namespace BrivoRo.Animo.Objects.Shovel
         /// <summary>
         /// Set far above the other intents here (4.25, 2.55).
         /// </summary>
-        public override float Priority => 99;
+        public override float Priority => IntentPriorities.DestroyBlock;
 
         public override bool DidSucceed => DestroyedAtCell.HasValue;
         public Vec2Int? DestroyedAtCell { get; private set; }
@@ -62,7 +62,7 @@ namespace BrivoRo.Animo.Objects.Shovel
             }
             
             // Read before removal so the material that was there is what gets recorded.
-            var previousBlockType = Grid.GetGroundMaterialAt(frontCell);
+            var previousGroundMaterial = Grid.GetGroundMaterialAt(frontCell);
 
             var obstacle = Grid.GetObjectAt(frontCell,
                 (it) => it.TypeId == TypeIds.Obstacle, null);
@@ -79,7 +79,7 @@ namespace BrivoRo.Animo.Objects.Shovel
             if (Grid.TryRemoveBlockAt(frontCell, outChildIntents))
             {
                 DestroyedAtCell = frontCell;
-                PreviousGroundMaterial = previousBlockType;
+                PreviousGroundMaterial = previousGroundMaterial;
                 PreviousHeight = frontCellHeight;
                 Source.DestroyedBlockPosition = frontCell.WithY(frontCellHeight.Value);
             }

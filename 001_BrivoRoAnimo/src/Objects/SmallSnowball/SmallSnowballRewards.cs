@@ -52,18 +52,18 @@ namespace BrivoRo.Animo.Objects.SmallSnowball
         {
             // Only arc launches of a small snowball count; ThrowSmallSnowballIntent adds such an
             // arc as a child intent.
-            if (intentCausedByCharacter is not ArcLaunchIntent snowballRicochet || snowballRicochet.Source.TypeId != TypeIds.SmallSnowball)
+            if (intentCausedByCharacter is not ArcLaunchIntent snowballArc || snowballArc.Source.TypeId != TypeIds.SmallSnowball)
                 return false;
 
             switch (target.Type)
             {
                 case RewardTargetTypes.Anything:
                     // Anything means at least one ricochet; Nothing below is its exact complement.
-                    return snowballRicochet.RicochetCount > 0;
+                    return snowballArc.RicochetCount > 0;
                 case RewardTargetTypes.ObjectType:
                     // The int in each pair is ignored; one ricocheted object of the target type is
                     // enough.
-                    foreach ((int, GridObject) ricochetObj in snowballRicochet.RicochetedGridObjects)
+                    foreach ((int, GridObject) ricochetObj in snowballArc.RicochetedGridObjects)
                     {
                         var obj = ricochetObj.Item2;
                         if (obj.TypeId == target.ObjectTypeTarget)
@@ -71,7 +71,7 @@ namespace BrivoRo.Animo.Objects.SmallSnowball
                     }
                     return false;
                 case RewardTargetTypes.Characters:
-                    foreach ((int, GridObject) ricochetObj in snowballRicochet.RicochetedGridObjects)
+                    foreach ((int, GridObject) ricochetObj in snowballArc.RicochetedGridObjects)
                     {
                         var obj = ricochetObj.Item2;
 
@@ -84,9 +84,9 @@ namespace BrivoRo.Animo.Objects.SmallSnowball
                     return false;
                 case RewardTargetTypes.Block:
                     // Block is judged by the arc's result, not by ricochets.
-                    return snowballRicochet.Result == ArcLaunchIntent.Results.Landed;
+                    return snowballArc.Result == ArcLaunchIntent.Results.Landed;
                 case RewardTargetTypes.Nothing:
-                    return snowballRicochet.RicochetCount <= 0;
+                    return snowballArc.RicochetCount <= 0;
                 default:
                     // Target types other than the five listed throw.
                     throw new ArgumentOutOfRangeException();

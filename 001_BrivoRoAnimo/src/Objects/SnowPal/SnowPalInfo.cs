@@ -71,8 +71,7 @@ namespace BrivoRo.Animo.Objects.SnowPal
 
         public override GridObject CreateObject()
         {
-            var obj = new SnowPalObject();
-            return obj;
+            return new SnowPalObject();
         }
     }
 }

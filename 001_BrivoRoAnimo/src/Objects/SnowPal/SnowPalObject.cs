@@ -455,11 +455,11 @@ namespace BrivoRo.Animo.Objects.SnowPal
 
 			// If nowhere to sleep and not at home, walk there
 
-			using (PooledList<Vec2Int>.Acquire(out var path2))
+			using (PooledList<Vec2Int>.Acquire(out var homePath))
 			{
-				AStar.GetPathTo(Grid, Cell, HomeCell.Value, path2, check: snowPalTraversalCheck);
-				if (path2.Count > 0)
-					return GetActionsForPath(path2);
+				AStar.GetPathTo(Grid, Cell, HomeCell.Value, homePath, check: snowPalTraversalCheck);
+				if (homePath.Count > 0)
+					return GetActionsForPath(homePath);
 			}
 
 			// No path to move to?
@@ -610,18 +610,18 @@ namespace BrivoRo.Animo.Objects.SnowPal
 			}
 
 			// Find the path to the cell
-			using (PooledList<Vec2Int>.Acquire(out var adjustedPath))
+			using (PooledList<Vec2Int>.Acquire(out var path))
 			{
 				// The forced move ignores the leash so it can bring the creature back from outside
 				// it; without a path it gives up and wanders.
-				AStar.GetPathTo(Grid, Cell, ForceMoveCell, adjustedPath, check: CanWalkThrough);
-				if (adjustedPath.Count < 1)
+				AStar.GetPathTo(Grid, Cell, ForceMoveCell, path, check: CanWalkThrough);
+				if (path.Count < 1)
 				{
 					State = States.Wander;
 					return Actions.Wait;
 				}
 
-				return GetActionsForPath(adjustedPath);
+				return GetActionsForPath(path);
 			}
 		}
 
@@ -631,14 +631,14 @@ namespace BrivoRo.Animo.Objects.SnowPal
 			ForceMoveCell = cell;
 		}
 
-		private CharacterObject GetCharacterInDirection(Vec2Int dir, float distance = 5f)
+		private CharacterObject GetCharacterInDirection(Vec2Int dir, float distance = ThrowDistance)
 		{
 			// Checks cells 1 to distance along dir, so a distance of 5 looks at five cells and
 			// returns the nearest character.
 			for (int i = 1; i <= distance; i++)
 			{
-				var checkDir = Transform.Cell + dir * i;
-				if (Grid.GetObjectAt<CharacterObject>(checkDir) is { } target)
+				var checkCell = Transform.Cell + dir * i;
+				if (Grid.GetObjectAt<CharacterObject>(checkCell) is { } target)
 					return target;
 			}
 
@@ -671,10 +671,10 @@ namespace BrivoRo.Animo.Objects.SnowPal
 			var rel = Transform.GetRelativePosition(cell);
 			var relOnPlane = rel.XZ;
 			var unitDir = relOnPlane.ToUnitDirection();
-			var delta = DeltaToAction(unitDir);
+			var action = DeltaToAction(unitDir);
 			// A target straight ahead needs no turn, so moving forward is replaced by waiting.
-			if (delta == Actions.MoveForward) return Actions.Wait;
-			return delta;
+			if (action == Actions.MoveForward) return Actions.Wait;
+			return action;
 		}
 
 		private Actions GetActionsForPath(List<Vec2Int> path)

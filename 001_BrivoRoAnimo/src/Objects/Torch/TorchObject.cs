@@ -78,9 +78,7 @@ namespace BrivoRo.Animo.Objects.Torch
 
             Fire = null;
 
-            OnExtinguishTorchIntent intent = LeaseIntent<OnExtinguishTorchIntent>(grid);
-
-            outIntents.Add(intent);
+            outIntents.Add(LeaseIntent<OnExtinguishTorchIntent>(grid));
         }
     }
 
@@ -117,7 +115,7 @@ namespace BrivoRo.Animo.Objects.Torch
 
         public override bool EvaluateOnIntentExecute(CharacterObject characterObject, Intent intentCausedByCharacter, RewardTarget? target = null)
         {
-            return intentCausedByCharacter is OnExtinguishTorchIntent onLightTorchIntent && onLightTorchIntent.WasExtinguished;
+            return intentCausedByCharacter is OnExtinguishTorchIntent onExtinguishTorchIntent && onExtinguishTorchIntent.WasExtinguished;
         }
     }
 }

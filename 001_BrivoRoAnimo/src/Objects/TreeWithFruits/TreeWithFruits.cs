@@ -22,7 +22,7 @@ namespace BrivoRo.Animo.Objects.TreeWithFruits
     {
         private bool _didSucceed;
 
-        public override float Priority => 3.2f;
+        public override float Priority => IntentPriorities.ShakeTreeWithFruits;
         public override bool DidSucceed => _didSucceed;
 
 
@@ -65,7 +65,7 @@ namespace BrivoRo.Animo.Objects.TreeWithFruits
     {
         public readonly List<TreeFruitObject> SpawnedTreeFruits = new List<TreeFruitObject>();
 
-        public override float Priority => 2.875f;
+        public override float Priority => IntentPriorities.SpawnTreeFruits;
 
         protected override void OnRecycle()
         {
@@ -86,7 +86,7 @@ namespace BrivoRo.Animo.Objects.TreeWithFruits
         protected override void OnExecute(List<Intent> outChildIntents)
         {
             // The upper bound is exclusive, so 1 or 2 fruits are attempted.
-            var count = Grid.Random.Next(1, 3);
+            var count = Grid.Random.Next(TreeFruitObject.TreeFruitsToSpawnMin, TreeFruitObject.TreeFruitsToSpawnMax + 1);
 
             using (PooledList<Vec2Int>.Acquire(out var freeCells)) {
                 foreach (var dir in Vec2Int.AdjacentDirections) {
