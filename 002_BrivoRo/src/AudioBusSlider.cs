@@ -12,8 +12,7 @@ public class AudioBusSlider : MonoBehaviour
     /// </summary>
     private void OnEnable()
     {
-        var volume = AudioManager.Instance.GetBusVolume(BusName);
-        Slider.value = volume;
+        Slider.value = AudioManager.Instance.GetBusVolume(BusName);
         Slider.onValueChanged.AddListener(OnValueUpdate);
     }
 

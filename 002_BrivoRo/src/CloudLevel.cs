@@ -48,8 +48,7 @@ public class CloudLevel : LevelObserver
         var sizeInTiles = sizeInUnits.XZ;
         // The circle keeps a one-tile margin, e.g. a 20 by 20 area gives radius 9.
         int radius = Math.Max(sizeInTiles.X, sizeInTiles.Z) / 2 - 1;
-        VoxelGrid newGrid = VoxelGrid.CreateCircle(sizeInTiles, radius, 1);
-        return newGrid;
+        return VoxelGrid.CreateCircle(sizeInTiles, radius, 1);
     }
 
     public override void BeforeStep(Level level)

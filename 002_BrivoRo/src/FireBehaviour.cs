@@ -24,8 +24,7 @@ public class FireBehaviour : GridObjectBehaviour
         base.AfterStep();
         // Intensity is read after the base step so this float is the last animator write of the
         // step.
-        var normalizedIntensity = ((FireObject)GridObject).NormalizedIntensity;
-        Animator.TrySetFloat(Anim_Intensity, normalizedIntensity);
+        Animator.TrySetFloat(Anim_Intensity, ((FireObject)GridObject).NormalizedIntensity);
     }
 
     protected override void Update()

@@ -27,6 +27,6 @@ public class FlowerObjectBehaviour : HoldableObjectBehaviour
         Animator.TrySetBool(Anim_DidUseMiss, useIntent != null && !useIntent.DidSucceed);
         // Maps remaining steps onto wilt from 0 to 1 over 50 steps: 50 or more gives 0, 25 gives
         // 0.5, 0 gives 1.
-        Animator.SetFloat(Anim_WiltedAmount, 1.0f - Mathf.Clamp01(Flower.StepsBeforeFlowerWilts / 50f));
+        Animator.SetFloat(Anim_WiltedAmount, 1.0f - Mathf.Clamp01(Flower.StepsBeforeFlowerWilts / (float)FlowerObject.MaxWiltDelay));
     }
 }

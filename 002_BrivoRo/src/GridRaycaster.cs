@@ -112,8 +112,7 @@ public class GridRaycaster
     private Bubble CheckForBubbles(Ray ray)
     {
         if (!Physics.Raycast(ray, out var hit, float.PositiveInfinity, QuestBubbleLayers)) return null;
-        var bubble = hit.transform.GetComponentInParent<Bubble>();
-        return bubble;
+        return hit.transform.GetComponentInParent<Bubble>();
     }
 
     /// <summary>

@@ -29,10 +29,8 @@ public class InfoPanelList : AnimoUIElement
         foreach (InfoPanelListButton button in Buttons)
         {
             // Filter buttons based on conditions
-            bool shouldShow = button.ShouldShow;
-
             // Toggle visibility
-            button.IsShowing = shouldShow;
+            button.IsShowing = button.ShouldShow;
         }
     }
 }

@@ -104,9 +104,8 @@ public class ItemTool : LevelEditorTool
         if (!HandleOverlaps(itemId, cell))
             return false;
 
-        var itemVariantId = ItemToPlace.Value;
         // The add result is discarded, so the click counts as handled even when nothing was added.
-        _ = Level.Controller.TryAddItemToGridAndLevel(itemVariantId, cell.ToSurfaceTransform(Grid), true) != null;
+        _ = Level.Controller.TryAddItemToGridAndLevel(ItemToPlace.Value, cell.ToSurfaceTransform(Grid), true) != null;
 
         return true;
     }

@@ -37,7 +37,7 @@ public class QuestMarkerBehaviour : GridObjectBehaviour
         {
             // Written only on a state change, so the animator keeps the state being transitioned
             // from.
-            Animator.TrySetInteger(Anim_PrevState, (int)_lastState);
+            Animator.TrySetInteger(Anim_PrevState, _lastState);
         }
 
         _lastState = (int)questState;

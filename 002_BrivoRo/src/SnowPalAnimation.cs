@@ -133,7 +133,7 @@ public class SnowPalAnimation : ActorAnimation
 
         // Health drops by a third per hit: 0 hits gives 1, 3 hits give 0, and more hits go
         // negative.
-        Animator.TrySetFloat(Anim_Health, 1.0f - SnowPal.HitCount / 3.0f);
+        Animator.TrySetFloat(Anim_Health, 1.0f - SnowPal.HitCount / (float)SnowPalObject.MaxHits);
         Animator.TrySetBool(Anim_IsSleeping, SnowPal.IsSleeping);
     }
 

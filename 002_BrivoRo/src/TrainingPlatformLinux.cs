@@ -8,7 +8,7 @@ internal class TrainingPlatformLinux : TrainingPlatform
 {
     public override ProcessStartInfo CheckInstalledStartInfo()
     {
-        var startInfo = new ProcessStartInfo
+        return new ProcessStartInfo
         {
             FileName = Path.Combine(PlatformUtility.ScriptsDirectory, "check-installed.sh"),
             WorkingDirectory = PlatformUtility.ApplicationDirectory,
@@ -17,13 +17,11 @@ internal class TrainingPlatformLinux : TrainingPlatform
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
-
-        return startInfo;
     }
 
     public override ProcessStartInfo InstallStartInfo()
     {
-        var startInfo = new ProcessStartInfo
+        return new ProcessStartInfo
         {
             FileName = Path.Combine(PlatformUtility.ScriptsDirectory, "install.sh"),
             WorkingDirectory = PlatformUtility.ApplicationDirectory,
@@ -32,13 +30,11 @@ internal class TrainingPlatformLinux : TrainingPlatform
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
-
-        return startInfo;
     }
 
     public override ProcessStartInfo TrainStartInfo(string initializerPath, int pid)
     {
-        var startInfo = new ProcessStartInfo
+        return new ProcessStartInfo
         {
             FileName = Path.Combine(PlatformUtility.ScriptsDirectory, "train.sh"),
             Arguments = $"\"{initializerPath}\" {pid}",
@@ -48,8 +44,6 @@ internal class TrainingPlatformLinux : TrainingPlatform
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
-
-        return startInfo;
     }
 
 }

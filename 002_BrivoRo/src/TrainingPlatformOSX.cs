@@ -9,7 +9,7 @@ internal class TrainingPlatformOSX : TrainingPlatform
 {
     public override ProcessStartInfo CheckInstalledStartInfo()
     {
-        var startInfo = new ProcessStartInfo
+        return new ProcessStartInfo
         {
             FileName = "/bin/bash",
             Arguments = "\"" + Path.Combine(PlatformUtility.ScriptsDirectory, "check-installed.sh") + "\"",
@@ -19,13 +19,11 @@ internal class TrainingPlatformOSX : TrainingPlatform
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
-
-        return startInfo;
     }
 
     public override ProcessStartInfo InstallStartInfo()
     {
-        var startInfo = new ProcessStartInfo
+        return new ProcessStartInfo
         {
             FileName = "/bin/bash",
             Arguments = "\"" + Path.Combine(PlatformUtility.ScriptsDirectory, "install.sh") + "\"",
@@ -35,13 +33,11 @@ internal class TrainingPlatformOSX : TrainingPlatform
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
-
-        return startInfo;
     }
 
     public override ProcessStartInfo TrainStartInfo(string initializerPath, int pid)
     {
-        var startInfo = new ProcessStartInfo
+        return new ProcessStartInfo
         {
             FileName = "/bin/bash",
             Arguments = $"\"{Path.Combine(PlatformUtility.ScriptsDirectory, "train.sh")}\" \"{initializerPath}\" {pid}",
@@ -51,8 +47,6 @@ internal class TrainingPlatformOSX : TrainingPlatform
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
-
-        return startInfo;
     }
 
 }

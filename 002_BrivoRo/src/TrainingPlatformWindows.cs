@@ -8,7 +8,7 @@ internal class TrainingPlatformWindows : TrainingPlatform
 {
     public override ProcessStartInfo CheckInstalledStartInfo()
     {
-        var startInfo = new ProcessStartInfo
+        return new ProcessStartInfo
         {
             FileName = "cmd.exe",
             Arguments = "/c \"" + Path.Combine(PlatformUtility.ScriptsDirectory, "check-installed.cmd") + "\"",
@@ -18,13 +18,11 @@ internal class TrainingPlatformWindows : TrainingPlatform
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
-
-        return startInfo;
     }
 
     public override ProcessStartInfo InstallStartInfo()
     {
-        var startInfo = new ProcessStartInfo
+        return new ProcessStartInfo
         {
             FileName = "cmd.exe",
             Arguments = "/c \"" + Path.Combine(PlatformUtility.ScriptsDirectory, "install.cmd") + "\"",
@@ -34,13 +32,11 @@ internal class TrainingPlatformWindows : TrainingPlatform
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
-
-        return startInfo;
     }
 
     public override ProcessStartInfo TrainStartInfo(string initializerPath, int pid)
     {
-        var startInfo = new ProcessStartInfo
+        return new ProcessStartInfo
         {
             FileName = "cmd.exe",
             // Windows quoting is weird. Use extra quotes.
@@ -52,8 +48,6 @@ internal class TrainingPlatformWindows : TrainingPlatform
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
-
-        return startInfo;
     }
 
 }
