@@ -200,7 +200,7 @@ namespace Training
                 var (
                         sensorId,
                         sensorTyped,
-                        sensorTypedId,
+                        sensorTypedVariantId,
                         sensorTypedVariantIgnored
                     ) = compassSensor.GetCompassParameters();
 
@@ -228,7 +228,7 @@ namespace Training
 
                 if (sensorTyped != configTyped ||
                     sensorTypedVariantIgnored != configTypedVariantIgnored ||
-                    sensorTypedId != configTypedVariantId)
+                    sensorTypedVariantId != configTypedVariantId)
                 {
                     compassSensor.UpdateCompass(configTyped, configTypedVariantId, configTypedVariantIgnored);
                 }

@@ -42,8 +42,8 @@ namespace Quest.Quests
 
         public List<QuestMarkerObject> QuestMarkerObjects { get; private set; } = new List<QuestMarkerObject>();
 
-		public int LosingTeamGoals => (int) System.Math.Min(NumBlueGoals, NumRedGoals);
-        public int WinningTeamGoals => (int) System.Math.Max(NumBlueGoals, NumRedGoals);
+		public int LosingTeamGoals => System.Math.Min(NumBlueGoals, NumRedGoals);
+        public int WinningTeamGoals => System.Math.Max(NumBlueGoals, NumRedGoals);
 
 		public int NumBlueGoals = 0;
         public int NumRedGoals = 0;
@@ -243,17 +243,17 @@ namespace Quest.Quests
 			}
 
 			// Setup a new ball on the grid
-			var b = QuestAsset.SelectedBall.GetObject(Island.OriginalGrid);
+			var originalBall = QuestAsset.SelectedBall.GetObject(Island.OriginalGrid);
 			// Just copy the info instead of calling Copy() since we don't
 			// want to change the VariantId that is already on the placement
 			var ball = new BallObject()
 			{
-				VariantId = b.VariantId
+				VariantId = originalBall.VariantId
 			};
 
 			// Placement is retried once after TryFixOverlaps, and ActualBall changes only if an
 			// attempt succeeds.
-			if (Grid.PlaceOnImmediate(ball, b.Transform) || (TryFixOverlaps(ball, b.Cell) && Grid.PlaceOnImmediate(ball, b.Transform)))
+			if (Grid.PlaceOnImmediate(ball, originalBall.Transform) || (TryFixOverlaps(ball, originalBall.Cell) && Grid.PlaceOnImmediate(ball, originalBall.Transform)))
 			{
 				ActualBall = ball;
 			}

@@ -215,9 +215,9 @@ namespace BrivoRo.Animo.Data.Database
         {
             var agentFile = Paths.GetAgentDataFilePath(agentId);
             // A missing entry yields 0, so the first read of a file always goes ahead.
-            _agentModTimes.TryGetValue(agentId, out var mt);
+            _agentModTimes.TryGetValue(agentId, out var recordedWriteTime);
             var lastWrite = File.GetLastWriteTimeUtc(agentFile).Ticks;
-            if (lastWrite == mt)
+            if (lastWrite == recordedWriteTime)
                 return;
 
             // Batches the agent update and all its checkpoint inserts into one flush; the writes
@@ -301,9 +301,9 @@ namespace BrivoRo.Animo.Data.Database
         private void ReadLevelFromDisk(string levelId)
         {
             var levelFile = Paths.GetLevelFilePath(levelId);
-            _levelModTimes.TryGetValue(levelId, out var mt);
+            _levelModTimes.TryGetValue(levelId, out var recordedWriteTime);
             var lastWrite = File.GetLastWriteTimeUtc(levelFile).Ticks;
-            if (lastWrite == mt)
+            if (lastWrite == recordedWriteTime)
                 return;
 
             _levelModTimes[levelId] = lastWrite;
@@ -398,16 +398,16 @@ namespace BrivoRo.Animo.Data.Database
         public void SaveHistoricModelIfNecessary(int agentId)
         {
             //Copy brain to saved checkpoints folder
-            var a = Agents.Get(agentId);
-            if (a == null)
+            var agent = Agents.Get(agentId);
+            if (agent == null)
                 throw new Exception("Agent Not found");
             //check for default
-            if (a.SelectedCheckpointTimestamp == 0)
+            if (agent.SelectedCheckpointTimestamp == 0)
                 return;
 
             // Assumes the selected checkpoint is in the table; a missing one throws a
             // NullReferenceException here.
-            var sessionId = Checkpoints.Get(agentId, a.SelectedCheckpointTimestamp).TrainingSessionId;
+            var sessionId = Checkpoints.Get(agentId, agent.SelectedCheckpointTimestamp).TrainingSessionId;
             var saveDir = Paths.GetSessionSavedBrainsDirectory(agentId, sessionId);
             if (!Directory.Exists(saveDir))
                 Directory.CreateDirectory(saveDir); 

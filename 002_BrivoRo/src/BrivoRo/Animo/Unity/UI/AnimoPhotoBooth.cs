@@ -67,8 +67,7 @@ namespace BrivoRo.Animo.Unity.UI
                 if (prefab != null)
                 {
                     CurrentCharacter = Instantiate(prefab, Root);
-                    var targetHuskId = TargetHuskId.Value;
-                    CurrentCharacter.InitializePhotoBooth(targetHuskId);
+                    CurrentCharacter.InitializePhotoBooth(TargetHuskId.Value);
                     _spawnedCharacters.Add(TargetHuskId.Value, CurrentCharacter);
                 }
             }

@@ -160,13 +160,13 @@ namespace BrivoRo.Animo.Unity.UI
 
             var state = UIState.Instance;
 
-            var isOverworld = levelManager.Mode == LevelManagerModes.WorldMap;
+            var isWorldMap = levelManager.Mode == LevelManagerModes.WorldMap;
             var isMainIsland = levelManager.Mode == LevelManagerModes.Overworld && level && level.LevelType == LevelTypes.MainIsland;
             var isTutorialIsland = levelManager.Mode == LevelManagerModes.Overworld && LevelEditor.LevelManager.Overworld.CurrentIslandAsset == PrefabLibrary.Instance.TutorialIsland;
             
             // On the world map only the settings and award panels may stay open; every other panel
             // is forced shut each frame.
-            if (isOverworld && CurrentPanel is not (Panels.Settings or Panels.Award))
+            if (isWorldMap && CurrentPanel is not (Panels.Settings or Panels.Award))
             {
                 ShowPanel(Panels.None);
             }
@@ -222,8 +222,8 @@ namespace BrivoRo.Animo.Unity.UI
             MapButton.IsShowing = showNavigationElements && levelManager.Mode == LevelManagerModes.Overworld;
             ReturnToIslandButton.IsShowing = showNavigationElements && levelManager.Mode != LevelManagerModes.Overworld;
             
-            CharacterBar.IsShowing = level && state.IsAnimoStatusEnabled && !isOverworld && CurrentBar == Bars.Character;
-            ItemBar.IsShowing = level && !isOverworld && CurrentBar == Bars.Item;
+            CharacterBar.IsShowing = level && state.IsAnimoStatusEnabled && !isWorldMap && CurrentBar == Bars.Character;
+            ItemBar.IsShowing = level && !isWorldMap && CurrentBar == Bars.Item;
 
             CharacterPanel.IsShowing = CurrentPanel == Panels.Character;
             ItemPanel.IsShowing = CurrentPanel == Panels.Item;
@@ -293,11 +293,11 @@ namespace BrivoRo.Animo.Unity.UI
                 UnlockedCharacterVariants.Clear();
                 UnlockedItemIds.Clear();
 
-                foreach (var charAsset2 in PrefabLibrary.Instance.Characters)
+                foreach (var characterAsset in PrefabLibrary.Instance.Characters)
                 {
-                    if (charAsset2.IsUnlocked)
+                    if (characterAsset.IsUnlocked)
                     {
-                        UnlockedCharacterVariants.Add(charAsset2.Id);
+                        UnlockedCharacterVariants.Add(characterAsset.Id);
                     }
                 }
                 
@@ -323,9 +323,9 @@ namespace BrivoRo.Animo.Unity.UI
 
             var lm = LevelEditor.LevelManager;
             // The panel only shows when the selected character has a husk location.
-            var husk = lm.GetAgentLocation(selected.Value).Item2;
+            var cloudIndex = lm.GetAgentLocation(selected.Value).Item2;
 
-            return husk.HasValue;
+            return cloudIndex.HasValue;
         }
         
         private PhotoBoothStates DetectPhotoBoothState()

@@ -69,10 +69,10 @@ namespace BrivoRo.Animo.Unity.UI
         {
             base.Awake();
 
-            CheckpointBubble.onClick.AddListener(OnZZZPressed);
+            CheckpointBubble.onClick.AddListener(OnCheckpointBubbleClicked);
         }
 
-        private void OnZZZPressed()
+        private void OnCheckpointBubbleClicked()
         {
             // Opening the training cloud is blocked while on the tutorial island.
             if (LevelManager.Overworld.CurrentIslandAsset == PrefabLibrary.Instance.TutorialIsland)
@@ -81,9 +81,9 @@ namespace BrivoRo.Animo.Unity.UI
             if (!_characterId.HasValue)
                 return;
 
-            var (_, islandId) = LevelManager.GetAgentLocation(_characterId.Value);
+            var (_, cloudIndex) = LevelManager.GetAgentLocation(_characterId.Value);
 
-            LevelManager.OpenCloud(islandId);
+            LevelManager.OpenCloud(cloudIndex);
         }
 
         private void Update()
@@ -95,20 +95,20 @@ namespace BrivoRo.Animo.Unity.UI
             Animator.TrySetBool(Anim_IsActive, true);
             Animator.TrySetBool(Anim_IsHovered, IsHovered);
 
-            // Item2 of the agent location is the island id; null means the character has no
-            // island, so it cannot be training or need attention.
-            int? islandId = _characterId == null
+            // Item2 of the agent location is the cloud index; null means the character is on no
+            // cloud, so it cannot be training or need attention.
+            int? cloudIndex = _characterId == null
                 ? null
                 : LevelManager.GetAgentLocation(_characterId.Value).Item2;
 
-            // A character on an island counts as training unless the cloud view is currently open
-            // on that same island.
-            bool isTraining = islandId != null &&
-                (LevelManager.Mode != LevelManagerModes.TrainingCloud || LevelManager.TrainingCloud.CurrentIndex != islandId);
+            // A character on a cloud counts as training unless the cloud view is currently open
+            // on that same cloud.
+            bool isTraining = cloudIndex != null &&
+                (LevelManager.Mode != LevelManagerModes.TrainingCloud || LevelManager.TrainingCloud.CurrentIndex != cloudIndex);
             Animator.TrySetBool(Anim_IsTraining, isTraining);
             
             Animator.TrySetBool(Anim_RequiresAttention,
-                islandId != null && characterBehavior && characterBehavior.IsHelpless);
+                cloudIndex != null && characterBehavior && characterBehavior.IsHelpless);
 
             // True only when the current level has a behaviour for this character, i.e. it is
             // present in the loaded level.
@@ -138,9 +138,9 @@ namespace BrivoRo.Animo.Unity.UI
                 LevelEditor.SetTool(LevelEditorTools.Select);
             }
             else if (LevelManager.Mode == LevelManagerModes.TrainingCloud && _characterId is { } charId &&
-                     LevelManager.GetAgentLocation(charId).Item2 is {} islandId)
+                     LevelManager.GetAgentLocation(charId).Item2 is {} cloudIndex)
             {
-                LevelManager.OpenCloud(islandId);
+                LevelManager.OpenCloud(cloudIndex);
             }
             else
             {

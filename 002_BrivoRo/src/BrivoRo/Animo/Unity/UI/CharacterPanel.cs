@@ -30,9 +30,9 @@ namespace BrivoRo.Animo.Unity.UI
             Tabs.Awake();
         }
 
-        private void OnTabClick(PanelTabButton obj)
+        private void OnTabClick(PanelTabButton tabButton)
         {
-            Tabs.CurrentTab = obj;
+            Tabs.CurrentTab = tabButton;
         }
 
         protected override void Update()

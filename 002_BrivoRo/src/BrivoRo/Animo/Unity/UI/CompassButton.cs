@@ -33,7 +33,7 @@ namespace BrivoRo.Animo.Unity.UI
 
         public int CompassIndex { get; private set; }
 
-        private bool IsCharTraining => AnimoUI.SelectedCharacterId is int charId && TrainingSessionManager.Instance.IsAgentTraining((int)charId);
+        private bool IsCharTraining => AnimoUI.SelectedCharacterId is int charId && TrainingSessionManager.Instance.IsAgentTraining(charId);
 
         public override string ToolTip
         {
@@ -60,7 +60,7 @@ namespace BrivoRo.Animo.Unity.UI
             IsShowing = _data is not null;
             Animator.TrySetBool(Anim_IsEnabled, IsShowing);
 
-            var data = PrefabLibrary.Instance;
+            var prefabLibrary = PrefabLibrary.Instance;
 
             // While the selector is open, a hovered option previews its icon, falling back to the
             // current target when nothing is hovered.
@@ -68,9 +68,9 @@ namespace BrivoRo.Animo.Unity.UI
             {
                 {Item: TypeIds.Character} charData => charData.VariantIndex == 0
                     ? PrefabLibrary.Instance.AnyAnimoIcon
-                    : data.GetCharacterAsset(charData.VariantIndex).Icon,
-                null => data.EmptyItemAffinitySprite,
-                { } itemData => data.GetItemVariant(CommonSaveData.GetTitularItemVariant(itemData.Item))?.Icon
+                    : prefabLibrary.GetCharacterAsset(charData.VariantIndex).Icon,
+                null => prefabLibrary.EmptyItemAffinitySprite,
+                { } itemData => prefabLibrary.GetItemVariant(CommonSaveData.GetTitularItemVariant(itemData.Item))?.Icon
             };
         }
 
@@ -170,10 +170,10 @@ namespace BrivoRo.Animo.Unity.UI
 
             if (unlockedType == null) return;
 
-            var data = AnimoSystem.Database.Agents.Get(charId);
-            if (data == null) return;
+            var agentData = AnimoSystem.Database.Agents.Get(charId);
+            if (agentData == null) return;
 
-            var config = data.GetCompassSensorConfig(CompassIndex);
+            var config = agentData.GetCompassSensorConfig(CompassIndex);
 
             if (config == null) return;
 
@@ -189,7 +189,7 @@ namespace BrivoRo.Animo.Unity.UI
             }
 
             // The sensor config change only persists once the agent record is written back.
-            AnimoSystem.Database.Agents.Update(data);
+            AnimoSystem.Database.Agents.Update(agentData);
         }
 
         private (TypeIds? unlockedType, int? index) GetUnlockedItemFromOptionIndex(int? optionIndex)

@@ -23,9 +23,9 @@ namespace BrivoRo.Animo.Unity.UI
             }
         }
 
-        private void OnCosmeticBoxClicked(CosmeticBox obj)
+        private void OnCosmeticBoxClicked(CosmeticBox cosmeticBox)
         {
-            OnCosmeticSelected?.Invoke(this, obj);
+            OnCosmeticSelected?.Invoke(this, cosmeticBox);
         }
 
         private void Update()

@@ -69,12 +69,12 @@ namespace BrivoRo.Animo.Unity.UI
 
             foreach (var carousel in Carousels)
             {
-                var prefab = prefabLibrary.GetCosmeticSlot(carousel.SlotId);
+                var cosmeticSlot = prefabLibrary.GetCosmeticSlot(carousel.SlotId);
 
                 carousel.SelectedCosmeticId = cosmeticData.GetCosmeticId(carousel.SlotId);
                 // A slot with no prefab in the library hides its carousel instead of showing an
                 // empty one.
-                carousel.IsShowing = prefab != null;
+                carousel.IsShowing = cosmeticSlot != null;
             }
         }
     }

@@ -121,25 +121,25 @@ namespace BrivoRo.Animo.Unity.UI
                 box.SetItem(itemAsset.GetVariantId());
             }
 
-            var itemAsset_ = prefabLibrary.GetItemAsset(ItemVariantId.Item);
+            var selectedItemAsset = prefabLibrary.GetItemAsset(ItemVariantId.Item);
 
             // With an unknown selected item, the detail view keeps its previous contents.
-            if (itemAsset_ == null)
+            if (selectedItemAsset == null)
             {
                 return;
             }
 
-            var itemVariant = itemAsset_.GetVariant(ItemVariantId.VariantIndex);
+            var itemVariant = selectedItemAsset.GetVariant(ItemVariantId.VariantIndex);
 
             BigItemImage.sprite = itemVariant.Icon;
             TitleText.text = itemVariant.Name;
-            DescriptionText.text = itemAsset_.Description;
+            DescriptionText.text = selectedItemAsset.Description;
 
             for (int i = 0; i < ActionBadges.Count; i++)
             {
                 var badge = ActionBadges[i];
 
-                if (i >= itemAsset_.Actions.Count)
+                if (i >= selectedItemAsset.Actions.Count)
                 {
                     badge.IsShowing = false;
                     continue;
@@ -147,14 +147,14 @@ namespace BrivoRo.Animo.Unity.UI
 
                 badge.IsShowing = true;
 
-                var action = itemAsset_.Actions[i];
+                var action = selectedItemAsset.Actions[i];
 
                 badge.Action = action;
             }
            
             // The pooled copy holds only unlocked variants, so button i maps to the i-th unlocked
             // one; disposal returns the copy.
-            using (var variants = itemAsset_.Variants.GetPooledCopy(it => CommonSaveData.IsItemUnlocked(it.Id)))
+            using (var variants = selectedItemAsset.Variants.GetPooledCopy(it => CommonSaveData.IsItemUnlocked(it.Id)))
             {
                 for (int i = 0; i < VariantButtons.Count; i++)
                 {

@@ -38,8 +38,8 @@ namespace BrivoRo.Animo.Unity.UI {
             }
             var item = PrefabLibrary.Instance.GetItemAsset(id.Value);
             // An item with no asset is shown as "???" with the none sprite.
-            var (eName, image) = item?.GetInfo() ?? ("???", NoneSprite);
-            return ($"Reset Training when no {eName} are present", image);
+            var (itemName, image) = item?.GetInfo() ?? ("???", NoneSprite);
+            return ($"Reset Training when no {itemName} are present", image);
         }
 
         public void OnSelectorHover(int? optionIndex) { }
@@ -53,14 +53,14 @@ namespace BrivoRo.Animo.Unity.UI {
 
         public override string ToolTip => GetInfo(_requiredItem).Name;
 
-        void UpdateCondition(TypeIds? availableItem) {
+        void UpdateCondition(TypeIds? requiredItem) {
             var cloud = LevelManager.TrainingCloud.CurrentCloud;
             if (cloud == null) return;
             // The condition cannot change while the level is playing.
             if (cloud.Level.IsPlaying) return; // can't be used while playing
             // Clearing first keeps at most one required object.
             cloud.LevelData.EndConditions.RequiredObjects.Clear();
-            if(availableItem != null) cloud.LevelData.EndConditions.RequiredObjects.Add(availableItem.Value);
+            if(requiredItem != null) cloud.LevelData.EndConditions.RequiredObjects.Add(requiredItem.Value);
             cloud.SaveLevel();
         }
         

@@ -14,8 +14,7 @@ namespace BrivoRo.Animo.Unity.UI {
         private RewardCategory Category => Element.CurrentReward.Category;
 
         protected override Sprite GetCurrentSprite() {
-            var info = GetInteractionInfo(Element.PreviewReward.Reward);
-            return info?.Item2;
+            return GetInteractionInfo(Element.PreviewReward.Reward)?.Item2;
         }
 
         /// <summary>

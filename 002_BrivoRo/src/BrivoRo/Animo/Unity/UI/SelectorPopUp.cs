@@ -45,15 +45,15 @@ namespace BrivoRo.Animo.Unity.UI {
 
         /// <summary>
         /// Source is cleared before the callback so that a reentrant close, or the Update that
-        /// follows, cannot notify it twice. A null x means cancelled.
+        /// follows, cannot notify it twice. A null optionIndex means cancelled.
         /// </summary>
-        private void OnSelectorClose(int? x) {
+        private void OnSelectorClose(int? optionIndex) {
             if (Source == null)
                 return;
             
             var source = Source;
             Source = null;
-            source.OnSelectorClose(x);
+            source.OnSelectorClose(optionIndex);
         }
 
         private void Update() {
@@ -98,24 +98,23 @@ namespace BrivoRo.Animo.Unity.UI {
                     continue;
                 }
 
-                var rewardPosition = pooledList.List[dividerIndex];
+                var dividerPosition = pooledList.List[dividerIndex];
                 // Dividers at position 0 or at the end would sit on an edge, so they are hidden;
                 // positions past the count would index past the shown buttons.
-                if (rewardPosition == 0 || rewardPosition == selectorCount) {
+                if (dividerPosition == 0 || dividerPosition == selectorCount) {
                     divider.gameObject.SetActive(false);
                     continue;
                 }
-                var button = Buttons[rewardPosition].transform as RectTransform;
-                var position = button!.position;
+                var buttonRect = Buttons[dividerPosition].transform as RectTransform;
+                var position = buttonRect!.position;
                 // Placed at the right half-width of the button at that index, then nudged by
                 // DividerOffset.
-                position.x += button.sizeDelta.x / 2;
+                position.x += buttonRect.sizeDelta.x / 2;
                 divider.gameObject.SetActive(true);
                 divider.transform.position = position + DividerOffset * Vector3.right;
             }
 
-            var selectorPosition = Source.GetSelectorAnchor().position;
-            SelectorAnchor.transform.position = selectorPosition;
+            SelectorAnchor.transform.position = Source.GetSelectorAnchor().position;
 
             int? currentHoveredIndex = null;
             for (int i = 0; i < Buttons.Count; i++) {

@@ -15,9 +15,8 @@ namespace BrivoRo.Animo.Data.Database.Tables
         public override void Validate(AgentData agentData)
         {
             // Currently only used to make sure null fields are set
-            var agent = agentData;
-            if (agent.CurrentRewards == null)
-                agent.CurrentRewards = new();
+            if (agentData.CurrentRewards == null)
+                agentData.CurrentRewards = new();
         }
         
         public AgentData Get(int? id)

@@ -40,15 +40,15 @@ namespace BrivoRo.Animo.Data.Database.Tables
             var oldItem = Get(GetId(newItem));
             // The same instance counts as Update, a new key as Insert, and a different instance
             // under an existing key as Replace.
-            var mt = oldItem == newItem ? ModificationType.Update : (oldItem == null ? ModificationType.Insert : ModificationType.Replace);
-            if (mt != ModificationType.Update)
+            var modificationType = oldItem == newItem ? ModificationType.Update : (oldItem == null ? ModificationType.Insert : ModificationType.Replace);
+            if (modificationType != ModificationType.Update)
             {
                 _itemDict[GetId(newItem)] = newItem  ;
             }
             // Validate runs on every change, including in-place updates where the map is left
             // alone.
             Validate(newItem);
-            notifier.Notify(newItem, mt);
+            notifier.Notify(newItem, modificationType);
             return newItem;
         }
 
