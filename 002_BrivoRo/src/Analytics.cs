@@ -193,9 +193,7 @@ public static class AnalyticsManager
             if (string.IsNullOrEmpty(_eventId))
                 throw new InvalidOperationException("Report is disposed or not initialized");
 
-            var dict = _parameters.Dict;
-
-            Analytics.CustomData(_eventId, dict);
+            Analytics.CustomData(_eventId, _parameters.Dict);
         }
 
         public void Dispose()
@@ -252,7 +250,7 @@ public static class AnalyticsManager
         _DidInitialize = true;
     }
 
-    public static Report StartReport(string startTraining) => new Report(startTraining);
+    public static Report StartReport(string eventId) => new Report(eventId);
 }
 
 public static class Analytics

@@ -348,8 +348,8 @@ public class AudioManager : MonoBehaviour
     
     public float GetBusVolume(string busName)
     {
-        Bus gransTourismoEnginBus = RuntimeManager.GetBus(busName);
-        gransTourismoEnginBus.getVolume(out float volume); 
+        Bus bus = RuntimeManager.GetBus(busName);
+        bus.getVolume(out float volume); 
 
         return volume;
     }

@@ -95,10 +95,10 @@ public class CameraTarget : MonoBehaviour
         direction.y = 0f;
         // The limit is MaxDimension times the multiplier; a grid 10 wide gives a radius of 30 with
         // the default of 3.
-        var maxMagtnitude = MaxDimension * CameraLimitMultiplier;
-        if (direction.magnitude > maxMagtnitude)
+        var maxMagnitude = MaxDimension * CameraLimitMultiplier;
+        if (direction.magnitude > maxMagnitude)
         {
-            direction = direction.normalized * maxMagtnitude;
+            direction = direction.normalized * maxMagnitude;
             // This also sets y to ClampCentre's y whenever the position is clamped.
             transform.position = new Vector3(direction.x, 0f, direction.z) + ClampCentre;
         }

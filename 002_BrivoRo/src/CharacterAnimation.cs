@@ -142,8 +142,7 @@ public class CharacterAnimation : ActorAnimation
         var character = characterBehaviour.Character;
         // A change of held object means a pickup or drop happened this turn; the drop is held back
         // until EndDropDelay clears the flag, except when the character was flinching.
-        bool isWaitingForDrop = character.LastTurnHeldObject != character.HeldObject && character.MainIntent is not FlinchIntent;
-        IsWaitingForDrop = isWaitingForDrop;
+        IsWaitingForDrop = character.LastTurnHeldObject != character.HeldObject && character.MainIntent is not FlinchIntent;
         SwapControllerIfNeeded();
 
         // ResetTurn is fired every step before the action integers are written for the new turn.
@@ -196,11 +195,10 @@ public class CharacterAnimation : ActorAnimation
                     {
                         // Plain directional use: the direction is expressed relative to the
                         // character's facing, so the animator works in local terms.
-                        var simpleUse = use;
                         Animator.TrySetInteger(CharacterAction, (int)CharacterActions.UseToDirection);
-                        Animator.TrySetInteger(UsedItemId, (int)simpleUse.Source.TypeId);
+                        Animator.TrySetInteger(UsedItemId, (int)use.Source.TypeId);
                         Animator.TrySetBool(IsContinuingUse, character.DidContinueUse);
-                        var direction = simpleUse.Source.Direction.GetRelativeDirection(character.Transform.Forward);
+                        var direction = use.Source.Direction.GetRelativeDirection(character.Transform.Forward);
                         Animator.TrySetInteger(UseDirection, (int)direction);
                         break;
                     }
@@ -324,8 +322,8 @@ public class CharacterAnimation : ActorAnimation
         Animator.TrySetBool(IsStunned, character?.IsStunned ?? false);
         // Falls back to the level manager's current level when the character has no level of its
         // own.
-        var isLevelPlaying = characterBehaviour?.Level ? characterBehaviour.Level : LevelManager.Instance.Level;
-        var levelPaused = isLevelPlaying == null || !isLevelPlaying.IsPlaying;
+        var level = characterBehaviour?.Level ? characterBehaviour.Level : LevelManager.Instance.Level;
+        var levelPaused = level == null || !level.IsPlaying;
         Animator.TrySetBool(IsPaused, levelPaused);
 
         var levelEditor = LevelEditor.Instance;
@@ -338,9 +336,9 @@ public class CharacterAnimation : ActorAnimation
             return;
 
         Animator.TrySetBool(IsAutonimoDefeated, characterBehaviour != null && characterBehaviour.IsAutonimo && characterBehaviour.IsInDefeat);
-        if (isLevelPlaying != null)
+        if (level != null)
         {
-            Animator.TrySetFloat(TurnProgress, isLevelPlaying.TurnProgress);
+            Animator.TrySetFloat(TurnProgress, level.TurnProgress);
         }
 
         Animator.TrySetBool(IsDestroyed, characterBehaviour.ShouldBeDestroyed);
@@ -491,8 +489,8 @@ public class CharacterAnimation : ActorAnimation
     /// </summary>
     private RuntimeAnimatorController GetCurrentAnimatorController(CharacterBehaviour behaviour)
     {
-        var heldCharacterBehaviour = behaviour != null ? behaviour.HeldItemBehaviour : null;
-        var heldObject = heldCharacterBehaviour == null ? null : heldCharacterBehaviour.HoldableObject;
+        var heldItemBehaviour = behaviour != null ? behaviour.HeldItemBehaviour : null;
+        var heldObject = heldItemBehaviour == null ? null : heldItemBehaviour.HoldableObject;
         var isAutonimo = behaviour != null && behaviour.IsAutonimo;
 
         if (IsPhotoBoothAnimator)

@@ -319,9 +319,9 @@ public class CharacterBehaviour : ActorBehaviour
             {
                 VisualizeGridSensor(gridSensor);
             }
-            else if(sensor is BrivoRo.Animo.Learning.Sensors.Grid.FlattenedGridSensor flatenedGridSensor)
+            else if(sensor is BrivoRo.Animo.Learning.Sensors.Grid.FlattenedGridSensor flattenedGridSensor)
             {
-                var innerGridSensor = flatenedGridSensor.GridSensor;
+                var innerGridSensor = flattenedGridSensor.GridSensor;
                 VisualizeGridSensor(innerGridSensor);
             }
         }

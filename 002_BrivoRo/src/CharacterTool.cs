@@ -68,26 +68,26 @@ public class CharacterTool : LevelEditorTool
         // island is picked. If none qualifies, the tool exits to Select.
         if (CharacterIdToPlace is null)
         {
-            foreach (CharacterAsset impostor in PrefabLibrary.Instance.Characters)
+            foreach (CharacterAsset character in PrefabLibrary.Instance.Characters)
             {
-                if (!CommonSaveData.IsCharacterUnlocked(impostor.Id))
+                if (!CommonSaveData.IsCharacterUnlocked(character.Id))
                 {
                     continue;
                 }
 
-                BrivoRo.Animo.Objects.Character.CharacterObject existingCharacter = Level.Grid.GetCharacter(impostor.Id);
+                BrivoRo.Animo.Objects.Character.CharacterObject existingCharacter = Level.Grid.GetCharacter(character.Id);
                 if (existingCharacter != null)
                 {
                     continue;
                 }
 
-                (string world, int? island) location = LevelManager.GetAgentLocation(impostor.Id);
+                (string world, int? island) location = LevelManager.GetAgentLocation(character.Id);
                 if (location.island.HasValue)
                 {
                     continue;
                 }
 
-                CharacterIdToPlace = impostor.Id;
+                CharacterIdToPlace = character.Id;
                 break;
             }
         }

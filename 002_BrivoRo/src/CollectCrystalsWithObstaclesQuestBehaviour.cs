@@ -87,12 +87,12 @@ public class CollectCrystalsWithObstaclesQuestBehaviour : QuestBehaviour<Collect
         {
             QuestAsset.SelectedObstacles.GetObjects(Island.OriginalGrid, pooledList);
         
-            foreach (var th in pooledList)
+            foreach (var originalObstacle in pooledList)
             {
-                var actual = th.Info.CreateObject();
-                actual.VariantId = th.VariantId;
+                var actual = originalObstacle.Info.CreateObject();
+                actual.VariantId = originalObstacle.VariantId;
 
-                if (Grid.PlaceOnImmediate(actual, th.Transform) || TryFixOverlaps(actual, th.Cell) && Grid.PlaceOnImmediate(actual, th.Transform))
+                if (Grid.PlaceOnImmediate(actual, originalObstacle.Transform) || TryFixOverlaps(actual, originalObstacle.Cell) && Grid.PlaceOnImmediate(actual, originalObstacle.Transform))
                 {
                     ActualObstacles.Add(actual);
                 }
@@ -100,11 +100,11 @@ public class CollectCrystalsWithObstaclesQuestBehaviour : QuestBehaviour<Collect
         }
         // TOOLS
         {
-            foreach (var th in ActualTools)
+            foreach (var tool in ActualTools)
             {
-                if (th != null && !th.WasDestroyedOrTransformed)
+                if (tool != null && !tool.WasDestroyedOrTransformed)
                 {
-                    th.DestroyImmediate();
+                    tool.DestroyImmediate();
                 }
             }
 
@@ -113,12 +113,12 @@ public class CollectCrystalsWithObstaclesQuestBehaviour : QuestBehaviour<Collect
             {
                 QuestAsset.SelectedTools.GetObjects(Island.OriginalGrid, pooledList);
 
-                foreach (var th in pooledList)
+                foreach (var originalTool in pooledList)
                 {
-                    var actual = th.Info.CreateObject();
-                    actual.VariantId = th.VariantId;
+                    var actual = originalTool.Info.CreateObject();
+                    actual.VariantId = originalTool.VariantId;
 
-                    if (Grid.PlaceOnImmediate(actual, th.Transform) || TryFixOverlaps(actual, th.Cell) && Grid.PlaceOnImmediate(actual, th.Transform))
+                    if (Grid.PlaceOnImmediate(actual, originalTool.Transform) || TryFixOverlaps(actual, originalTool.Cell) && Grid.PlaceOnImmediate(actual, originalTool.Transform))
                     {
                         ActualTools.Add(actual);
                     }

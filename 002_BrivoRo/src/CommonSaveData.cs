@@ -620,9 +620,9 @@ public class CommonSaveData
     /// Sets quest completion for specific characters.
     /// </summary>
     /// <param name="questId">String of the quest</param>
-    /// <param name="characterIds">Character ID's to complete</param>
+    /// <param name="characters">Characters to complete</param>
     /// <param name="isCompleted">Completion state</param>
-    public static void SetQuestCompleted(string questId, List<CharacterBehaviour> characterIds, bool isCompleted)
+    public static void SetQuestCompleted(string questId, List<CharacterBehaviour> characters, bool isCompleted)
     {
         var questsDict = Instance.AnimoCompletedQuests;
         questsDict.TryGetValue(questId, out var charactersCompletedSoFar);
@@ -634,7 +634,7 @@ public class CommonSaveData
             // no characters when all entries are null.
             charactersCompletedSoFar ??= questsDict[questId] = new List<int>();
             
-            foreach (var characterBehaviour in characterIds)
+            foreach (var characterBehaviour in characters)
             {
                 if (characterBehaviour == null)
                 {
@@ -651,7 +651,7 @@ public class CommonSaveData
         }
         else if(charactersCompletedSoFar != null)
         {            
-            foreach (var characterBehaviour in characterIds)
+            foreach (var characterBehaviour in characters)
             {
                 if (characterBehaviour == null)
                 {

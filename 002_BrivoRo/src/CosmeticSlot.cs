@@ -34,20 +34,20 @@ public class CosmeticSlot : MonoBehaviour
             return;
         }
     
-        // Despite its name this holds the chosen cosmetic id; it is re-read every frame so changes
-        // to the save show at once.
-        var characterId = CommonSaveData.GetCosmeticData(CharAnimation.CharacterId)?.GetCosmeticId(SlotId);
+        // This holds the chosen cosmetic id; it is re-read every frame so changes to the save show
+        // at once.
+        var cosmeticId = CommonSaveData.GetCosmeticData(CharAnimation.CharacterId)?.GetCosmeticId(SlotId);
 
-        if (string.IsNullOrEmpty(characterId)) {
+        if (string.IsNullOrEmpty(cosmeticId)) {
             // Without a saved choice the first cosmetic in the list is shown, and none when the
             // list is empty.
-            characterId = Cosmetics.Count > 0 ? Cosmetics[0].CosmeticId : null;
+            cosmeticId = Cosmetics.Count > 0 ? Cosmetics[0].CosmeticId : null;
         }
 
         foreach (var cosmetic in Cosmetics) {
             if (cosmetic) {
                 // Exactly the matching cosmetics stay active; destroyed entries are skipped.
-                cosmetic.gameObject.SetActive(cosmetic.CosmeticId == characterId);
+                cosmetic.gameObject.SetActive(cosmetic.CosmeticId == cosmeticId);
             }
         }
     }

@@ -29,7 +29,7 @@ public class DefeatSnowpalQuestBehaviour : QuestBehaviour<DefeatSnowpalQuest>
     {
         // Each snow figure counts as three hits, so the default of 3 figures needs 9 hits for
         // progress 1.
-        return NumHit / (QuestAsset.SnowpalsToDefeat * 3f);
+        return NumHit / (QuestAsset.SnowpalsToDefeat * (float)SnowPalObject.MaxHits);
     }
 
     public override void OnInitialize()
@@ -74,11 +74,11 @@ public class DefeatSnowpalQuestBehaviour : QuestBehaviour<DefeatSnowpalQuest>
         
         // Large snowballs spawned by destroyed figures are removed on reset so they do not remain
         // from the earlier attempt.
-        foreach (var snowpal in CreatedLargeSnowBalls)
+        foreach (var snowball in CreatedLargeSnowBalls)
         {
-            if (snowpal != null && !snowpal.WasDestroyedOrTransformed)
+            if (snowball != null && !snowball.WasDestroyedOrTransformed)
             {
-                snowpal.DestroyImmediate();
+                snowball.DestroyImmediate();
             }
         }
         
@@ -125,11 +125,11 @@ public class DefeatSnowpalQuestBehaviour : QuestBehaviour<DefeatSnowpalQuest>
                 NumHit += pooledList.Count;
                 
                 // Find the OnDestroyed intent that came from OnSnowPalHurt intents
-                using (PooledList<OnDestroyedIntent>.Acquire(out var onDestroyedSnowballs))
+                using (PooledList<OnDestroyedIntent>.Acquire(out var onDestroyedIntents))
                 {
                     var didSnowPalCauseDestroy = false;
-                    character.FindCausedIntents(grid, false, onDestroyedSnowballs);
-                    foreach (var it in onDestroyedSnowballs)
+                    character.FindCausedIntents(grid, false, onDestroyedIntents);
+                    foreach (var it in onDestroyedIntents)
                     {
                         // Only destroy intents whose source is a snow figure count; the completing
                         // character is the last one seen destroying one.

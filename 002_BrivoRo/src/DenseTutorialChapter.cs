@@ -97,8 +97,8 @@ public class DenseTutorialChapter : TutorialChapter
         await SetUpCloudAsync(IntroCharacter, StartCloudGridSize);
         // Any audio override still active at this point is cancelled before the cloud is
         // introduced.
-        var debugMarker = AudioManager.Instance?.Override;
-        if (debugMarker != null) AudioManager.CancelOverride(debugMarker);
+        var audioOverride = AudioManager.Instance?.Override;
+        if (audioOverride != null) AudioManager.CancelOverride(audioOverride);
 
         var crystalsPlaced = await IntroduceCloudAsync();
 

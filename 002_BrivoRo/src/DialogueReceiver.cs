@@ -46,14 +46,14 @@ public class DialogueReceiver : MonoBehaviour, INotificationReceiver
             return;
         }
 
-        if (notification is ImogenRestingStateMarker marker2)
+        if (notification is ImogenRestingStateMarker restingStateMarker)
         {
             Imogen imogen = DialogueManager.Imogen;
             if (imogen != null)
             {
-                imogen.RestingEmotion = marker2.Emotion;
-                imogen.RestingPosition = marker2.Position;
-                imogen.RestingTabletState = marker2.TabletState;
+                imogen.RestingEmotion = restingStateMarker.Emotion;
+                imogen.RestingPosition = restingStateMarker.Position;
+                imogen.RestingTabletState = restingStateMarker.TabletState;
             }
         }
     }

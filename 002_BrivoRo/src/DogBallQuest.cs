@@ -48,15 +48,15 @@ public class DogBallQuestBehaviour : QuestBehaviour<DogBallQuest>
         // Cleared first so a failed placement leaves it null, which RequiresQuestReset then
         // reports.
         ActualDog = null;
-        var originalAutonomousSpawn = QuestAsset.SelectedDog.GetObject(Island.OriginalGrid);
-        var autonomousSpawn = new DogObject
+        var originalDog = QuestAsset.SelectedDog.GetObject(Island.OriginalGrid);
+        var dog = new DogObject
         {
-            VariantId = originalAutonomousSpawn.VariantId
+            VariantId = originalDog.VariantId
         };
         
-        if (Grid.PlaceOnImmediate(autonomousSpawn, originalAutonomousSpawn.Transform) || TryFixOverlaps(autonomousSpawn, originalAutonomousSpawn.Cell) && Grid.PlaceOnImmediate(autonomousSpawn, originalAutonomousSpawn.Transform))
+        if (Grid.PlaceOnImmediate(dog, originalDog.Transform) || TryFixOverlaps(dog, originalDog.Cell) && Grid.PlaceOnImmediate(dog, originalDog.Transform))
         {
-            ActualDog = autonomousSpawn;
+            ActualDog = dog;
         }
         
         if (ActualBall != null && !ActualBall.WasDestroyedOrTransformed)
@@ -65,15 +65,15 @@ public class DogBallQuestBehaviour : QuestBehaviour<DogBallQuest>
         }
 
         ActualBall = null;
-        var originalAutonomousSpawn2 = QuestAsset.SelectedBall.GetObject(Island.OriginalGrid);
-        var autonomousSpawn2 = new BallObject
+        var originalBall = QuestAsset.SelectedBall.GetObject(Island.OriginalGrid);
+        var ball = new BallObject
         {
-            VariantId = originalAutonomousSpawn2.VariantId
+            VariantId = originalBall.VariantId
         };
         
-        if (Grid.PlaceOnImmediate(autonomousSpawn2, originalAutonomousSpawn2.Transform) || TryFixOverlaps(autonomousSpawn2, originalAutonomousSpawn2.Cell) && Grid.PlaceOnImmediate(autonomousSpawn2, originalAutonomousSpawn2.Transform))
+        if (Grid.PlaceOnImmediate(ball, originalBall.Transform) || TryFixOverlaps(ball, originalBall.Cell) && Grid.PlaceOnImmediate(ball, originalBall.Transform))
         {
-            ActualBall = autonomousSpawn2;
+            ActualBall = ball;
         }
     }
 

@@ -80,14 +80,14 @@ public class DogBoneIslandQuestController : QuestIslandController
             {
                 level.Controller.RemoveObjectFromGridAndLevel(trashCan, true, false);
 
-                CharacterBehaviour addCharacterToGridAndLevel = level.Controller.TryAddCharacterToGridAndLevel(TrashCharacter.Id, trashCan.Transform, false);
-                if (addCharacterToGridAndLevel == null)
+                CharacterBehaviour huskCharacter = level.Controller.TryAddCharacterToGridAndLevel(TrashCharacter.Id, trashCan.Transform, false);
+                if (huskCharacter == null)
                 {
                     return;
                 }
 
-                addCharacterToGridAndLevel.IsInHuskMode = true;
-                addCharacterToGridAndLevel.CanBeUnlocked = true;
+                huskCharacter.IsInHuskMode = true;
+                huskCharacter.CanBeUnlocked = true;
             }
         }
     }

@@ -422,11 +422,11 @@ public class FjordTutorialChapter : TutorialChapter
             
             // Training controls stay disabled until both rewards are valid, so a session cannot be
             // started with a partial setup.
-            var isUImixed = collectSet && fearSet;
-            AnimoUI.Instance.TrainingSettingsBar.PlayPauseButton.SetHighlight(isUImixed);
-            Tutorial.State.AreTrainingSettingsEnabled = isUImixed;
+            var areRewardsSetCorrectly = collectSet && fearSet;
+            AnimoUI.Instance.TrainingSettingsBar.PlayPauseButton.SetHighlight(areRewardsSetCorrectly);
+            Tutorial.State.AreTrainingSettingsEnabled = areRewardsSetCorrectly;
 
-            if (isUImixed)
+            if (areRewardsSetCorrectly)
             {
                 // Pause the training at 200 steps
                 var endCondition = LevelManager.TrainingCloud.CloudLevels[0].LevelData.EndConditions;

@@ -60,8 +60,8 @@ public class FootballQuestIslandController : QuestIslandController
         base.AfterStep(level);
 
         bool playingTowardsKnownScore = false;
-        int glassBallKnownScore = IslandScoreboard.BlueScore;
-        int crystalBallKnownScore = IslandScoreboard.RedScore;
+        int knownBlueScore = IslandScoreboard.BlueScore;
+        int knownRedScore = IslandScoreboard.RedScore;
 
         // A rising attempt count marks a restart, so a score drop on that step is a reset rather
         // than a lost point and fires no lose-point animation.
@@ -116,10 +116,10 @@ public class FootballQuestIslandController : QuestIslandController
 
         // The known scores were read before this step's update, so any difference is a change made
         // by this step.
-        if (IslandScoreboard.BlueScore > glassBallKnownScore) { Animator.TrySetTrigger(Anim_OnBlueScore); }
-        if (IslandScoreboard.RedScore > crystalBallKnownScore) { Animator.TrySetTrigger(Anim_OnRedScore); }
-        if (IslandScoreboard.BlueScore < glassBallKnownScore && !isNewAttempt) { Animator.TrySetTrigger(Anim_OnBlueLosePoint); }
-        if (IslandScoreboard.RedScore < crystalBallKnownScore && !isNewAttempt) { Animator.TrySetTrigger(Anim_OnRedLosePoint); }
+        if (IslandScoreboard.BlueScore > knownBlueScore) { Animator.TrySetTrigger(Anim_OnBlueScore); }
+        if (IslandScoreboard.RedScore > knownRedScore) { Animator.TrySetTrigger(Anim_OnRedScore); }
+        if (IslandScoreboard.BlueScore < knownBlueScore && !isNewAttempt) { Animator.TrySetTrigger(Anim_OnBlueLosePoint); }
+        if (IslandScoreboard.RedScore < knownRedScore && !isNewAttempt) { Animator.TrySetTrigger(Anim_OnRedLosePoint); }
     }
 
     /// <summary>

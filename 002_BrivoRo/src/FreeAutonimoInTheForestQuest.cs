@@ -86,12 +86,12 @@ public class FreeAutonimoInTheForestQuestBehaviour : QuestBehaviour<FreeAutonimo
         {
             QuestAsset.SelectedObstacles.GetObjects(Island.OriginalGrid, pooledList);
         
-            foreach (var th in pooledList)
+            foreach (var originalObstacle in pooledList)
             {
-                var actual = th.Info.CreateObject();
-                actual.VariantId = th.VariantId;
+                var actual = originalObstacle.Info.CreateObject();
+                actual.VariantId = originalObstacle.VariantId;
 
-                if (Grid.PlaceOnImmediate(actual, th.Transform) || TryFixOverlaps(actual, th.Cell) && Grid.PlaceOnImmediate(actual, th.Transform))
+                if (Grid.PlaceOnImmediate(actual, originalObstacle.Transform) || TryFixOverlaps(actual, originalObstacle.Cell) && Grid.PlaceOnImmediate(actual, originalObstacle.Transform))
                 {
                     ActualObstacles.Add(actual);
                 }
@@ -99,11 +99,11 @@ public class FreeAutonimoInTheForestQuestBehaviour : QuestBehaviour<FreeAutonimo
         }
         // TOOLS
         {
-            foreach (var th in ActualTools)
+            foreach (var tool in ActualTools)
             {
-                if (th != null && !th.WasDestroyedOrTransformed)
+                if (tool != null && !tool.WasDestroyedOrTransformed)
                 {
-                    th.DestroyImmediate();
+                    tool.DestroyImmediate();
                 }
             }
 
@@ -112,12 +112,12 @@ public class FreeAutonimoInTheForestQuestBehaviour : QuestBehaviour<FreeAutonimo
             {
                 QuestAsset.SelectedTools.GetObjects(Island.OriginalGrid, pooledList);
 
-                foreach (var th in pooledList)
+                foreach (var originalTool in pooledList)
                 {
-                    var actual = th.Info.CreateObject();
-                    actual.VariantId = th.VariantId;
+                    var actual = originalTool.Info.CreateObject();
+                    actual.VariantId = originalTool.VariantId;
 
-                    if (Grid.PlaceOnImmediate(actual, th.Transform) || TryFixOverlaps(actual, th.Cell) && Grid.PlaceOnImmediate(actual, th.Transform))
+                    if (Grid.PlaceOnImmediate(actual, originalTool.Transform) || TryFixOverlaps(actual, originalTool.Cell) && Grid.PlaceOnImmediate(actual, originalTool.Transform))
                     {
                         ActualTools.Add(actual);
                     }
@@ -135,19 +135,19 @@ public class FreeAutonimoInTheForestQuestBehaviour : QuestBehaviour<FreeAutonimo
             // Cleared first so a failed placement leaves no stale reference to the destroyed
             // character.
             ActualAutonimo = null;
-            var originalAutonomousSpawn = QuestAsset.SelectedAutonimo.GetObject(Island.OriginalGrid);
-            var autonomousSpawn = new CharacterObject(originalAutonomousSpawn.CharacterId, originalAutonomousSpawn.VariantId)
+            var originalAutonimo = QuestAsset.SelectedAutonimo.GetObject(Island.OriginalGrid);
+            var autonimo = new CharacterObject(originalAutonimo.CharacterId, originalAutonimo.VariantId)
             {
-                ForceHeuristicBehaviour = originalAutonomousSpawn.ForceHeuristicBehaviour,
-                HeuristicBehaviour = originalAutonomousSpawn.HeuristicBehaviour
+                ForceHeuristicBehaviour = originalAutonimo.ForceHeuristicBehaviour,
+                HeuristicBehaviour = originalAutonimo.HeuristicBehaviour
             };
 
-            var position = originalAutonomousSpawn.Position;
+            var position = originalAutonimo.Position;
             // The first attempt places by horizontal position; the retry after clearing overlaps
             // uses the full original transform.
-            if (Grid.PlaceOnImmediate(autonomousSpawn, position.XZ) || TryFixOverlaps(autonomousSpawn, originalAutonomousSpawn.Cell) && Grid.PlaceOnImmediate(autonomousSpawn, originalAutonomousSpawn.Transform))
+            if (Grid.PlaceOnImmediate(autonimo, position.XZ) || TryFixOverlaps(autonimo, originalAutonimo.Cell) && Grid.PlaceOnImmediate(autonimo, originalAutonimo.Transform))
             {
-                ActualAutonimo = autonomousSpawn;
+                ActualAutonimo = autonimo;
             }
         }
     }

@@ -119,28 +119,28 @@ public class GiftFlowerToAutonimoQuestBehaviour : QuestBehaviour<GiftFlowerToAut
                     ActualWiltedFlowers.Add(flower);
             }
             
-            foreach (var wg in ActualWaterGuns)
+            foreach (var waterGun in ActualWaterGuns)
             {
-                if (wg!=null && !wg.WasDestroyedOrTransformed)
-                    wg.DestroyImmediate();
+                if (waterGun!=null && !waterGun.WasDestroyedOrTransformed)
+                    waterGun.DestroyImmediate();
             }
             
             ActualWaterGuns.Clear();
         
-            using ( PooledList<WaterGunObject>.Acquire(out var axes))
+            using ( PooledList<WaterGunObject>.Acquire(out var waterGuns))
             {
-                QuestAsset.SelectedWaterGuns.GetObjects(Island.OriginalGrid, axes);
-                foreach (var origAxe in axes)
+                QuestAsset.SelectedWaterGuns.GetObjects(Island.OriginalGrid, waterGuns);
+                foreach (var origWaterGun in waterGuns)
                 {
-                    var axe = new WaterGunObject
+                    var waterGun = new WaterGunObject
                     {
-                        VariantId = origAxe.VariantId
+                        VariantId = origWaterGun.VariantId
                     };
 
-                    if (Grid.PlaceOnImmediate(axe, origAxe.Transform) || 
-                        TryFixOverlaps(axe, origAxe.Cell) && 
-                        Grid.PlaceOnImmediate(axe, origAxe.Transform))
-                        ActualWaterGuns.Add(axe);
+                    if (Grid.PlaceOnImmediate(waterGun, origWaterGun.Transform) || 
+                        TryFixOverlaps(waterGun, origWaterGun.Cell) && 
+                        Grid.PlaceOnImmediate(waterGun, origWaterGun.Transform))
+                        ActualWaterGuns.Add(waterGun);
                 }
             }
 

@@ -68,8 +68,7 @@ public class GlobalVisionShader : MonoBehaviour
                 byte target = 0;
                 // Each frame moves a texel a FadeLerp share toward zero, floored: with 0.1, 255
                 // becomes 230, but below 10 the step floors to zero and the value stays.
-                byte diff = (byte)(current + Mathf.FloorToInt(FadeLerp * (target - current)));
-                Pixels[i] = diff;
+                Pixels[i] = (byte)(current + Mathf.FloorToInt(FadeLerp * (target - current)));
             }
         }
 

@@ -164,9 +164,8 @@ public class GridView : MonoBehaviour
 
     public Vec3Int WorldToGridPosition(Vector3 worldPosition)
     {
-        var worldPosition1 = transform.InverseTransformPoint(worldPosition);
-        var at = LocalToGridPosition(worldPosition1);
-        return at;
+        var localPosition = transform.InverseTransformPoint(worldPosition);
+        return LocalToGridPosition(localPosition);
     }
 
     public Vector3 GridToWorldPosition(Vec3Int gridPosition, GroundCoordinateTypes coordinateType = GroundCoordinateTypes.Raw)
@@ -252,9 +251,9 @@ public class GridView : MonoBehaviour
         }
 
         _material = sharedBlockMaterial;
-        foreach (var cellMaterial in _blockGrid2d)
+        foreach (var blockCell in _blockGrid2d)
         {
-            cellMaterial.UpdateMaterial();
+            blockCell.UpdateMaterial();
         }
     }
 
@@ -381,9 +380,8 @@ public class GridView : MonoBehaviour
             var floorCurveValue = isDecreasing ? 1 - EvaluateCurve(View.FloorLowerCurve, percent) : EvaluateCurve(View.FloorRaiseCurve, percent);
             var objectCurveValue = isDecreasing ? 1 - EvaluateCurve(View.ObjectLowerCurve, percent) : EvaluateCurve(View.ObjectRaiseCurve, percent);
 
-            var targetHeightFloat = TargetHeight;
-            FloorHeight = Mathf.LerpUnclamped(_startFloor, targetHeightFloat, floorCurveValue);
-            ObjectFloorHeight = Mathf.LerpUnclamped(_startObjFloor, targetHeightFloat, objectCurveValue);
+            FloorHeight = Mathf.LerpUnclamped(_startFloor, TargetHeight, floorCurveValue);
+            ObjectFloorHeight = Mathf.LerpUnclamped(_startObjFloor, TargetHeight, objectCurveValue);
 
             // Index -1 is the bottom block; each block i fills the height band i..i+1, e.g. a
             // floor height of 2.5 makes block 2 half-scaled.

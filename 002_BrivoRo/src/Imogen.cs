@@ -47,7 +47,7 @@ public class Imogen : MonoBehaviour
     public ImogenTabletStates CurrentTabletState => CurrentPhrase?.TabletState ?? RestingTabletState;
     public ImogenEmotions CurrentEmotion => CurrentPhrase?.Emotion ?? RestingEmotion;
     public ImogenPositions CurrentPosition => CurrentPhrase?.Position ?? RestingPosition;
-    public int CurrentAnimationOverride => CurrentDialogue != null ? (int) CurrentDialogue.OverrideAnimation : 0;
+    public int CurrentAnimationOverride => CurrentDialogue != null ? CurrentDialogue.OverrideAnimation : 0;
     public bool IsPhotoBooth;
     public bool ForceState0;
 
@@ -130,11 +130,11 @@ public class Imogen : MonoBehaviour
         
         var unlockedCount = CommonSaveData.UnlockedCharacterCount;
         
-        var value = -1;
+        var phase = -1;
         for (var i = 0; i < PhaseThresholds.Count; i++)
             if (PhaseThresholds[i] <= unlockedCount)
-                value = i;
-        Animator.TrySetInteger(Anim_ImogenPhase, value);
+                phase = i;
+        Animator.TrySetInteger(Anim_ImogenPhase, phase);
 
         var forward = Vector3.forward;
         

@@ -124,9 +124,9 @@ public class IntroTutorialChapter : TutorialChapter
         }
     }
     
-    private async Task WaitForTutorialTimelineActionAsync(AnimoTimelineReceiver repeater, AnimoTimelineActions action)
+    private async Task WaitForTutorialTimelineActionAsync(AnimoTimelineReceiver receiver, AnimoTimelineActions action)
     {
-        var director = repeater.TimelineDirector;
+        var director = receiver.TimelineDirector;
         // An inactive director would never send the marker, so the method returns at once instead
         // of waiting forever.
         if (!director.gameObject.activeInHierarchy)
@@ -143,7 +143,7 @@ public class IntroTutorialChapter : TutorialChapter
             }
         }
 
-        repeater.TimelineNotified += OnTimelineNotified;
+        receiver.TimelineNotified += OnTimelineNotified;
 
         while (!didHit)
         {
@@ -157,6 +157,6 @@ public class IntroTutorialChapter : TutorialChapter
             await YieldAndLogPhase("WaitForTimelineAction");
         }
 
-        repeater.TimelineNotified -= OnTimelineNotified;
+        receiver.TimelineNotified -= OnTimelineNotified;
     }
 }

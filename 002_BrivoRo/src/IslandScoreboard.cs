@@ -34,14 +34,14 @@ public class IslandScoreboard : MonoBehaviour
             return value == 0 ? 10 : value;
         }
 
-        int ones = RedScore % 10;
-        int tens = (RedScore % 100) / 10;
-        int ones2 = BlueScore % 10;
-        int tens2 = (BlueScore % 100) / 10;
+        int redOnes = RedScore % 10;
+        int redTens = (RedScore % 100) / 10;
+        int blueOnes = BlueScore % 10;
+        int blueTens = (BlueScore % 100) / 10;
 
-        RedOnesRenderer.material.SetInt(_numberParamId, Fix(ones));
-        RedTensRenderer.material.SetInt(_numberParamId, Fix(tens));
-        BlueOnesRenderer.material.SetInt(_numberParamId, Fix(ones2));
-        BlueTensRenderer.material.SetInt(_numberParamId, Fix(tens2));
+        RedOnesRenderer.material.SetInt(_numberParamId, Fix(redOnes));
+        RedTensRenderer.material.SetInt(_numberParamId, Fix(redTens));
+        BlueOnesRenderer.material.SetInt(_numberParamId, Fix(blueOnes));
+        BlueTensRenderer.material.SetInt(_numberParamId, Fix(blueTens));
     }
 }

@@ -96,9 +96,9 @@ public class ItemAsset : ScriptableObject {
     public (string name, Sprite icon) GetInfo() => (DisplayName, Icon);
 
     public GridObjectBehaviour SpawnItemBehaviour(GridObject item) {
-        var prefab = Instantiate(GetVariant(item.VariantId).Prefab);
-        prefab.GridObject = item;
-        return prefab;
+        var behaviour = Instantiate(GetVariant(item.VariantId).Prefab);
+        behaviour.GridObject = item;
+        return behaviour;
     }
 }
 

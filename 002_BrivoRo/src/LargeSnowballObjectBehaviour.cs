@@ -30,8 +30,8 @@ public class LargeSnowballObjectBehaviour : GridObjectBehaviour
 
     public override void AfterStep()
     {
-        var pushIntenet = Snowball.FindIssuedIntent<PushIntent>();
-        bool wasAbleToBePushed = pushIntenet?.Result == PushIntent.Results.Push;
+        var pushIntent = Snowball.FindIssuedIntent<PushIntent>();
+        bool wasAbleToBePushed = pushIntent?.Result == PushIntent.Results.Push;
         // Any step without a successful push, including no push at all, triggers the fail
         // animation.
         if (!wasAbleToBePushed)

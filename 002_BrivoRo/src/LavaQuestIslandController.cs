@@ -70,23 +70,23 @@ public class LavaQuestIslandController : QuestIslandController {
             }
 
             // ToList snapshots the characters because removal changes the grid's collection.
-            foreach (var objects in Level.Grid.Characters.ToList())
+            foreach (var character in Level.Grid.Characters.ToList())
             {
-                if (objects != husk)
+                if (character != husk)
                 {
-                    Level.Controller.RemoveObjectFromGridAndLevel(objects, true, true);
+                    Level.Controller.RemoveObjectFromGridAndLevel(character, true, true);
                 }
             }
 
-            var lm = LevelEditor.Instance;
-            lm.StartUnlockingSequence(CharacterToUnlock.Id);
-            while (DialogueManager.Instance.CurrentDialogue != null || AnimoUI.Instance.IsPanelOpen || lm.IsUnlockingAnimo) {
+            var levelEditor = LevelEditor.Instance;
+            levelEditor.StartUnlockingSequence(CharacterToUnlock.Id);
+            while (DialogueManager.Instance.CurrentDialogue != null || AnimoUI.Instance.IsPanelOpen || levelEditor.IsUnlockingAnimo) {
                 await new UnityYieldAwaitable(this);
             }
             
             Animator.TrySetInteger(Anim_LavaState, 1);
             DialogueManager.Instance.TriggerDialogue(SuccessDialogue2);
-            while (DialogueManager.Instance.CurrentDialogue != null || AnimoUI.Instance.IsPanelOpen || lm.IsUnlockingAnimo) {
+            while (DialogueManager.Instance.CurrentDialogue != null || AnimoUI.Instance.IsPanelOpen || levelEditor.IsUnlockingAnimo) {
                 await new UnityYieldAwaitable(this);
             }
             

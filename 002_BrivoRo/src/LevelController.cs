@@ -112,11 +112,11 @@ public class LevelController : MonoBehaviour
             AddObjectToLevel(obj, false);
         }
 
-        foreach(var gridObject in objectBehavioursToRemove.List)
+        foreach(var behaviour in objectBehavioursToRemove.List)
         {
-            RemoveObjectFromLevel(gridObject, false);
+            RemoveObjectFromLevel(behaviour, false);
             // Add throws if the same grid object was already recorded in this step.
-            _deletedThisStep.Add(gridObject.GridObject, gridObject);
+            _deletedThisStep.Add(behaviour.GridObject, behaviour);
         }
         
     }
@@ -164,8 +164,8 @@ public class LevelController : MonoBehaviour
 
     public GridObjectBehaviour GetObjectBehaviour(TypeIds typeLabel, bool includeObjectsDeletedThisStep = false)
     {
-        var ball = Grid.FindObject(it => it.TypeId == typeLabel);
-        return GetObjectBehaviour(ball, includeObjectsDeletedThisStep);
+        var gridObject = Grid.FindObject(it => it.TypeId == typeLabel);
+        return GetObjectBehaviour(gridObject, includeObjectsDeletedThisStep);
     }
 
     public void ClearObjects()

@@ -262,13 +262,13 @@ public class LevelManager : MonoBehaviour {
     /// </summary>
     private int? GetAgentCloudLocation(int charId) {
         for (var i = 0; i < TrainingCloud.CloudLevels.Count; i++) {
-            var train = TrainingCloud.CloudLevels[i];
-            var isOpen = TrainingCloud.CurrentCloud == train;
-            if (isOpen && train.Level.Grid.GetCharacter(charId) != null) {
+            var cloud = TrainingCloud.CloudLevels[i];
+            var isOpen = TrainingCloud.CurrentCloud == cloud;
+            if (isOpen && cloud.Level.Grid.GetCharacter(charId) != null) {
                 return i;
             }
 
-            if (train.LevelData?.SavedGrid.GetCharacter(charId) != null) {
+            if (cloud.LevelData?.SavedGrid.GetCharacter(charId) != null) {
                 return i;
             }
         }
@@ -332,12 +332,12 @@ public class LevelManager : MonoBehaviour {
 
     public void WakeUpCharacter(int charId) {
         // Uses the singleton rather than this object, so it does nothing when no manager exists.
-        var level = Instance;
-        if (level == null) {
+        var manager = Instance;
+        if (manager == null) {
             return;
         }
 
-        var cloudIndex = level.GetAgentLocation(charId).Item2;
+        var cloudIndex = manager.GetAgentLocation(charId).Item2;
         if (cloudIndex == null) {
             return;
         }
@@ -346,7 +346,7 @@ public class LevelManager : MonoBehaviour {
         // runs on a grid that is half reset.
         TrainingSessionManager.Instance.GetSessionOnCloud(cloudIndex.Value)?.Stop();
 
-        var cloud = level.TrainingCloud.CloudLevels[cloudIndex.Value];
+        var cloud = manager.TrainingCloud.CloudLevels[cloudIndex.Value];
         cloud.Level.Pause();
         var chara = cloud.LevelData.SavedGrid.GetCharacter(charId);
         chara?.DestroyImmediate();

@@ -34,17 +34,17 @@ public class Overworld : LevelObserver {
         // The current island is closed first, which also saves it.
         Close();
 
-        var onlyAnimalAgentsAllowed = true;
+        var forceOverwrite = true;
         if (islandAsset == PrefabLibrary.Instance.TutorialIsland) {
-            onlyAnimalAgentsAllowed = true;
+            forceOverwrite = true;
         }
         if (islandAsset == PrefabLibrary.Instance.MainIsland) {
-            onlyAnimalAgentsAllowed = false;
+            forceOverwrite = false;
         }
 
-        // Only the main island allows agents that are not animals. Every other island keeps the
-        // value true.
-        var levelData = islandAsset.GetOrCreateLevel(onlyAnimalAgentsAllowed);
+        // Only the main island keeps its saved level. Every other island keeps the value true,
+        // so its level is rebuilt from the original grid.
+        var levelData = islandAsset.GetOrCreateLevel(forceOverwrite);
 
         if (IslandController) {
             Destroy(IslandController.gameObject);

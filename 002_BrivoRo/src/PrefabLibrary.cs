@@ -162,8 +162,8 @@ public class PrefabLibrary : ScriptableObject
             _characterPrefabInfoById = Characters.ToDictionary(info => info.Id);
         }
 
-        _characterPrefabInfoById.TryGetValue(characterId.Value, out var characterPrefab);
-        return characterPrefab;
+        _characterPrefabInfoById.TryGetValue(characterId.Value, out var characterAsset);
+        return characterAsset;
     }
 
     /// <summary>
@@ -195,8 +195,8 @@ public class PrefabLibrary : ScriptableObject
 		    _actionInfoById = ActionInfos.ToDictionary(info => info.Id);
 	    }
 
-	    _actionInfoById.TryGetValue(action, out var bitesActionInfo);
-	    return bitesActionInfo;
+	    _actionInfoById.TryGetValue(action, out var actionInfo);
+	    return actionInfo;
     }
 
     /// <summary>
@@ -216,11 +216,11 @@ public class PrefabLibrary : ScriptableObject
 
     public IslandAsset GetIsland(string islandId)
     {
-	    foreach (var quest in QuestIslands)
+	    foreach (var island in QuestIslands)
 	    {
-		    if (quest.SaveId == islandId)
+		    if (island.SaveId == islandId)
 		    {
-			    return quest;
+			    return island;
 		    }
 	    }
 
@@ -367,26 +367,24 @@ public class PrefabLibrary : ScriptableObject
     /// </summary>
     public CharacterBehaviour SpawnCharacterBehaviour(int characterId)
     {
-        var characterPrefab = GetCharacterAsset(characterId);
+        var characterAsset = GetCharacterAsset(characterId);
 
-        var characterObject = new CharacterObject(characterId, characterPrefab.HuskId);
-        var result = SpawnCharacterBehaviour(characterObject);
-        
-        return result;
+        var characterObject = new CharacterObject(characterId, characterAsset.HuskId);
+        return SpawnCharacterBehaviour(characterObject);
     }
     
     public CharacterBehaviour SpawnCharacterBehaviour(CharacterObject character)
     {
-        var characterPrefab = GetCharacterAsset(character.CharacterId);
+        var characterAsset = GetCharacterAsset(character.CharacterId);
 
         // Ids of zero or below need no asset; the husk is then picked by the object's VariantId.
-        if (character.CharacterId > 0 && characterPrefab == null)
+        if (character.CharacterId > 0 && characterAsset == null)
         {
             throw new Exception($"Could not find character with {character.CharacterId}");
         }
         
         // Uses the asset's husk when one exists, otherwise the object's VariantId.
-        var husk = Instance.GetHuskPrefab(characterPrefab ? characterPrefab.HuskId : character.VariantId);
+        var husk = Instance.GetHuskPrefab(characterAsset ? characterAsset.HuskId : character.VariantId);
         
         // The husk is instantiated under the new behaviour so it moves and is destroyed with it.
         var characterBehaviour = Instantiate(CharacterPrefab);    
@@ -400,8 +398,7 @@ public class PrefabLibrary : ScriptableObject
     {
 		if (gridObject is CharacterObject characterObject)
 		{
-			var characterBehaviour = SpawnCharacterBehaviour(characterObject);
-			return characterBehaviour;
+			return SpawnCharacterBehaviour(characterObject);
 		}
 		    
 		// Anything that is not a character must have a matching entry in Items or this throws.

@@ -131,8 +131,7 @@ public abstract class ProjectileBehaviour : HoldableObjectBehaviour
 
         if (StartPosition == null)
         {
-            var firstPoint = ConvertPathPosToWorldPos(level, path, 0);
-            StartPosition = firstPoint;
+            StartPosition = ConvertPathPosToWorldPos(level, path, 0);
         }
 
         // Determine target position
@@ -213,8 +212,8 @@ public abstract class ProjectileBehaviour : HoldableObjectBehaviour
         // Rotation uses only horizontal motion, so rising or falling alone does not spin the ball.
         dir.y = 0;
 
-        var rotatationAxis = Vector3.Cross(dir, Vector3.up).normalized;
-        var rotation = -rotatationAxis;
+        var rotationAxis = Vector3.Cross(dir, Vector3.up).normalized;
+        var rotation = -rotationAxis;
 
         // Spins a fixed number of degrees per path point covered, e.g. 360 for one full cell.
         Pivot.transform.Rotate(
@@ -313,16 +312,16 @@ public abstract class ProjectileBehaviour : HoldableObjectBehaviour
                 EndIndex = 0,
             };
 
-        var currList = path[0];
+        var currentPathPoint = path[0];
 
         var segmentCount = 0;
 
         for (int i = 1; i < path.Count; i++)
         {
-            var lastList = currList;
-            currList = path[i];
-            var point = currList.Position;
-            var prevPoint = lastList.Position;
+            var previousPathPoint = currentPathPoint;
+            currentPathPoint = path[i];
+            var point = currentPathPoint.Position;
+            var prevPoint = previousPathPoint.Position;
 
             var worldPoint = ConvertPathPosToWorldPos(level, path, i);
 
@@ -343,9 +342,9 @@ public abstract class ProjectileBehaviour : HoldableObjectBehaviour
             var isOnSurface = grid.IsSurfacePosition(point);
             var nextPathPointOrNull = path.Count == i + 1 ? null : (ProjectileIntent.PathPoint?)path[i + 1];
 
-            var isHalfTiled = currList.PathPointType == ProjectileIntent.PathPointTypes.Ricochet;
-            var isOnGround = currList.PathPointType == ProjectileIntent.PathPointTypes.None;
-            var isPenalty = currList.PathPointType == ProjectileIntent.PathPointTypes.Bounce;
+            var isHalfTiled = currentPathPoint.PathPointType == ProjectileIntent.PathPointTypes.Ricochet;
+            var isOnGround = currentPathPoint.PathPointType == ProjectileIntent.PathPointTypes.None;
+            var isPenalty = currentPathPoint.PathPointType == ProjectileIntent.PathPointTypes.Bounce;
 
             var heightChanged = prevPoint.Y != point.Y;
             // Holds for a flat step onto a surface or ricochet that is not a landing or a

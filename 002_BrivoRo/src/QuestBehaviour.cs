@@ -248,7 +248,7 @@ public abstract class QuestBehaviour : MonoBehaviour
 
         // True when there have been no earlier attempts; it is read before the increment, so it
         // refers to the first try.
-        bool previouslyAttempted = CommonSaveData.GetQuestAttempts(QuestId) == 0;
+        bool isFirstAttempt = CommonSaveData.GetQuestAttempts(QuestId) == 0;
         CommonSaveData.IncrementQuestAttempts(QuestId);
         foreach (var character in Characters)
         {
@@ -258,7 +258,7 @@ public abstract class QuestBehaviour : MonoBehaviour
 
         State = QuestStates.InProgress;
 
-        if (previouslyAttempted)
+        if (isFirstAttempt)
         {
             if (Options.OnAttemptDialogue)
             {
@@ -388,10 +388,10 @@ public abstract class QuestBehaviour : MonoBehaviour
             && !Grid.CanOverlap(gridObject.TypeId, TypeIds.Character))
             return false;
 
-        using var _ = Grid.GetObjectsAt(cell).GetPooledCopy();
+        using var objectsInCell = Grid.GetObjectsAt(cell).GetPooledCopy();
         // A pooled copy is iterated because destroying objects changes the cell's live object
         // list.
-        foreach (var gridObjectToDestroy in _.List)
+        foreach (var gridObjectToDestroy in objectsInCell.List)
         {
             if (!Grid.CanOverlap(gridObjectToDestroy.TypeId, gridObject.TypeId))
             {

@@ -43,9 +43,9 @@ public class RewardParticleHandler : MonoBehaviour
 
         // For example, index 1 with column 3 gives cell 9 of 30, so alpha is 0.3 with the default
         // 6 by 5 layout.
-        int particleRowStart = rewardIndex * ColumnCount + column;
+        int cellIndex = rewardIndex * ColumnCount + column;
         int cellCount = RowCount * ColumnCount;
-        float alpha = ((float)particleRowStart / cellCount);
+        float alpha = ((float)cellIndex / cellCount);
         
         var emitParams = new ParticleSystem.EmitParams
         {

@@ -22,11 +22,11 @@ public class ShovelObjectBehaviour : HoldableObjectBehaviour
         // Reparents the effect back to the shovel before a new block may claim it.
         Cleanup();
 
-        var axe = (ShovelObject)GridObject;
+        var shovel = (ShovelObject)GridObject;
 
-        if (axe.DestroyedBlockPosition != null)
+        if (shovel.DestroyedBlockPosition != null)
         {
-            Vector3 blockPosition = Level.View.GridToWorldPosition(axe.DestroyedBlockPosition.Value, GroundCoordinateTypes.Raw);
+            Vector3 blockPosition = Level.View.GridToWorldPosition(shovel.DestroyedBlockPosition.Value, GroundCoordinateTypes.Raw);
 
             // Parented to the grid anchor so the effect stays at the block instead of following
             // the shovel.

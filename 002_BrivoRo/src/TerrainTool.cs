@@ -34,9 +34,9 @@ public class TerrainTool : LevelEditorTool
 
         // The sound plays even when the height cap below leaves the cell unchanged.
         AudioManager.PlaySound(PrefabLibrary.Instance.RaiseBlockSfx, Level.View.CellToWorldGroundPosition(cell));
-        var z = Grid.GetFloorHeight(cell);
+        var floorHeight = Grid.GetFloorHeight(cell);
         // A cell without floor starts at height 0; otherwise it rises by one, e.g. 2 becomes 3.
-        var targetY = z == null ? 0 : z + 1;
+        var targetY = floorHeight == null ? 0 : floorHeight + 1;
         // Past MaxLevelHeight the click is still reported as handled.
         if (targetY > LevelEditor.MaxLevelHeight)
             return true; 
@@ -55,10 +55,10 @@ public class TerrainTool : LevelEditorTool
             return false;
 
         AudioManager.PlaySound(PrefabLibrary.Instance.LowerBlockSfx, Level.View.CellToWorldGroundPosition(cell));
-        var z = Grid.GetFloorHeight(cell);
+        var floorHeight = Grid.GetFloorHeight(cell);
         // A cell without floor stays null; height 0 gives -1, which becomes null, the value
         // GetFloorHeight gives for a cell with no floor.
-        var targetY = z - 1;
+        var targetY = floorHeight - 1;
         if (targetY < 0)
             targetY = null;
         

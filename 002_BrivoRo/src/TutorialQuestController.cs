@@ -144,7 +144,7 @@ public class TutorialQuestController : QuestIslandController
         DialogueManager dialogueManager = DialogueManager.Instance;
         // Phrase actions are handled only while this flow runs. The finally block unsubscribes on
         // completion, cancellation or error.
-        dialogueManager.DialoguePhraseStarted += PhraseActions;
+        dialogueManager.DialoguePhraseStarted += OnPhraseStarted;
         try
         {
             // narrate first half of tutorial until you're at the edge of the chart room
@@ -200,7 +200,7 @@ public class TutorialQuestController : QuestIslandController
         }
         finally
         {
-            dialogueManager.DialoguePhraseStarted -= PhraseActions;
+            dialogueManager.DialoguePhraseStarted -= OnPhraseStarted;
         }
     }
 
@@ -209,14 +209,14 @@ public class TutorialQuestController : QuestIslandController
     /// <summary>
     /// Handles tutorial actions tagged on dialogue phrases. Other actions are ignored.
     /// </summary>
-    private void PhraseActions(Dialogue arg1, DialoguePhrase arg2)
+    private void OnPhraseStarted(Dialogue dialogue, DialoguePhrase phrase)
     {
         LevelEditor editor = LevelEditor;
         LevelManager manager = editor.LevelManager;
 
         int introId = IntroCharacter.Id;
 
-        switch (arg2.Action)
+        switch (phrase.Action)
         {
             case global::PhraseActions.Tutorial_SelectAnimo:
 

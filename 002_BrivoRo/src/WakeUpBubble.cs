@@ -23,30 +23,28 @@ public class WakeUpBubble : Bubble
     public override void Update() {
         base.Update();
 
-        bool isHidden;
+        bool isUnlockableHusk;
 
         // A character with an unlock id is never shown as a husk here.
         if (!LevelEditor.GetUnlockId(CharacterBehaviour).HasValue) {
-            CharacterBehaviour behaviour = CharacterBehaviour;
-            isHidden = behaviour is { IsInHuskMode: true, CanBeUnlocked: true };
+            isUnlockableHusk = CharacterBehaviour is { IsInHuskMode: true, CanBeUnlocked: true };
         } else {
-            isHidden = false;
+            isUnlockableHusk = false;
         }
 
         bool isUnlockMode = LevelEditor.Instance?.HuskUnlockMode.IsShowing ?? false;
 
         bool isActive
-            = (CharacterBehaviour.IsAsleep || isHidden && !isUnlockMode) && !CharacterBehaviour.IsPickedUp;
+            = (CharacterBehaviour.IsAsleep || isUnlockableHusk && !isUnlockMode) && !CharacterBehaviour.IsPickedUp;
 
         Animator.TrySetBool(Anim_IsActive, isActive);
-        Animator.TrySetBool(Anim_IsInHusk, isHidden);
+        Animator.TrySetBool(Anim_IsInHusk, isUnlockableHusk);
     }
 
     protected override bool OnClick() {
-        CharacterBehaviour behaviour = CharacterBehaviour;
         // Husks that can be unlocked start unlocking instead of waking; every other click wakes
         // the character.
-        if (behaviour is { IsInHuskMode: true, CanBeUnlocked: true }) {
+        if (CharacterBehaviour is { IsInHuskMode: true, CanBeUnlocked: true }) {
             LevelEditor.Instance?.StartUnlockingSequence(CharacterBehaviour.Character.CharacterId);
             return true;
         }
