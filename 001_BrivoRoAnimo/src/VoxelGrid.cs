@@ -345,7 +345,7 @@ namespace BrivoRo.Animo
             gridPosition.X < Size.X && gridPosition.Z < Size.Z;
 
         /// <summary>
-        /// Out-of-range cells report the material with value 2.
+        /// Out-of-range cells report DeepWater.
         /// </summary>
         public GroundMaterials GetGroundMaterialAt(Vec2Int cellPosition) =>
             IsInRange(cellPosition) ? Storage.GetGroundMaterialAt(cellPosition) : GroundMaterials.DeepWater;
