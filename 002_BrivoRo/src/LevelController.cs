@@ -190,13 +190,7 @@ public class LevelController : MonoBehaviour
 		{
 			character.Animation.TriggerSpawn();
 		}
-		var result = TryAddObjectToGridAndLevel(character,targetPos,isUserSource);
-		if (!result.PlacementSuccessful || result.CreationFailed)
-		{
-			Destroy(character.gameObject);
-			return null;
-		}
-		return character;
+		return PlaceSpawned(character,targetPos,isUserSource);
 	}
 
 	public GridObjectBehaviour TryAddItemToGridAndLevel(GridObject gridObject, GridTransform targetPos, bool isUserSource)
@@ -208,13 +202,7 @@ public class LevelController : MonoBehaviour
 			AnimoLogger.LogWarning($"Could not create GridObject behaviour for {gridObject}");
 			return null;
 		}
-		var result = TryAddObjectToGridAndLevel(item,targetPos,isUserSource);
-		if (!result.PlacementSuccessful || result.CreationFailed)
-		{
-			Destroy(item.gameObject);
-			return null;
-		}
-		return item;
+		return PlaceSpawned(item,targetPos,isUserSource);
 	}
 
 	public GridObjectBehaviour TryAddItemToGridAndLevel(ItemVariantId itemId, GridTransform targetPos, bool isUserSource)
@@ -225,13 +213,20 @@ public class LevelController : MonoBehaviour
 		if (gridObject == null) return null;
 
 		var item = global::PrefabLibrary.Instance.SpawnObjectBehaviour(gridObject);
-		var result = TryAddObjectToGridAndLevel(item,targetPos,isUserSource);
-		if (!result.PlacementSuccessful || result.CreationFailed)
-		{
-			Destroy(item.gameObject);
-			return null;
-		}
-		return item;
+		return PlaceSpawned(item,targetPos,isUserSource);
+	}
+
+	/// <summary>
+	/// A newly spawned behaviour that is not placed, or whose object is destroyed or transformed
+	/// on placement, is destroyed, and null is returned.
+	/// </summary>
+	private T PlaceSpawned<T>(T behaviour, GridTransform targetPos, bool isUserSource) where T : GridObjectBehaviour
+	{
+		var result = TryAddObjectToGridAndLevel(behaviour,targetPos,isUserSource);
+		if (result.PlacementSuccessful && !result.CreationFailed)
+			return behaviour;
+		Destroy(behaviour.gameObject);
+		return null;
 	}
 
 	/// <summary>
