@@ -259,10 +259,9 @@ namespace BrivoRo.Animo.Intents
 			foreach (var keyIntent in keyDependencyDict.Keys)
 			{
 				visitedSet.Clear();
-				// Null means the dependency chain returned to an intent already on the path, so
-				// the dogs form a loop.
-				if (DependencyCost(keyIntent, keyDependencyDict, CostComparer.CostDict, visitedSet, loopSet) == null)
-					loopSet.Add(keyIntent);
+				// A chain that returns to an intent already on the path puts every intent on it,
+				// this one too, into loopSet.
+				DependencyCost(keyIntent, keyDependencyDict, CostComparer.CostDict, visitedSet, loopSet);
 			}
 			// Every intent in or chained into a loop is cancelled once all chains have been walked.
 			foreach (var loopIntent in loopSet)

@@ -155,9 +155,7 @@ namespace BrivoRo.Animo.Intents
             foreach (var walkIntent in depDict.Keys)
             {
                 visitedSet.Clear();
-                if (DependencyCost(walkIntent, depDict, CostComparer.CostDict, visitedSet,
-                        loopSet) == null)
-                    loopSet.Add(walkIntent);
+                DependencyCost(walkIntent, depDict, CostComparer.CostDict, visitedSet, loopSet);
             }
             foreach (var loopIntent in loopSet)
                 loopIntent.Cancel();
