@@ -152,7 +152,6 @@ public class SparseTutorialChapter : TutorialChapter
         // frame it fails, so the dialogue only plays on that first frame.
         var totalTooFewTime = 0f;
         var totalTooManyTime = 0f;
-        var hasDoneTooMany = false;
         var totalTooCloseTime = 0f;
         
         Tutorial.State.AreToolsEnabled = true;
@@ -180,15 +179,7 @@ public class SparseTutorialChapter : TutorialChapter
             if (maybeTooManyTime is not null)
             {
                 totalTooManyTime = maybeTooManyTime.Value;
-                hasDoneTooMany = true;
                 continue;
-            }
-
-            // Once the count is within range, the too-many flag is cleared and the spacing check
-            // runs.
-            if (hasDoneTooMany)
-            {
-                hasDoneTooMany = false;
             }
 
             var maybeTooCloseTime = await CheckConditionAsync(totalTooCloseTime, TooCloseReminder, TooCloseDialogue, AreCrystalsTooClose(crystalPool.List));
