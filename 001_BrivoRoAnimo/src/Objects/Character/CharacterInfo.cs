@@ -80,7 +80,7 @@ namespace BrivoRo.Animo.Objects.Character
             return new List<(float, IntentConflictResolver)>
             {
                 (IntentPriorities.CharacterWalk, WalkIntent.ResolveWalk),
-                (-3.0f, Intents.ConflictResolvers.ExecuteAllConflictResolver.Resolve),
+                (IntentPriorities.Hug, Intents.ConflictResolvers.ExecuteAllConflictResolver.Resolve),
                 (IntentPriorities.TerminalPriority, Intents.ConflictResolvers.ExecuteAllConflictResolver.Resolve),
             };
         }
