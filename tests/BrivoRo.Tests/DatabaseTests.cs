@@ -33,6 +33,8 @@ public class DatabaseTests
         db.Agents.Update(new AgentData { Id = 3, SelectedCheckpointTimestamp = 42 });
         db.Checkpoints.Update(JsonConvert.DeserializeObject<CheckpointData>("{AgentId:3,Timestamp:42,TrainingSessionId:'s1'}"));
         db.Levels.Update(new LevelData { Id = "Mine", SavedGrid = TestWorld.Flat(6) });
+        Assert.ThrowsAny<System.Exception>(() => db.Levels.Update(new LevelData { Id = "Broken", EndConditions = null }));
+        Assert.Null(db.Levels.Get("Broken"));
 
         var reloaded = new AnimoDatabase(folder);
         reloaded.Initialize();

@@ -41,13 +41,13 @@ namespace BrivoRo.Animo.Data.Database.Tables
             // The same instance counts as Update, a new key as Insert, and a different instance
             // under an existing key as Replace.
             var modificationType = oldItem == newItem ? ModificationType.Update : (oldItem == null ? ModificationType.Insert : ModificationType.Replace);
+            // Validate runs on every change, including in-place updates where the map is left
+            // alone, and before the map changes, so an item that fails it is not stored.
+            Validate(newItem);
             if (modificationType != ModificationType.Update)
             {
                 _itemDict[GetId(newItem)] = newItem  ;
             }
-            // Validate runs on every change, including in-place updates where the map is left
-            // alone.
-            Validate(newItem);
             notifier.Notify(newItem, modificationType);
             return newItem;
         }
