@@ -462,10 +462,8 @@ public class CommonSaveData
 
             //Assign the first unassigned bar slot
             var list = GetItemBarItems();
-            // Slot 0 is never filled here: only an empty slot at index 1 or later receives the new
-            // item.
             var firstIndex = list.IndexOf(null);
-            if (firstIndex > 0)
+            if (firstIndex >= 0)
             {
                 list[firstIndex] = itemVariant;
                 SetItemBarItems(list);

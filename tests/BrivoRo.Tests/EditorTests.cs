@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Numerics;
@@ -84,6 +85,12 @@ public class UnlockTests
         scene.Restart();
         Assert.True(CommonSaveData.IsItemUnlocked(id));
         Assert.Contains(id, CommonSaveData.GetItemBarItems());
+
+        // An item unlocked into an empty bar takes its first slot.
+        CommonSaveData.SetItemBarItems(new List<ItemVariantId?>());
+        CommonSaveData.SetItemUnlocked(id, false, false);
+        CommonSaveData.SetItemUnlocked(id, true, false);
+        Assert.Equal(id, CommonSaveData.GetItemBarItems()[0]);
     }
 
     [Fact]
