@@ -283,6 +283,22 @@ public class SimulationTests
     }
 
     [Fact]
+    public void AttackingSnowPalHeadsForTheCharacterInReach()
+    {
+        var grid = Flat(16);
+        AddCharacter(grid, 14, 14);
+        AddCharacter(grid, 4, 5, 2);
+        var snowPal = Place<SnowPalObject>(grid, 2, 2);
+        snowPal.State = SnowPalObject.States.Attack;
+
+        grid.SimulationRunner.Simulate();
+        grid.SimulationRunner.Simulate();
+
+        Assert.NotNull(snowPal.HeldObject);
+        Assert.Equal(SnowPalObject.States.Attack, snowPal.State);
+    }
+
+    [Fact]
     public void TiredSnowPalLeavesAnOccupiedCellToNap()
     {
         var grid = Flat();

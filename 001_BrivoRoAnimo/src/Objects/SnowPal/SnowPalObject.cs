@@ -100,10 +100,10 @@ namespace BrivoRo.Animo.Objects.SnowPal
 					if (distToHome > LeashDistance) return false;
 
 					var diff = (cell - character.Cell);
-					if (!diff.IsAxisAligned) return false;
+					if (!diff.IsAxisAligned) continue;
 
 					var dist = diff.Magnitude;
-					if (!MathHelpers.IsApprox(dist, AttackDistance)) return false;
+					if (!MathHelpers.IsApprox(dist, AttackDistance)) continue;
 
 					return true;
 				}
