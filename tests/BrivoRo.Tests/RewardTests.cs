@@ -65,19 +65,25 @@ public class RewardTests
     }
 
     [Fact]
-    public void PaintingABareCellPaysAPaintUnderNothing()
+    public void UsingAToolOnABareCellPaysItsNothingTarget()
     {
-        var grid = Flat();
-        var c = AddCharacter(grid, 3, 3);
-        Hold<BrivoRo.Animo.Objects.PaintBrush.BluePaintBrushObject>(c);
-        var evaluator = Observe(grid, c.CharacterId, new RewardFunction
-        {
-            RewardAmount = RewardAmounts.Pos,
-            Reward = RewardRegistry.Instance.Get("BluePaintBrushRewards").Get("PaintUnder"),
-            Target = RewardTarget.Nothing(),
-        });
+        Assert.Equal(1, UseOnBareCell<BrivoRo.Animo.Objects.PaintBrush.BluePaintBrushObject>("BluePaintBrushRewards", "PaintUnder"));
+        Assert.Equal(1, UseOnBareCell<BrivoRo.Animo.Objects.WaterGun.WaterGunObject>("WaterGunRewards", "SprayedWater"));
+        Assert.Equal(1, UseOnBareCell<BrivoRo.Animo.Objects.Flamethrower.FlamethrowerObject>("FlamethrowerRewards", "SprayedFire"));
 
-        Assert.Equal(1, StepReward(evaluator, c, Actions.Use));
+        static float UseOnBareCell<T>(string category, string reward) where T : BrivoRo.Animo.HoldableObject
+        {
+            var grid = Flat();
+            var c = AddCharacter(grid, 3, 3);
+            Hold<T>(c);
+            var evaluator = Observe(grid, c.CharacterId, new RewardFunction
+            {
+                RewardAmount = RewardAmounts.Pos,
+                Reward = RewardRegistry.Instance.Get(category).Get(reward),
+                Target = RewardTarget.Nothing(),
+            });
+            return StepReward(evaluator, c, Actions.Use);
+        }
     }
 
     [Fact]

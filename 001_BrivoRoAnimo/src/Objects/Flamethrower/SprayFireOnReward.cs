@@ -6,8 +6,8 @@ using BrivoRo.Animo.Rewards.Categories;
 namespace BrivoRo.Animo.Objects.Flamethrower
 {
     /// <summary>
-    /// Rewards a successful spray when any sprayed object matches the target. The sprayer never
-    /// counts as its own target.
+    /// Rewards a successful spray when any sprayed object matches the target, or a Nothing target
+    /// when the cell held nothing. The sprayer never counts as its own target.
     /// </summary>
     public class SprayFireOnReward : TargetedReward
     {
@@ -35,7 +35,7 @@ namespace BrivoRo.Animo.Objects.Flamethrower
                 }
             }
 
-            return false;
+            return target.Type == RewardTargetTypes.Nothing && sprayFireIntent.SprayedObjects.Count == 0;
         }
     }
 }

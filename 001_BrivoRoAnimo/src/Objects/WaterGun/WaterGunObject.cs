@@ -115,8 +115,8 @@ namespace BrivoRo.Animo.Objects.WaterGun
 
 
         /// <summary>
-        /// Blocked sprays never pay. A successful spray with nothing in the front cell also returns
-        /// false, because the loop has nothing to check, whatever the target.
+        /// Blocked sprays never pay. A successful spray with nothing in the front cell pays only a
+        /// Nothing target.
         /// </summary>
         public override bool EvaluateOnIntentExecute(CharacterObject characterObject, Intent intentCausedByCharacter, RewardTarget target)
         {
@@ -129,7 +129,7 @@ namespace BrivoRo.Animo.Objects.WaterGun
                 }
             }
 
-            return false;
+            return target.Type == RewardTargetTypes.Nothing && intent.SprayedObjects.Count == 0;
         }
 
         /// <summary>
