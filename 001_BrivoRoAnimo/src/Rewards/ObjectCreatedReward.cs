@@ -12,13 +12,13 @@ namespace BrivoRo.Animo.Rewards
         public ObjectCreatedReward(string categoryId, string rewardId,TypeIds id) : base(categoryId, rewardId) => _targetId = id;
 
         /// <summary>
-        /// Counts only an OnMovedIntent whose source has the configured type. Any other intent
+        /// Counts only an OnCreatedIntent whose source has the configured type. Any other intent
         /// never matches, and the target is not used.
         /// </summary>
         public override bool EvaluateOnIntentExecute(CharacterObject characterObject, Intent intentCausedByCharacter, RewardTarget? target)
         {
-            var movedIntent = intentCausedByCharacter as OnMovedIntent;
-            return movedIntent != null && movedIntent.Source.TypeId == _targetId;
+            var createdIntent = intentCausedByCharacter as OnCreatedIntent;
+            return createdIntent != null && createdIntent.Source.TypeId == _targetId;
         }
     }
 }
