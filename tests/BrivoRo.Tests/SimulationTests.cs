@@ -165,6 +165,25 @@ public class SimulationTests
     }
 
     [Fact]
+    public void FlowerIsGivenToAFacingCharacterThatHasNoneLikeIt()
+    {
+        var grid = Flat();
+        var giver = AddCharacter(grid, 3, 3);
+        var receiver = AddCharacter(grid, 3, 4, 2);
+        Act(receiver, Actions.TurnAround);
+        var flower = Hold<FlowerObject>(giver);
+
+        Act(giver, Actions.Use);
+        Assert.Same(flower, receiver.HeldObject);
+        Assert.True(giver.FindCausedIntent<GiftIntent>(grid).DidSucceed);
+
+        var second = Hold<FlowerObject>(giver);
+        Act(giver, Actions.Use);
+        Assert.Same(second, giver.HeldObject);
+        Assert.False(giver.FindCausedIntent<GiftIntent>(grid).DidSucceed);
+    }
+
+    [Fact]
     public void SeedIsPlantedAndWateredSproutBecomesFlower()
     {
         var grid = Flat();

@@ -70,7 +70,6 @@ namespace BrivoRo.Animo.Objects.Flower
                 Result = Results.Fail;
                 return;
             }
-            Receiver = targetActor;
 
             // Check if the target is facing us
             if (!targetActor.AreFaceToFace(User))
@@ -107,6 +106,7 @@ namespace BrivoRo.Animo.Objects.Flower
             }
 
             // Transfer our object to the target
+            Receiver = targetActor;
             User.Release(Source, outChildIntents);
             // The user releases Source first so that it has no holder when the receiver grabs it.
             targetActor.Grab(Source, outChildIntents);
