@@ -5,7 +5,7 @@ using UnityEngine;
 namespace BrivoRo.Animo.Unity.UI {
     /// <summary>
     /// Play/stop control for the current level; its state is polled each frame from the training
-    /// session, not set by clicks.
+    /// session or the preview level, not set by clicks.
     /// </summary>
     public class PlayPauseButton : AnimoButtonElement {
         
@@ -104,17 +104,22 @@ namespace BrivoRo.Animo.Unity.UI {
         
 
         /// <summary>
-        /// Only training-cloud levels drive this state; elsewhere the last values stay as they
-        /// were.
+        /// Only training-cloud levels and animation previews drive this state; elsewhere the last
+        /// values stay as they were.
         /// </summary>
         void Update() {
             var level = LevelManager.Level;
             if (!level) return;
-            if (level.LevelType != LevelTypes.TrainingCloud) return;
-            if (LevelManager.TrainingCloud.CurrentIndex is not { } index) return;
+            // A preview offers play while it is paused and stop while it plays.
+            if (level.LevelType == LevelTypes.AnimationPreview) {
+                IsPlayButton = !level.IsPlaying;
+                IsLoading = false;
+            }
+            else if (level.LevelType != LevelTypes.TrainingCloud) return;
+            else if (LevelManager.TrainingCloud.CurrentIndex is not { } index) return;
 
             // No session on this cloud counts the same as a stopped one.
-            switch (TrainingSessionManager.Instance.GetSessionOnCloud(index)?.State)
+            else switch (TrainingSessionManager.Instance.GetSessionOnCloud(index)?.State)
             {
                 case TrainingSession.States.Created:
                     IsPlayButton = false;
