@@ -199,7 +199,6 @@ namespace BrivoRo.Animo.Learning.Sensors.Encoders
             {
                 TypeIds.BluePaint => 1,
                 TypeIds.RedPaint => 1,
-                TypeIds.QuestMarker => 1,
                 _ => 0
             };
         }
