@@ -117,7 +117,6 @@ namespace BrivoRo.Animo.Unity.UI {
             }
             else if (level.LevelType != LevelTypes.TrainingCloud) return;
             else if (LevelManager.TrainingCloud.CurrentIndex is not { } index) return;
-
             // No session on this cloud counts the same as a stopped one.
             else switch (TrainingSessionManager.Instance.GetSessionOnCloud(index)?.State)
             {
